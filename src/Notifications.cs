@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class Notifications : MonoBehaviour {
+    void Start () {		
+		Init ();
+	}
+
+	void Init () {
+    }
+}
