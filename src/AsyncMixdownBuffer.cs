@@ -117,7 +117,7 @@ public class AsyncMixdownBuffer : RingBufferBase, IReadableBuffer
 			int num = this.parent.BufferSize - this.AvailableSamples;
 			int num2 = this.parent.BufferSize - this.writeIndex;
 			int num3 = Math.Min(data.Count, Math.Min(num, num2));
-			SampleCopier.Copy(data.Data, data.Offset, this.parent.Samples, this.writeIndex, num3);
+			SampleCopier.AddRingBuffer(data.Data, data.Offset, this.parent.Samples, this.writeIndex, num3);
 			this.parent._samplesReady = null;
 			this.AvailableSamples += num3;
 			this.parent.AdvanceIndex(ref this.writeIndex, num3);

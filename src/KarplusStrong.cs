@@ -1,4 +1,5 @@
 using UnityEngine;
+using Drasaren.VectorToolsAPI;
 
 /// <summary>
 /// Karplus-Strong plucked string: a delay line of SamplingRate/f0 samples is read, two-tap

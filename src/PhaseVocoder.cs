@@ -1,5 +1,6 @@
 using System;
 using Drasaren;
+using Drasaren.VectorToolsAPI;
 using Drasaren.FFT;
 
 public class PhaseVocoder {
@@ -9,7 +10,7 @@ public class PhaseVocoder {
 
     readonly float[] _window;
     readonly float[] _rotationCache;
-    readonly AC _fft;
+    readonly FftPlan _fft;
 
     OverlapReadBuffer _output;
     readonly float[] _spectrum;
@@ -29,7 +30,7 @@ public class PhaseVocoder {
 
         _window = new float[frameSize];
         _rotationCache = new float[_binCount];
-        _fft = AC.A(frameSize);
+        _fft = FftPlan.Create(frameSize);
 
         _output = new OverlapReadBuffer(capacity, _window, hopSize);
         _spectrum = new float[frameSize];
@@ -70,13 +71,13 @@ public class PhaseVocoder {
         // Unwrap phases of the internal storage into the output array.
         UnwrapPhases(_outputSpectrum, hopIndex, startBin, endBin);
 
-        VectorToolsAPI.SampleCopier.H(_outputSpectrum, startBin, length);
+        VectorToolsAPI.SampleCopier.ToCartesian(_outputSpectrum, startBin, length);
 
         // Just for safety, shouldn't really be necessary.
         _spectrum[0] = _spectrum[1] = 0f;
 
         // Do the FFT.
-        _fft.C(_outputSpectrum);
+        _fft.Inverse(_outputSpectrum);
 
         // Move the centre of the frame back to the middle.
         SwapHalves(_outputSpectrum);
@@ -104,18 +105,18 @@ public class PhaseVocoder {
         Array.Copy(input.Data, input.Offset, _spectrum, 0, _frameSize);
 
         // Apply windowing to the data.
-        VectorToolsAPI.SampleCopier.A(_spectrum, _window, _spectrum, _frameSize);
+        VectorToolsAPI.SampleCopier.ElementWiseMultiply(_spectrum, _window, _spectrum, _frameSize);
 
         // Move phases around before FFT so the centre is at the origin.
         SwapHalves(_spectrum);
 
         // Do the FFT.
-        _fft.B(_spectrum);
+        _fft.Forward(_spectrum);
 
         // Clears the first interleaved pair, bin 0, so it adds no DC energy.
         _spectrum[0] = _spectrum[1] = 0f;
 
-        VectorToolsAPI.SampleCopier.G(_spectrum, startBin, binCount);
+        VectorToolsAPI.SampleCopier.ToPolar(_spectrum, startBin, binCount);
     }
 
     // Swaps the left and right halves of the given array.

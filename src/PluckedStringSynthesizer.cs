@@ -1,4 +1,5 @@
 using UnityEngine;
+using Drasaren.VectorToolsAPI;
 
 /// <summary>
 /// Plucked string built from a fractional delay loop, a one-zero loop filter, decay scaling and a
@@ -26,9 +27,9 @@ public class PluckedStringSynthesizer : MonoBehaviour {
 	void Awake () {
 		SamplingRate = AudioSettings.outputSampleRate;
 		stringLoop = new StringLoop();
-		stringLoop.SetMaxSizeOfBuffer(4096);
+		stringLoop.Allocate(4096);
 		// Placeholder length until the first note sets the period from f0.
-		stringLoop.SetDelayTime(1024.0f);
+		stringLoop.Setdelay(1024.0f);
 		if (excitationAudioClip == null) {
 			CreateImpulseExcitationSignal(1.0f);
 		}
@@ -82,7 +83,7 @@ public class PluckedStringSynthesizer : MonoBehaviour {
 	public void SetFundamentalFrequency(float f0) {
 		// Delay in samples may be fractional, e.g. 48000/261.6 ≈ 183.5; it must fit in the 4096
 		// buffer.
-		stringLoop.SetDelayTime(SamplingRate / f0);
+		stringLoop.Setdelay(SamplingRate / f0);
 		if (DecayOn) {
 			decayMultiplier = Mathf.Pow(0.001f, 1.0f / (f0 * decayTimeT60));
 		} else {
@@ -120,7 +121,7 @@ public class PluckedStringSynthesizer : MonoBehaviour {
 		float MulDecay = (CurrentlyPlaying) ? decayMultiplier : releaseDecay; 
 		for (int i = 0; i != dataLength; i+=nChannels) {
 			// The loop output is inverted before reuse, so the signal flips sign on each pass.
-			float from_our_string = - stringLoop.GetSampleAndRemove();
+			float from_our_string = - stringLoop.Get();
 			float sample;
 			// The index keeps growing after the excitation ends; the range check turns later
 			// samples into silence.
@@ -148,8 +149,8 @@ public class PluckedStringSynthesizer : MonoBehaviour {
 			// decay mult.
 			stringLoopFilterOut *= MulDecay;
 			// Writes at the current write position before Iteration advances the loop.
-			stringLoop.buffer[stringLoop.writePosition] = stringLoopFilterOut;
-			stringLoop.Iteration();
+			stringLoop.buffer[stringLoop.ptrCounter] = stringLoopFilterOut;
+			stringLoop.Next();
 		}
 		if (nChannels == 2) {
 			CopyLeftChannelDataToRight(data);

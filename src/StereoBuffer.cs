@@ -348,7 +348,7 @@ public class StereoBuffer
     /// </summary>
     private static void MixdownCopy(float[] source, int sourceOffset, float[] destination, int destOffset, int sizeToCopy)
     {
-        Drasaren.VectorToolsAPI.SampleCopier.B(source, sourceOffset, destination, destOffset, sizeToCopy);
+        Drasaren.VectorToolsAPI.SampleCopier.AddRingBuffer(source, sourceOffset, destination, destOffset, sizeToCopy);
         for (int destEnd = destOffset + sizeToCopy, dest = destOffset; dest < destEnd; ++dest)
         {
             destination[dest] *= 0.5f;

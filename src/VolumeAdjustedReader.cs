@@ -1,4 +1,5 @@
 using UnityEngine;
+using Drasaren.VectorToolsAPI;
 
 /// <summary>
 /// Wraps a sample reader and scales both channels by Volume, or by zero when muted.
@@ -34,6 +35,6 @@ public class VolumeAdjustedReader {
 
     void UpdateSamples(float[] array, int read) {
         float volume = Mute? 0.0f : this.Volume;
-        SampleCopier.ScalarMul(array, volume, read);
+        SampleCopier.MultiplyScalar(array, volume, read);
     }
 }

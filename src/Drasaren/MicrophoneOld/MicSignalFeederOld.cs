@@ -66,7 +66,7 @@ namespace Drasaren.MicrophoneOld
 
 		public string[] GetDeviceNames()
 		{
-			return Microphone.devices;
+			return UnityEngine.Microphone.devices;
 		}
 
 		public void Initialize()
@@ -140,7 +140,7 @@ namespace Drasaren.MicrophoneOld
 			else
 			{
 				int minFreq = 44100, maxFreq = samplingRate;
-				Microphone.GetDeviceCaps(recordingDevice, out minFreq, out maxFreq);
+				UnityEngine.Microphone.GetDeviceCaps(recordingDevice, out minFreq, out maxFreq);
 				if(minFreq == 0 && maxFreq == 0)
 				{
 					// Unity reports 0/0 caps when any rate is supported. The ceiling is then
@@ -333,7 +333,7 @@ namespace Drasaren.MicrophoneOld
 
 			// check that it actually started (could fail because no permission)
 			bool isRecording = MicrophoneBridge.IsCapturing();
-			Debug.Log( "Starting recording with device = \"" + recordingDevice + "\", recording buffer length (s) = " + RecordingBufferLengthSeconds + ", sampling rate = " + samplingRate + ", rec position samples = " + Microphone.GetPosition(recordingDevice) + ", success = " + isRecording );
+			Debug.Log( "Starting recording with device = \"" + recordingDevice + "\", recording buffer length (s) = " + RecordingBufferLengthSeconds + ", sampling rate = " + samplingRate + ", rec position samples = " + UnityEngine.Microphone.GetPosition(recordingDevice) + ", success = " + isRecording );
 			return isRecording;
 		}
 
