@@ -24,6 +24,6 @@ public class FretboardBackPositioner : MonoBehaviour {
 	{
 		// 0.525 is slightly more than half the strings' span, placing the back just outside the
 		// outermost string.
-		ComponentUtility.M(fretboardStrings.GetStringsSpanWidth() * 0.525f, gameObject.GetComponent<Transform>());
+		ComponentUtility.SetLocalPositionZ(fretboardStrings.GetStringsSpanWidth() * 0.525f, gameObject.GetComponent<Transform>());
 	}
 }

@@ -40,8 +40,8 @@ public class GameObjectTimeGrid : MonoBehaviour {
 	{
 		// Old pooled objects are cleared before the new pool is built, so earlier references
 		// become invalid.
-		ComponentUtility.D(pool);
-		ComponentUtility.C(ref pool, prototype, newPoolSize, false, false);
+		ComponentUtility.DestroyAllChilds(pool);
+		ComponentUtility.InstantiateArrayBasedOnPrototype(ref pool, prototype, newPoolSize, false, false);
 	}
 	
 	/// <summary>
@@ -56,13 +56,13 @@ public class GameObjectTimeGrid : MonoBehaviour {
 		{
 			Transform objTransform = pool[i].transform;
 			
-			// Position, rotation and scale are reset first so K applies each x value to a fresh
+			// Position, rotation and scale are reset first so SetLocalPositionX applies each x value to a fresh
 			// transform.
 			objTransform.localPosition = position;
 			objTransform.localEulerAngles = rotationEulerAngles;
 			objTransform.localScale = localScale;
 			
-			ComponentUtility.K(floatArray[i], objTransform);
+			ComponentUtility.SetLocalPositionX(floatArray[i], objTransform);
 			
 		} // )for
 	} // void SetGameObjectXPositions(float[] floatArray, Vector3 position, Vector3 rotationEulerAngles, Vector3 localScale)

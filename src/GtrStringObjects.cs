@@ -66,7 +66,7 @@ public class GtrStringObjects : MonoBehaviour {
 			return;
 		}
 
-		ComponentUtility.D(gtrStringObjects);
+		ComponentUtility.DestroyAllChilds(gtrStringObjects);
 
 		stringCount = newStringCount;
 

@@ -32,7 +32,7 @@ public class NoteTimingTexts : MonoBehaviour
     {
         // Pool of four texts reused round-robin; a fifth text within the fade time replaces the
         // oldest.
-        ComponentUtility.C(ref textsPool, textPrototype, poolSize, true, true);
+        ComponentUtility.InstantiateArrayBasedOnPrototype(ref textsPool, textPrototype, poolSize, true, true);
 
         TextMesh proto = textPrototype.GetComponent<TextMesh>();
         proto.color = new Color(1.0f, 1.0f, 1.0f, 0.0f);

@@ -101,7 +101,7 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour
             int leftEventId = 0;
             int rightEventId;
 
-            BK.FindPriorAndNextElementsInIncreasingArray(denseEventTimes, currentMeasureTime, out leftEventId, out rightEventId);
+            SearchUtils.FindPriorAndNextElementsInIncreasingArray(denseEventTimes, currentMeasureTime, out leftEventId, out rightEventId);
 
             if (leftEventId >= 0 && currentEventSpeed > denseEventDeltaTimes[leftEventId])
             {
@@ -285,7 +285,7 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour
     {
         int leftIndex = -1;
         int rightIndex = -1;
-        BK.FindPriorAndNextElementsInIncreasingArray(
+        SearchUtils.FindPriorAndNextElementsInIncreasingArray(
             playbackTimes,
             playbackTime,
             out leftIndex,

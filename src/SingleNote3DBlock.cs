@@ -130,13 +130,13 @@ public class SingleNote3DBlock : MonoBehaviour
 		}
 
         if (middleEnabled) {
-            ComponentUtility.K(modifiedWidths.x, middle.transform);
+            ComponentUtility.SetLocalPositionX(modifiedWidths.x, middle.transform);
             SetRectangleMeshWidth(middleMesh, modifiedWidths.y);
 		}
 
 		if (endEnabled)
 		{
-			ComponentUtility.K(modifiedWidths.x + modifiedWidths.y, end.transform);
+			ComponentUtility.SetLocalPositionX(modifiedWidths.x + modifiedWidths.y, end.transform);
 			SetRectangleMeshWidth(endMesh, modifiedWidths.z);
 		}
 
@@ -150,14 +150,14 @@ public class SingleNote3DBlock : MonoBehaviour
             newNoteWidth = 0.5f;
         }
 
-        ComponentUtility.K(newNoteWidth, fretLabel.transform);
+        ComponentUtility.SetLocalPositionX(newNoteWidth, fretLabel.transform);
 
         // For width 3 the marker sits at 2; below width 1 it sits at the width itself.
         float expressionPosition = 0.5f * (rt - 1) + 1;
         if (rt < 1) {
             expressionPosition = rt;
         }
-        ComponentUtility.K(expressionPosition, expression.transform);
+        ComponentUtility.SetLocalPositionX(expressionPosition, expression.transform);
 
         // The arc is shorter than the note by 0.8; at width 0.8 or less the expression hides its
         // arc.

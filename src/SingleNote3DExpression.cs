@@ -174,7 +174,7 @@ public class SingleNote3DExpression : MonoBehaviour
 
 		Transform arcTransform = arcRenderer.gameObject.GetComponent<Transform>();
 		arcTransform.localEulerAngles = new Vector3(0,0, tilt);
-		ComponentUtility.I(arcEdge * arcScale, arcTransform);
+		ComponentUtility.SetLocalScaleX(arcEdge * arcScale, arcTransform);
 		
 		arcRenderer.enabled = true;
 	}

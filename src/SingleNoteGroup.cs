@@ -53,7 +53,7 @@ public class SingleNoteGroup : MonoBehaviour
 		int noteNumber = SingleNote3DBlocks.Count;
 		for (int i = 0; i < noteNumber; i++)
 		{
-			ComponentUtility.M(zPositions[i], SingleNote3DBlocks[i].GetComponent<Transform>());
+			ComponentUtility.SetLocalPositionZ(zPositions[i], SingleNote3DBlocks[i].GetComponent<Transform>());
 		}
 	}
 	

@@ -40,7 +40,7 @@ public class TabBlockBouncer : MonoBehaviour
         // Reaching exactly zero resets position on the next frame and returns to the idle state.
         if (bounceDepth < 0)
         {
-            ComponentUtility.L(bounceDepth, transformToBounce);
+            ComponentUtility.SetLocalPositionY(bounceDepth, transformToBounce);
             bounceDepth += Time.smoothDeltaTime;
             if (bounceDepth > 0)
             {
@@ -55,7 +55,7 @@ public class TabBlockBouncer : MonoBehaviour
 
     void ResetBouncePosition()
     {
-        ComponentUtility.L(0, transformToBounce);
+        ComponentUtility.SetLocalPositionY(0, transformToBounce);
         bounceDepth = 1;
     }
     

@@ -1,0 +1,25 @@
+/// <summary>
+/// The texts an A/B test can vary; the names are the keys of the A/B server's reply.
+/// </summary>
+public enum ABText
+{
+	GUITAR_TUNED_TEXT,
+	GUITAR_TUNED_LINK,
+	PRIVAREN_BUTTON_1,
+	PRIVAREN_BUTTON_2,
+	PRIVAREN_HEADLINE,
+	PRIVAREN_BENEFIT_1,
+	PRIVAREN_BENEFIT_2,
+	PRIVAREN_BENEFIT_3,
+	PRIVAREN_PERSUASIVE,
+	PRIVAREN_FEATURED,
+	SONGS_TEXT,
+	PRIVAREN_TAB,
+	FEATURED,
+	TUNING,
+	OPEN_TAB,
+	INTRO,
+	MADE_BY,
+	SES,
+	STES
+}
