@@ -40,7 +40,7 @@ public class OverlapReadBuffer : IReadableBuffer {
 
     public int ProcessInput(float[] input) {
         // Windows the frame in place, so the caller's input array is modified.
-        VectorToolsAPI.SampleCopier.ElementWiseMultiply(input, _window, input, _windowLength);
+        SampleCopier.ElementWiseMultiply(input, _window, input, _windowLength);
 
         // Writes a whole window into the ring buffer, then moves the write head back so that the
         // next frame overlaps and sums with this one.
@@ -67,6 +67,6 @@ public class OverlapReadBuffer : IReadableBuffer {
     }
 
     static void CopyRange(float[] source, int sourceOffset, float[] destination, int destinationOffset, int count) {
-        VectorToolsAPI.SampleCopier.AddRingBuffer(source, sourceOffset, destination, destinationOffset, count);
+        SampleCopier.AddRingBuffer(source, sourceOffset, destination, destinationOffset, count);
     }
 }

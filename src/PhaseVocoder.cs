@@ -71,7 +71,7 @@ public class PhaseVocoder {
         // Unwrap phases of the internal storage into the output array.
         UnwrapPhases(_outputSpectrum, hopIndex, startBin, endBin);
 
-        VectorToolsAPI.SampleCopier.ToCartesian(_outputSpectrum, startBin, length);
+        SampleCopier.ToCartesian(_outputSpectrum, startBin, length);
 
         // Just for safety, shouldn't really be necessary.
         _spectrum[0] = _spectrum[1] = 0f;
@@ -105,7 +105,7 @@ public class PhaseVocoder {
         Array.Copy(input.Data, input.Offset, _spectrum, 0, _frameSize);
 
         // Apply windowing to the data.
-        VectorToolsAPI.SampleCopier.ElementWiseMultiply(_spectrum, _window, _spectrum, _frameSize);
+        SampleCopier.ElementWiseMultiply(_spectrum, _window, _spectrum, _frameSize);
 
         // Move phases around before FFT so the centre is at the origin.
         SwapHalves(_spectrum);
@@ -116,7 +116,7 @@ public class PhaseVocoder {
         // Clears the first interleaved pair, bin 0, so it adds no DC energy.
         _spectrum[0] = _spectrum[1] = 0f;
 
-        VectorToolsAPI.SampleCopier.ToPolar(_spectrum, startBin, binCount);
+        SampleCopier.ToPolar(_spectrum, startBin, binCount);
     }
 
     // Swaps the left and right halves of the given array.

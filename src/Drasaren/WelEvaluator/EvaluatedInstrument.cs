@@ -1,0 +1,8 @@
+namespace Drasaren.WelEvaluator
+{
+	public enum EvaluatedInstrument
+	{
+		guitar,
+		piano
+	}
+}
