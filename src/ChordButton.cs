@@ -1,3 +1,4 @@
+using Drasaren.WelEvaluator;
 using UnityEngine;
 using UnityEngine.UI;
 

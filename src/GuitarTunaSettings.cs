@@ -1,3 +1,4 @@
+using Drasaren.WelEvaluator;
 using UnityEngine;
 /// <summary>
 /// Holds the user's preferences for the session. Awake loads them once and migrates older stored

@@ -126,7 +126,7 @@ public class LyricsLoader : MonoBehaviour
                     }
                 }
 
-                accumulatedTime += GuitarProHelpers.E(beat) * currentTempo;
+                accumulatedTime += GuitarProHelpers.GetBeatDuration(beat) * currentTempo;
             }
         }
 

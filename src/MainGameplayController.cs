@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using LanleTor;
+using PhoneGuitarTab.Tablature.GuitarPro;
 
 /// <summary>
 /// Controller singleton for the main gameplay scene.

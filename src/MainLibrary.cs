@@ -1,3 +1,4 @@
+using Drasaren.WelEvaluator;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;

@@ -41,7 +41,7 @@ public class TabChordBuilder
       int measureId = timeGrid.I(e);
 
       GuitarProMeasure gpMeasure = song.Body.Measures[measureId];
-      float gpMeasureLength = GuitarProHelpers.I((int)gpMeasure.NumeratorSignature, 
+      float gpMeasureLength = GuitarProHelpers.GetNumericTimeSignature((int)gpMeasure.NumeratorSignature, 
         (int)gpMeasure.DenominatorSignature);
       MeasureTrack gpMtp = measureTrackPairs[measureId * totalTrackCount + trackId];
 
@@ -53,7 +53,7 @@ public class TabChordBuilder
       for (int beatId = 0; beatId < totalBeats; ++beatId)
       {
         GuitarProBeat beat = gpMeasureBeats[beatId];
-        float absoluteBeatLength = GuitarProHelpers.E(beat);
+        float absoluteBeatLength = GuitarProHelpers.GetBeatDuration(beat);
 
         if (beat.RestBit || beat.EmptyBit)
         {
