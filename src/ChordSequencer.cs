@@ -161,7 +161,7 @@ public class ChordSequencer
 
   public static GuitarProSong ShufflePhraseTracks(GuitarProSong sourceSong)
   {
-    List<TimeSection> songPhrases = TimeSection.F(sourceSong);
+    List<TimeSection> songPhrases = TimeSection.BuildSections(sourceSong);
     int tracks = sourceSong.Body.Tracks.Length;
     Debug.Log("Number of phrases = " + songPhrases.Count + ", number of tracks = " + tracks);
 

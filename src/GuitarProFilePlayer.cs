@@ -67,7 +67,7 @@ public class GuitarProFilePlayer : MonoBehaviour {
     public void LoadGuitarProFile(GuitarProSong file, int exerciseTrackId, float initialSecond = 0f) {
         // The grid is cleared before the file changes so listeners of OnGuitarProFileChanged never
         // see timing from the previous file.
-        GpTimeGrid.Clear();
+        GpTimeGrid.ClearSyncData();
         GuitarProFile = file;
 
         var synth = BackgroundTrackSynthesizer.GetInstance();
@@ -81,8 +81,8 @@ public class GuitarProFilePlayer : MonoBehaviour {
             return;
         }
 
-        GpTimeGrid.SetFile(GuitarProFile);
-        GpTimeGrid.SetStartTimesFromInitialSecond(initialSecond);
+        GpTimeGrid.LoadSong(GuitarProFile);
+        GpTimeGrid.OffsetAudioTimes(initialSecond);
 
         // File can be loaded without the Synthesizer.
         if (synth == null) {

@@ -506,10 +506,10 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
                                             trackId, part.FirstMeasureIndex, part.LastMeasureIndex);
             LoadedGuitarProNotes.AddBeats(partNotes);
 
-            float beginTimeS = guitarProFilePlayer.GpTimeGrid.J(part.FirstMeasureIndex);
+            float beginTimeS = guitarProFilePlayer.GpTimeGrid.AudioTimeAtMeasureBeat(part.FirstMeasureIndex, 0f);
             // The end time is the start of the measure after the last one, so the whole last
             // measure is included.
-            float endTimeS = guitarProFilePlayer.GpTimeGrid.J(part.LastMeasureIndex + 1);
+            float endTimeS = guitarProFilePlayer.GpTimeGrid.AudioTimeAtMeasureBeat(part.LastMeasureIndex + 1, 0f);
 
             if (part.FirstExerciseEventIndex == song.GetTotalNotes()) {
                 part.FirstExerciseEventIndex = -1;
@@ -603,8 +603,8 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
                                             trackId, part.FirstMeasureIndex, part.LastMeasureIndex);
             LoadedGuitarProNotes.AddBeats(partNotes);
 
-            float beginTimeS = guitarProFilePlayer.GpTimeGrid.J(part.FirstMeasureIndex);
-            float endTimeS = guitarProFilePlayer.GpTimeGrid.J(part.LastMeasureIndex + 1);
+            float beginTimeS = guitarProFilePlayer.GpTimeGrid.AudioTimeAtMeasureBeat(part.FirstMeasureIndex, 0f);
+            float endTimeS = guitarProFilePlayer.GpTimeGrid.AudioTimeAtMeasureBeat(part.LastMeasureIndex + 1, 0f);
 
             if (part.FirstExerciseEventIndex == song.GetTotalNotes()) {
                 part.FirstExerciseEventIndex = -1;

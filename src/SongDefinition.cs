@@ -167,7 +167,7 @@ public class SongDefinition
         }
         else
         {
-            TimeSections = TimeSection.CreateTimeSections(GuitarProFile);
+            TimeSections = TimeSection.BuildSections(GuitarProFile);
             // Throws if the tablature yields no sections, because [0] is read on an empty list.
             if (IsSkillTest)
             {
@@ -230,7 +230,7 @@ public class SongDefinition
     public void RebuildTimeSections()
     {
         // Skill test songs are not merged into one section here, unlike after a download.
-        TimeSections = TimeSection.CreateTimeSections(GuitarProFile);
+        TimeSections = TimeSection.BuildSections(GuitarProFile);
     }
 
     public enum SongType

@@ -38,7 +38,7 @@ public class TabChordBuilder
 
     for (int e = firstRolledMeasure; e <= lastRolledMeasure; ++e)
     {
-      int measureId = timeGrid.I(e);
+      int measureId = timeGrid.RolledOutMeasureIdAt(e);
 
       GuitarProMeasure gpMeasure = song.Body.Measures[measureId];
       float gpMeasureLength = GuitarProHelpers.GetNumericTimeSignature((int)gpMeasure.NumeratorSignature, 
@@ -73,8 +73,8 @@ public class TabChordBuilder
           ChordEvent itsChordEvent = new ChordEvent();
           FillNoteArrays(beat, gpTab.StringNumber, itsChordEvent.frets, itsChordEvent.actions, itsTies, itsChordEvent.fingers);
 
-          float fstart = timeGrid.J(e, timeAccumulated);
-          float fend = timeGrid.J(e, timeAccumulated + absoluteBeatLength);
+          float fstart = timeGrid.AudioTimeAtMeasureBeat(e, timeAccumulated);
+          float fend = timeGrid.AudioTimeAtMeasureBeat(e, timeAccumulated + absoluteBeatLength);
 
           itsChordEvent.extraValue = fstart;
           itsChordEvent.fduration = fend - fstart;
@@ -484,7 +484,7 @@ public class TabChordBuilder
 
       for (int j2 = 0; j2 < timeSigCount; ++j2)
       {
-        float l = timeGrid.J(i, j2 * g);
+        float l = timeGrid.AudioTimeAtMeasureBeat(i, j2 * g);
         beatTimes.Add(l);
       }
     }
@@ -495,7 +495,7 @@ public class TabChordBuilder
 
       for (int l2 = 0; l2 < timeSigCount; ++l2)
       {
-        float n4 = timeGrid.J(n, l2 * g);
+        float n4 = timeGrid.AudioTimeAtMeasureBeat(n, l2 * g);
         beatTimes.Add(n4);
       }
     }
@@ -650,7 +650,7 @@ public class TabChordBuilder
               }
             }
 
-            System.Array.Copy(frettingHand, evaluator.Events[chordId].H, frettingHand.Length);
+            System.Array.Copy(frettingHand, evaluator.Events[chordId].fingering, frettingHand.Length);
           }
         }
 

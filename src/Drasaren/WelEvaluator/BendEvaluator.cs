@@ -420,8 +420,8 @@ namespace Drasaren.WelEvaluator
             }
             // Resets the bins outside this state's range to the sentinel, so the next frame never
             // extends from stale scores there.
-            SampleCopier.A(scores, 1, -88888f, scoreOffset, firstBin);
-            SampleCopier.A(scores, 1, -88888f, (lastBin + 1) + scoreOffset, this.searchBins - (lastBin + 1));
+            SampleCopier.Fill(scores, 1, -88888f, scoreOffset, firstBin);
+            SampleCopier.Fill(scores, 1, -88888f, (lastBin + 1) + scoreOffset, this.searchBins - (lastBin + 1));
             return bestScore;
         }
 
@@ -638,7 +638,7 @@ namespace Drasaren.WelEvaluator
                 for (int state = 0; state < stateCount; state++)
                 {
                     int scoreOffset = this.searchBins * (state + stateCount * (frame % 2));
-                    SampleCopier.A(scores, 1, -88888f, scoreOffset, this.searchBins);
+                    SampleCopier.Fill(scores, 1, -88888f, scoreOffset, this.searchBins);
                     int backOffset = this.searchBins * (state + stateCount * frame);
                     if (state == 0)
                     {

@@ -135,9 +135,9 @@ namespace Drasaren.WelEvaluator
                     else
                     {
                         // Table entries are absolute notes; subtracting the open-string note and
-                        // adding ExerciseEvaluator.any gives a fret, and any negative result
+                        // adding ExerciseEvaluator.StandardTuning gives a fret, and any negative result
                         // becomes -1 (unused).
-                        fingeringFrets[s + this.stringCount * f] = (sbyte)(BendTables.V[s + f * this.stringCount + 5 * this.stringCount * chordIndex] - openStringNotes[s] + ExerciseEvaluator.any[s]);
+                        fingeringFrets[s + this.stringCount * f] = (sbyte)(BendTables.V[s + f * this.stringCount + 5 * this.stringCount * chordIndex] - openStringNotes[s] + ExerciseEvaluator.StandardTuning[s]);
                         if (fingeringFrets[s + this.stringCount * f] < 0)
                         {
                             fingeringFrets[s + this.stringCount * f] = -1;
@@ -807,7 +807,7 @@ namespace Drasaren.WelEvaluator
                             if (chordTransitionAid >= 0 && !alwaysComputeFingering)
                             {
                                 fingeringFrets[li + this.stringCount * ofv] = (sbyte)(BendTables.V[li + ofv * this.stringCount + 5 * this.stringCount * chordTransitionAid]
-                                                             - neckOffset[li] + ExerciseEvaluator.any[li]);
+                                                             - neckOffset[li] + ExerciseEvaluator.StandardTuning[li]);
                                 if (fingeringFrets[li + this.stringCount * ofv] < 0)
                                 {
                                     fingeringFrets[li + this.stringCount * ofv] = -1;

@@ -119,7 +119,7 @@ namespace Drasaren.WelEvaluator
 
 			ResetEvaluation();
 						
-			BuildKey(tuning, ExerciseEvaluator.any);
+			BuildKey(tuning, ExerciseEvaluator.StandardTuning);
 						
 			return hasFoundValidStringPress;
 		}
