@@ -458,7 +458,7 @@ public static class LatencyEstimator
 
     private static string ToJson(IDictionary<string, object> data)
     {
-        return MiniJSON.Bb.B(data);
+        return MiniJSON.Json.Serialize(data);
     }
 
     /// <summary>
