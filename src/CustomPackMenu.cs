@@ -29,7 +29,7 @@ public class CustomPackMenu : MonoBehaviour {
 	/// <summary>
 	/// Checks, if the pack is unlocked.
 	/// </summary>
-	public bool CheckPacks (int pack) {
+	public static bool CheckPacks (int pack) {
 		// Full unlock or the pro version opens every pack, including pack 4.
 		if(SingletonBehaviour<SaveShop>.Instance.chordsAllOpen || SingletonBehaviour<SaveShop>.Instance.proVersion) return true;
 

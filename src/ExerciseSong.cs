@@ -83,6 +83,18 @@ public class ExerciseSong : MonoBehaviour
 	
 	#region PUBLIC FUNCTIONS
 	
+	/// <summary>
+	/// The tuner hears the microphone only on the Tuner screen; leaving it forgets the pitch it was
+	/// following.
+	/// </summary>
+	public void SetTunerObjectIfPresent(bool active)
+	{
+		if (tuner != null && !active)
+		{
+			tuner.ResetDetection();
+		}
+	}
+
 	public Drasaren.WelEvaluator.Tuner2 GetEvaluatorHost()
 	{
 		return tuner;
@@ -1321,7 +1333,7 @@ public class ExerciseSong : MonoBehaviour
 			wel2.Events[Y].ResetEvaluation();
 		}
 		
-		wel2.Fretboard.F();
+		wel2.Fretboard.ResetAll();
 		MessageBus.Broadcast(MessageBus.MessageType.ExerciseEvaluationReset, this, null);
 	}
 

@@ -6,6 +6,14 @@ using UnityEngine;
 /// </summary>
 public class GuitarStringLighter : SingletonBehaviour<GuitarStringLighter>
 {
+	/// <summary>
+	/// The kinds of string light, by their index in guitarStringLightSetters.
+	/// </summary>
+	public enum GtrStringLinesType
+	{
+		Bars
+	}
+
 	[HideInInspector]
 	public GuitarStringLightSetterToRenderer[] guitarStringLightSetters;
 

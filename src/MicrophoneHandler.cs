@@ -27,7 +27,7 @@ public class MicrophoneHandler : SingletonBehaviour<MicrophoneHandler> {
     /// </summary>
     private void Update() {
         if (tunerObject == null) {
-            tunerObject = LanleTor.ExerciseAudioHost.GetExerciseSong().GetTempoTrack();
+            tunerObject = LanleTor.ExerciseAudioHost.GetExerciseSong().GetEvaluatorHost();
         }
     }
 

@@ -185,7 +185,7 @@ public class ScoringHandler : SingletonBehaviour<ScoringHandler>
             return null;
         }
 
-        int nEvents = thisPart.GetExerciseEventCount();
+        int nEvents = thisPart.ExerciseEventCount();
 
         string songId = SingletonBehaviour<MainGameplayController>.Instance.LoadedSongData.SongId;
         SongPartRecord resultRecord = new SongPartRecord(songId, partIndex,scoreCalculator.GetAccumulatedScore(), nEvents, System.DateTime.UtcNow, isEndOfPart, scoreCalculator.GetTimingCounts());
@@ -252,7 +252,7 @@ public class ScoringHandler : SingletonBehaviour<ScoringHandler>
 
         if (small)
         {
-            return muteOffset > 0.0f ? ScoreCalculator.TimingPerNote.SLIGHTLY_LATE : ScoreCalculator.TimingPerNote.SLIGHTLY_EARLY;
+            return muteOffset > 0.0f ? ScoreCalculator.TimingPerNote.A_BIT_LATE : ScoreCalculator.TimingPerNote.A_BIT_EARLY;
         }
         else if (muted)
         {
@@ -364,7 +364,7 @@ public class ScoringHandler : SingletonBehaviour<ScoringHandler>
         int totalEvents = 0;
         for (int i=0 ; i < songParts.Count ; i++)
         {
-            totalEvents += songParts[i].GetExerciseEventCount();
+            totalEvents += songParts[i].ExerciseEventCount();
         }
 
         return totalEvents;

@@ -315,7 +315,7 @@ public class TunerHistory : SingletonBehaviour<TunerHistory>
 						break;
 				}
 			}
-			else if (A == 5 && SingletonBehaviour<GuitarTunaSettings>.Instance.conventionLanguage == GuitarTunaSettings.ConventionLanguage.English)
+			else if (A == 5 && SingletonBehaviour<GuitarTunaSettings>.Instance.conventionLanguage == Drasaren.WelEvaluator.Tuner2.Convention.English)
 			{
 				letterDisplay.text += 'ᴴ';
 				letterDisplay.text += 'ᴵ';
@@ -484,7 +484,7 @@ public class TunerHistory : SingletonBehaviour<TunerHistory>
 		}
 
 		float frequency = micHandler.HzToMidiNote(micHandler.GetTuningNoteReferenceFrequency(previousSetWrongStringId));
-		if (micHandler.WelObject().N() > 0.0004)
+		if (micHandler.WelObject().GetRecentRms() > 0.0004)
 		{
 			if (frequency < stablePitchMin)
 			{
@@ -538,7 +538,7 @@ public class TunerHistory : SingletonBehaviour<TunerHistory>
 
 	private void LetsDrawHistory()
 	{
-		if (GUIStarterAndLoader.currentSecondaryMenu != GUIStarterAndLoader.SecondaryMenus.Empty)
+		if (GUIStarterAndLoader.currentSecondaryMenu != AppConstants.SecondaryScreens.None)
 		{
 			return;
 		}

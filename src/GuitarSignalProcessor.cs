@@ -1,0 +1,166 @@
+using System.Collections.Generic;
+using Drasaren.WelEvaluator;
+using UnityEngine;
+
+/// <summary>
+/// Hears whether the chord the microphone games ask for is played. While listening, the microphone
+/// audio is gathered in windows and folded into a pitch-class chroma by the project's
+/// ChromaExtractor: a loud window whose energy lies mostly on the chord's pitch classes is a
+/// correct answer, a run of loud windows that do not is a wrong one. The answer goes to the game's
+/// diagram through IGuitarSignal, or to Diagrams where the diagram has none.
+/// </summary>
+public class GuitarSignalProcessor
+{
+	const int WindowSize = 4096;
+
+	/// <summary>
+	/// Share of the chroma's energy that must lie on the chord's pitch classes.
+	/// </summary>
+	const float MatchShare = 0.7f;
+
+	/// <summary>
+	/// RMS below which a window counts as silence.
+	/// </summary>
+	const float SilenceRms = 0.01f;
+
+	/// <summary>
+	/// Loud windows not matching the chord, in a row, that make a wrong answer.
+	/// </summary>
+	const int WrongWindows = 8;
+
+	static readonly int[] OpenStrings = { 64, 59, 55, 50, 45, 40 };
+
+	public bool listen;
+
+	/// <summary>
+	/// The index, in the round's chords, of the chord to hear; -1 for none.
+	/// </summary>
+	public int correctChordNumber = -1;
+
+	readonly Diagrams diagrams;
+	readonly List<float> window = new List<float>();
+	ChromaExtractor chroma;
+	int chromaRate;
+	int wrongInARow;
+
+	public GuitarSignalProcessor(Diagrams diagrams)
+	{
+		this.diagrams = diagrams;
+	}
+
+	public void ListenChord()
+	{
+		listen = true;
+		window.Clear();
+		wrongInARow = 0;
+	}
+
+	public void AnalyzeMicInputAudio(float[] samples, int count, int channels, double timestamp)
+	{
+		if (!listen || correctChordNumber < 0 || correctChordNumber >= diagrams.RoundChords.Count)
+		{
+			return;
+		}
+		for (int i = 0; i + channels <= count * channels && i < samples.Length; i += channels)
+		{
+			window.Add(samples[i]);
+		}
+		while (listen && window.Count >= WindowSize)
+		{
+			float[] frame = window.GetRange(0, WindowSize).ToArray();
+			window.RemoveRange(0, WindowSize);
+			Judge(frame);
+		}
+	}
+
+	void Judge(float[] frame)
+	{
+		double energy = 0;
+		foreach (float sample in frame)
+		{
+			energy += sample * sample;
+		}
+		if (Mathf.Sqrt((float)(energy / frame.Length)) < SilenceRms)
+		{
+			return;
+		}
+		int rate = SampleRate();
+		if (chroma == null || chromaRate != rate)
+		{
+			chroma = new ChromaExtractor(rate, WindowSize);
+			chromaRate = rate;
+		}
+		float[,] bars = chroma.ComputeChroma(frame, rate, WindowSize, WindowSize);
+		bool[] inChord = PitchClasses(diagrams.RoundChords[correctChordNumber]);
+		float onChord = 0f;
+		float total = 0f;
+		for (int pitchClass = 0; pitchClass < 12; pitchClass++)
+		{
+			total += bars[pitchClass, 0];
+			if (inChord[pitchClass])
+			{
+				onChord += bars[pitchClass, 0];
+			}
+		}
+		if (total > 0f && onChord / total >= MatchShare)
+		{
+			listen = false;
+			Answer(true);
+		}
+		else if (++wrongInARow >= WrongWindows)
+		{
+			listen = false;
+			Answer(false);
+		}
+	}
+
+	void Answer(bool correct)
+	{
+		Diagrams.IGuitarSignal signal = diagrams.ActiveGuitarSignal();
+		if (signal == null)
+		{
+			if (correct)
+			{
+				diagrams.CorrectAnswer();
+			}
+			else
+			{
+				diagrams.WrongAnswer();
+			}
+		}
+		else if (correct)
+		{
+			signal.Correct();
+		}
+		else
+		{
+			signal.Wrong();
+		}
+	}
+
+	/// <summary>
+	/// The pitch classes a chord's strings sound in standard tuning; at a diagram position n every
+	/// played string sounds n - 1 frets higher, as GuitarSynthesizer plays it.
+	/// </summary>
+	static bool[] PitchClasses(AppConstants.Chords chord)
+	{
+		bool[] classes = new bool[12];
+		for (int i = 0; i < OpenStrings.Length && i < chord.strings.Length; i++)
+		{
+			int shape = chord.strings[i];
+			if (shape < 0)
+			{
+				continue;
+			}
+			int fret = chord.fret == 0 ? shape : shape + chord.fret - 1;
+			classes[(OpenStrings[i] + fret) % 12] = true;
+		}
+		return classes;
+	}
+
+	static int SampleRate()
+	{
+		Drasaren.Microphone.MicSignalFeeder feeder = LanleTor.ExerciseAudioHost.GetMicSignalFeeder();
+		return feeder != null ? feeder.GetSamplingRate() : AudioSettings.outputSampleRate;
+	}
+}
