@@ -33,6 +33,14 @@ public class StringButton : MonoBehaviour
 
 	public int referenceClipMidi = 64;
 
+	/// <summary>
+	/// Only the strings of the current tuning show.
+	/// </summary>
+	void Start()
+	{
+		gameObject.SetActive(id < TuningsAndInstruments.howManyStrings);
+	}
+
 	public void Pressed()
 	{
 		if (OnPressed != null)

@@ -48,11 +48,6 @@ public class TuningsAndInstruments : SingletonBehaviour<TuningsAndInstruments>
 	/// </summary>
 	public int[] midi { get; set; }
 
-	/// <summary>
-	/// The headstock's strings, lowest string first.
-	/// </summary>
-	public StringButton[] stringButtons;
-
 	int activeString = -1;
 
 	void Awake()
@@ -205,14 +200,18 @@ public class TuningsAndInstruments : SingletonBehaviour<TuningsAndInstruments>
 		return stringIndex >= 0 && stringIndex < midi.Length && index < midi.Length && midi[index] == midi[stringIndex];
 	}
 
+	/// <summary>
+	/// The headstock's string buttons (hidden ones too), in their order on the headstock, lowest
+	/// string first; none while the tuner screen is closed.
+	/// </summary>
 	List<StringButton> Buttons()
 	{
-		List<StringButton> buttons = new List<StringButton>();
-		if (stringButtons != null)
+		StringButton any = FindObjectOfType<StringButton>();
+		if (any == null)
 		{
-			buttons.AddRange(stringButtons.Where(button => button != null));
+			return new List<StringButton>();
 		}
-		return buttons;
+		return new List<StringButton>(any.transform.parent.GetComponentsInChildren<StringButton>(true));
 	}
 
 	/// <summary>

@@ -205,8 +205,9 @@ namespace UnityEngine
                 foreach (var go in all)
                     if (go.transformValue.parentValue == null && go.name == parts[0] && go.activeInHierarchy)
                     {
+                        // As in Unity, a path from an active root also finds an inactive leaf.
                         var t = go.transformValue.Find(parts[1]);
-                        if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+                        if (t != null) return t.gameObject;
                     }
                 return null;
             }

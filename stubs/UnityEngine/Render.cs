@@ -59,7 +59,28 @@ namespace UnityEngine
         /// <summary>Every clip name played, in order, for the Player's screen and tests.</summary>
         public readonly List<string> played = new List<string>();
 
-        public AnimationState this[string name] { get { return states.FirstOrDefault(s => s.name == name); } }
+        /// <summary>Stands in for the clips a prefab's Animation holds: a clip the scripts name that
+        /// was not added is made on first use, AutoClipLength long, with the events ClipEvents gives
+        /// for its name (the functions an animation calls on the object's scripts).</summary>
+        public static bool AutoClips;
+        public static float AutoClipLength = 0.5f;
+        public static readonly Dictionary<string, List<AnimationEvent>> ClipEvents = new Dictionary<string, List<AnimationEvent>>();
+
+        public AnimationState this[string name]
+        {
+            get
+            {
+                var state = states.FirstOrDefault(s => s.name == name);
+                if (state == null && AutoClips && !string.IsNullOrEmpty(name))
+                {
+                    var c = new AnimationClip { length = AutoClipLength };
+                    if (ClipEvents.TryGetValue(name, out var events)) c.events.AddRange(events);
+                    AddClip(c, name);
+                    state = states.Last();
+                }
+                return state;
+            }
+        }
 
         public void AddClip(AnimationClip c, string newName)
         {

@@ -1,0 +1,259 @@
+// Part of the Player stand-in: the game's first scene built in code (the root Canvas with the
+// panels GUIStarterAndLoader holds, the scene's singletons nothing instantiates), and the table of
+// prefabs the scripts load from Resources: each path gets the scripts the code expects on it and the
+// children it looks up; serialized fields are filled by AutoFill. No art, no layout.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static class FirstScene
+    {
+        /// <summary>Functions the game's animation clips call, by clip name, and when.</summary>
+        static readonly (string clip, float time, string function)[] clipEvents =
+        {
+            ("FlipDiagram", 0.25f, "ChangeDiagram"),
+            ("ScaleInOut", 0.5f, "OnEnd"),
+        };
+
+        public static GameObject Canvas { get; private set; }
+
+        /// <summary>Builds the scene and starts the audio pipeline, as the first scene's load does.</summary>
+        public static void Build()
+        {
+            Animation.AutoClips = true;
+            foreach (var e in clipEvents)
+            {
+                if (!Animation.ClipEvents.TryGetValue(e.clip, out var list)) Animation.ClipEvents[e.clip] = list = new List<AnimationEvent>();
+                list.Add(new AnimationEvent { time = e.time, functionName = e.function });
+            }
+            RegisterPrefabs();
+
+            Scene("Main Camera", typeof(Camera), typeof(AudioListener));
+            var synth = Scene("Synthesizer", typeof(GuitarSynthesizer));
+            synth.tag = "Synthesizer";
+            Scene("Settings", typeof(LanguageScript), typeof(GuitarTunaSettings), typeof(SaveShop), typeof(TuningsAndInstruments),
+                typeof(FontManager), typeof(FlurryStuff), typeof(FacebookStuff), typeof(MetricsManager), typeof(VideoPlayer),
+                typeof(ABTests), typeof(InternetChecker), typeof(Notifications));
+
+            Canvas = new GameObject("Canvas");
+            Canvas.SetActive(false);
+            Canvas.AddComponent<Canvas>();
+            Canvas.AddComponent<GraphicRaycaster>();
+            Canvas.AddComponent<MouseTouchPosition>();
+            var loader = Canvas.AddComponent<GUIStarterAndLoader>();
+            Canvas.AddComponent<TutorialScript>();
+            loader.AnimationSpeed = 0f;
+            loader.AnimationScale = 1f;
+            loader.panel_Background = Panel(Canvas, "Background");
+            loader.panel_Fullscreen = Panel(Canvas, "Fullscreen");
+            loader.panel_2Parts_Top = Panel(Canvas, "2Parts_Top");
+            loader.panel_2Parts_Bottom = Panel(Canvas, "2Parts_Bottom");
+            loader.panel_iOS_MainMenu = Panel(Canvas, "iOS_MainMenu");
+            loader.panel_Android_TopMainMenu = Panel(ScaledCanvas("TopMenuCanvas"), "Android_TopMainMenu");
+            loader.panel_Android_BottomMainMenu = Panel(ScaledCanvas("BottomMenuCanvas"), "Android_BottomMainMenu");
+            loader.panel_Android_Settings = Panel(Canvas, "Android_Settings");
+            Panel(loader.panel_Android_Settings.gameObject, "Empty");
+            loader.panel_Popup = Panel(Canvas, "Popup");
+            AutoFill.Fill(Canvas);
+            Canvas.SetActive(true);
+
+            LanleTor.ExerciseAudioHost.Initialize();
+        }
+
+        static GameObject Scene(string name, params Type[] components)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            foreach (var type in components) go.AddComponent(type);
+            AutoFill.Fill(go);
+            go.SetActive(true);
+            return go;
+        }
+
+        static Transform Panel(GameObject parent, string name)
+        {
+            var panel = new GameObject(name);
+            panel.transform.SetParent(parent.transform, false);
+            return panel.transform;
+        }
+
+        static GameObject ScaledCanvas(string name)
+        {
+            var canvas = new GameObject(name);
+            canvas.transform.SetParent(Canvas.transform, false);
+            canvas.AddComponent<CanvasScaler>();
+            return canvas;
+        }
+
+        /// <summary>A prefab: a root with the scripts, the named children (paths with '/'), filled.</summary>
+        static void Prefab(string path, Type[] components, string[] children = null, Action<GameObject> setUp = null)
+        {
+            Resources.RegisterPrefab(path, () =>
+            {
+                var root = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
+                if (children != null)
+                    foreach (var child in children) Child(root, child);
+                foreach (var type in components) root.AddComponent(type);
+                setUp?.Invoke(root);
+                AutoFill.Fill(root);
+                return root;
+            });
+        }
+
+        /// <summary>A child at a path; a last part "Name:Type" gets that component.</summary>
+        static GameObject Child(GameObject root, string path)
+        {
+            var t = root.transform;
+            Type type = null;
+            int colon = path.IndexOf(':');
+            if (colon >= 0)
+            {
+                type = typeof(Text).Assembly.GetType("UnityEngine.UI." + path.Substring(colon + 1)) ?? typeof(GUIStarterAndLoader).Assembly.GetType(path.Substring(colon + 1));
+                path = path.Substring(0, colon);
+            }
+            foreach (var part in path.Split('/'))
+            {
+                var next = t.Find(part);
+                if (next == null)
+                {
+                    next = new GameObject(part).transform;
+                    next.SetParent(t, false);
+                }
+                t = next;
+            }
+            if (type != null && t.gameObject.GetComponent(type) == null) t.gameObject.AddComponent(type);
+            return t.gameObject;
+        }
+
+        static Type[] Of(params Type[] types) { return types; }
+
+        static void RegisterPrefabs()
+        {
+            AutoFill.LeftEmpty.Add("GUIStarterAndLoader.shopScript");
+            AutoFill.ArrayLengths["Buttons.buttons"] = 4;
+            AutoFill.ArrayLengths["Buttons.gradients"] = 4;
+            AutoFill.ArrayLengths["Buttons.correctParticles"] = 4;
+            AutoFill.ArrayLengths["Buttons.wrongParticles"] = 4;
+            AutoFill.ArrayLengths["Games.stars"] = 3;
+            AutoFill.ArrayLengths["LevelsMenu.stars"] = 36;
+            AutoFill.ArrayLengths["LevelsMenu.locks"] = 12;
+            AutoFill.ArrayLengths["SetsCustomWindow.setNames"] = 9;
+            AutoFill.ArrayLengths["Diagram6th.chordName"] = 5;
+
+            Prefab("GameAnalytics", Of());
+            Prefab("Prefabs/ShopChecker", Of(typeof(ShopWindow)));
+            Prefab("PrefabsUGUI/MaterialDesingEffect1", Of(typeof(Image)));
+            Prefab("PrefabsUGUI/Background/DefaultBackground", Of());
+            Prefab("PrefabsUGUI/Background/YSBackground", Of());
+            Prefab("PrefabsUGUI/Main/Fullscreen/IntroScreen", Of(typeof(IntroMain)));
+            Prefab("PrefabsUGUI/Main/Fullscreen/PrivarenScreen", Of(typeof(MainPrivaren)));
+            Prefab("PrefabsUGUI/Main/Fullscreen/PrivarenScreenCarousel", Of(typeof(MainPrivaren)));
+            Prefab("PrefabsUGUI/Main/Fullscreen/InMiniGameScreen", Of(typeof(Games)), null, MiniGameScreen);
+            Prefab("PrefabsUGUI/Main/2Parts_Bottom/TunerMain", Of(typeof(TunerHistory), typeof(AudioSource)), null, Headstock);
+            Prefab("PrefabsUGUI/Main/2Parts_Bottom/GamesMain", Of(typeof(GamesMenu)));
+            Prefab("PrefabsUGUI/Main/2Parts_Bottom/LevelsMain", Of(typeof(LevelsMenu)));
+            Prefab("PrefabsUGUI/Main/2Parts_Bottom/GamesCustomMain", Of(typeof(CustomPackMenu)));
+            Prefab("PrefabsUGUI/Main/2Parts_Bottom/MetronomeMain", Of(typeof(MainMetronome), typeof(AudioSourceMetronome), typeof(AudioBeatTimer)));
+            Prefab("PrefabsUGUI/Main/2Parts_Bottom/SongsMain", Of(typeof(MainSongs)));
+            Prefab("PrefabsUGUI/Main/2Parts_Bottom/LibraryMain", Of(typeof(MainLibrary)));
+            Prefab("PrefabsUGUI/Main/2Parts_Bottom/ShopMain", Of(typeof(ShopWindowUI)), new[] { "item:ShopItem" });
+            Prefab("PrefabsUGUI/Main/2Parts_Bottom/ToolsMain", Of(typeof(ToolsMain)));
+            foreach (var top in new[] { "TunerTop", "GamesTop", "LevelsTop", "GamesCustomTop", "MetronomeTop", "SongsTop", "LibraryTop" })
+                Prefab("PrefabsUGUI/Main/2Parts_Top/" + top, Of());
+            Prefab("PrefabsUGUI/Settings/LibrarySettings", Of(typeof(LibrarySettings)));
+            Prefab("PrefabsUGUI/Settings/MetronomeSettings", Of(typeof(MetronomeSettings)));
+            Prefab("PrefabsUGUI/Settings/TunerSettings", Of(typeof(TunerSettings), typeof(TuningWindowScript)));
+            Prefab("PrefabsUGUI/Settings/GamesCustomLoadSettings", Of(typeof(SetsCustomWindow)));
+            Prefab("PrefabsUGUI/Settings/GamesCustomTypeSettings", Of(typeof(GamesCustomWindow)));
+            Prefab("PrefabsUGUI/Settings/EmptyAndroidSettings", Of(typeof(Animation), typeof(AndroidEmptySettings)));
+            Prefab("PrefabsUGUI/Songs/LoadingSong", Of(typeof(YSLoadingScreen)));
+            Prefab("PrefabsUGUI/Songs/EndSong", Of(typeof(YSEndScreen)));
+            Prefab("PrefabsUGUI/Songs/PauseSong", Of(typeof(YSPauseMenu)));
+            Prefab("PrefabsUGUI/Songs/PlaySong", Of(typeof(YSMainScreen)));
+            Prefab("PrefabsUGUI/MainMenu/TopMainMenu_Android", Of(typeof(AndroidTopBarManager)));
+            Prefab("PrefabsUGUI/MainMenu/BottomMainMenu_Android", Of(), null, BottomMenu);
+            Prefab("PrefabsUGUI/MainMenu/BottomMainMenu_iOS", Of());
+            Prefab("PrefabsUGUI/MainMenu/TopMainMenu_iOS", Of());
+            Prefab("PrefabsUGUI/Popup/Warning", Of(typeof(WarningPopUp)), new[] { "Title:Text", "Text:Text" });
+            Prefab("PrefabsUGUI/Popup/YesAndNo", Of(), new[] { "Title:Text", "Text:Text" });
+            Prefab("PrefabsUGUI/Popup/PromodeTutorial", Of(typeof(PromodePopup)), new[] { "Title:Text", "Text:Text" });
+            Prefab("PrefabsUGUI/Popup/SavePopup", Of(typeof(PopupsWindow)), new[] { "Title:Text", "Text:Text", "InputField/Text:Text" });
+            Prefab("PrefabsUGUI/Popup/RateGate", Of(typeof(RateWindow)));
+            Prefab("PrefabsUGUI/Popup/YSTuned", Of(typeof(YSTuned)));
+            Prefab("PrefabsUGUI/Popup/FirstTutorial", Of());
+            Prefab("PrefabsUGUI/Popup/InstrumentTutorial", Of());
+            Prefab("VoiceStuff", Of(typeof(AudioSource), typeof(VoicePlayer)));
+            Prefab("BackgroundTrackSynthesizer", Of(typeof(BackgroundTrackSynthesizer)));
+            Prefab("YsMainGamePlay", Of(typeof(YSMainGamePlay)), null, root => root.tag = "GamePlay");
+        }
+
+        /// <summary>The tuner's headstock: a string button with its reference sound per string.</summary>
+        static void Headstock(GameObject root)
+        {
+            var head = Child(root, "Headstock");
+            head.AddComponent<ShortTuningList>();
+            for (int i = 0; i < 12; i++)
+            {
+                var button = Child(root, "Headstock/String" + i);
+                button.AddComponent<AudioSource>();
+                button.AddComponent<StringButton>().id = i;
+            }
+        }
+
+        /// <summary>The bottom tabs, one per main screen that has one.</summary>
+        static void BottomMenu(GameObject root)
+        {
+            foreach (var screen in new[] { AppConstants.MainScreens.Tuner, AppConstants.MainScreens.Games, AppConstants.MainScreens.Tools, AppConstants.MainScreens.Songs, AppConstants.MainScreens.Shop, AppConstants.MainScreens.Privaren })
+            {
+                var tab = Child(root, screen.ToString());
+                tab.AddComponent<Animation>();
+                tab.AddComponent<MainMenuButton_Android>().buttonName = screen;
+            }
+        }
+
+        /// <summary>The mini-game screen: the present, countdown, ready, pause, time-up and end
+        /// screens, and the game screen with its clock, answer buttons and the six diagrams.</summary>
+        static void MiniGameScreen(GameObject root)
+        {
+            var games = root.GetComponent<Games>() ?? root.AddComponent<Games>();
+            var present = Child(root, "PresentScreen");
+            var board = Child(root, "PresentScreen/Board").AddComponent<ChordBoard>();
+            board.isPresentScreenChord = true;
+            games.presentScreen = present.AddComponent<PresentWindow>();
+            games.counterScreen = Child(root, "CounterScreen");
+            games.counterScreen.AddComponent<CounterScreen>();
+            games.readyScreen = Child(root, "ReadyScreen");
+            games.pauseScreen = Child(root, "PauseScreen");
+            games.timeUpScreen = Child(root, "TimeUpScreen");
+            games.endScreen = Child(root, "EndScreen");
+            var screen = Child(root, "GameScreen");
+            games.gameScreen = screen;
+            var diagrams = screen.AddComponent<Diagrams>();
+            screen.AddComponent<Animation>();
+            var clock = Child(root, "GameScreen/Time");
+            clock.AddComponent<Animation>();
+            clock.AddComponent<AudioSource>();
+            clock.AddComponent<TimeScript>();
+            var buttons = Child(root, "GameScreen/Buttons");
+            buttons.AddComponent<Animation>();
+            buttons.AddComponent<Buttons>();
+            var types = new[] { typeof(Diagram1st), typeof(Diagram2nd), typeof(Diagram3rd), typeof(Diagram4th), typeof(Diagram5th), typeof(Diagram6th) };
+            diagrams.diagramObjects = new GameObject[types.Length];
+            for (int i = 0; i < types.Length; i++)
+            {
+                var diagram = Child(root, "GameScreen/" + types[i].Name);
+                diagram.SetActive(false);
+                diagram.AddComponent<Animation>();
+                if (types[i] == typeof(Diagram3rd))
+                    for (int s = 1; s <= 6; s++)
+                        for (int f = 1; f <= 4; f++) Child(diagram, "Root/Notes/" + s + "/" + f);
+                if (types[i] == typeof(Diagram4th) || types[i] == typeof(Diagram5th)) Child(diagram, "Board").AddComponent<ChordBoard>();
+                diagram.AddComponent(types[i]);
+                diagrams.diagramObjects[i] = diagram;
+            }
+        }
+    }
+}
