@@ -24,6 +24,7 @@ namespace Player
         public static void Build()
         {
             Animation.AutoClips = true;
+            Animation.ClipEvents.Clear();
             foreach (var e in clipEvents)
             {
                 if (!Animation.ClipEvents.TryGetValue(e.clip, out var list)) Animation.ClipEvents[e.clip] = list = new List<AnimationEvent>();

@@ -28,6 +28,8 @@ namespace UnityEngine
         /// <summary>Forgets the scene, the time and the audio state, as a fresh start of the player.</summary>
         public static void Reset()
         {
+            foreach (var go in GameObject.all.ToArray())
+                if (!go.destroyed && go.transform.parent == null) DestroyNow(go);
             foreach (var go in GameObject.all.ToArray()) go.destroyed = true;
             GameObject.all.Clear();
             behaviours.Clear();
@@ -37,6 +39,7 @@ namespace UnityEngine
             Time.Reset();
             AudioRenderer.Reset();
             Input.Reset();
+            Resources.ResetCache();
         }
 
         public static void Run(int frames)

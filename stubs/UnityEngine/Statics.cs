@@ -259,6 +259,9 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object { return Load(path) as T; }
 
+        /// <summary>Forgets the prefabs built so far (a fresh start builds them again).</summary>
+        internal static void ResetCache() { prefabs.Clear(); }
+
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true }; }
     }
 }
