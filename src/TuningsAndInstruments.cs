@@ -50,6 +50,11 @@ public class TuningsAndInstruments : SingletonBehaviour<TuningsAndInstruments>
 
 	int activeString = -1;
 
+	/// <summary>
+	/// Whether the tuner has the current tuning; the tuner is made after the first frame.
+	/// </summary>
+	bool tunerHasTuning;
+
 	void Awake()
 	{
 		RegisterSingleton();
@@ -86,6 +91,14 @@ public class TuningsAndInstruments : SingletonBehaviour<TuningsAndInstruments>
 	/// <summary>
 	/// Chooses the tuning of a row of the tuning list; ApplyTuning applies it with its notes.
 	/// </summary>
+	void Update()
+	{
+		if (!tunerHasTuning && MicrophoneHandler.Instance != null && !MicrophoneHandler.Instance.isTunerObjectNull())
+		{
+			ApplyTuning();
+		}
+	}
+
 	public void CheckWindowApplyTuning(string rowName)
 	{
 		choosedTuning = rowName;
@@ -115,6 +128,7 @@ public class TuningsAndInstruments : SingletonBehaviour<TuningsAndInstruments>
 			}
 			microphone.SetTuningNotes(frequencies, names, octaves);
 			microphone.SetTuningMinAndMaxNote(notes.Min(), notes.Max());
+			tunerHasTuning = true;
 		}
 
 		RememberRecent(choosedTuning, notes);

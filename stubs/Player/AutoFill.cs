@@ -85,6 +85,8 @@ namespace Player
             var concrete = type.IsAbstract ? typeof(UnityEngine.UI.Image) : type;
             if (!type.IsAssignableFrom(concrete)) return null;
             var component = child.GetComponent(concrete) ?? child.AddComponent(concrete);
+            // An animated UI part fades through a CanvasGroup.
+            if (component is Animation && child.GetComponent<CanvasGroup>() == null) child.AddComponent<CanvasGroup>();
             if (component is MonoBehaviour mb && depth > 0) FillComponent(mb, depth - 1);
             return component;
         }

@@ -16,6 +16,10 @@ namespace Player
         {
             ("FlipDiagram", 0.25f, "ChangeDiagram"),
             ("ScaleInOut", 0.5f, "OnEnd"),
+            ("EmptyAndroidMenu_Show", 0.2f, "ReadyForSettingsView"),
+            ("EmptyAndroidMenu_Show", 0.4f, "MakeItTransparent"),
+            ("EmptyAndroidMenu_MakeNonTransparent", 0.4f, "StartScaleDownSettings"),
+            ("EmptyAndroidMenu_Hide", 0.4f, "ReadyForDisabling"),
         };
 
         public static GameObject Canvas { get; private set; }
@@ -143,6 +147,8 @@ namespace Player
             AutoFill.ArrayLengths["LevelsMenu.locks"] = 12;
             AutoFill.ArrayLengths["SetsCustomWindow.setNames"] = 9;
             AutoFill.ArrayLengths["Diagram6th.chordName"] = 5;
+            AutoFill.ArrayLengths["TuningListItem.notesLetter"] = 9;
+            AutoFill.ArrayLengths["TuningListItem.notesObj"] = 9;
 
             Prefab("GameAnalytics", Of());
             Prefab("Prefabs/ShopChecker", Of(typeof(ShopWindow)));
@@ -166,10 +172,11 @@ namespace Player
                 Prefab("PrefabsUGUI/Main/2Parts_Top/" + top, Of());
             Prefab("PrefabsUGUI/Settings/LibrarySettings", Of(typeof(LibrarySettings)));
             Prefab("PrefabsUGUI/Settings/MetronomeSettings", Of(typeof(MetronomeSettings)));
-            Prefab("PrefabsUGUI/Settings/TunerSettings", Of(typeof(TunerSettings), typeof(TuningWindowScript)));
+            Prefab("PrefabsUGUI/Settings/TunerSettings", Of(typeof(TunerSettings), typeof(TuningWindowScript)), null, TunerSettingsScreen);
             Prefab("PrefabsUGUI/Settings/GamesCustomLoadSettings", Of(typeof(SetsCustomWindow)));
             Prefab("PrefabsUGUI/Settings/GamesCustomTypeSettings", Of(typeof(GamesCustomWindow)));
-            Prefab("PrefabsUGUI/Settings/EmptyAndroidSettings", Of(typeof(Animation), typeof(AndroidEmptySettings)));
+            Prefab("PrefabsUGUI/Settings/EmptyAndroidSettings", Of(typeof(Animation), typeof(AndroidEmptySettings)), null,
+                root => DefaultClip(root.GetComponent<Animation>(), "EmptyAndroidMenu_Show"));
             Prefab("PrefabsUGUI/Songs/LoadingSong", Of(typeof(YSLoadingScreen)));
             Prefab("PrefabsUGUI/Songs/EndSong", Of(typeof(YSEndScreen)));
             Prefab("PrefabsUGUI/Songs/PauseSong", Of(typeof(YSPauseMenu)));
@@ -189,6 +196,35 @@ namespace Player
             Prefab("VoiceStuff", Of(typeof(AudioSource), typeof(VoicePlayer)));
             Prefab("BackgroundTrackSynthesizer", Of(typeof(BackgroundTrackSynthesizer)));
             Prefab("YsMainGamePlay", Of(typeof(YSMainGamePlay)), null, root => root.tag = "GamePlay");
+        }
+
+        /// <summary>The clip an Animation plays by itself whenever its object is enabled.</summary>
+        static void DefaultClip(Animation animation, string clip)
+        {
+            animation.clip = animation[clip].clip;
+        }
+
+        /// <summary>A template row the code clones: under an inactive holder, active itself.</summary>
+        static GameObject Template(GameObject root, string name, params Type[] components)
+        {
+            var holder = Child(root, "Templates");
+            holder.SetActive(false);
+            var template = Child(root, "Templates/" + name);
+            foreach (var type in components) template.AddComponent(type);
+            return template;
+        }
+
+        /// <summary>The tuner settings: the tuning lists' rows are TuningListItem templates.</summary>
+        static void TunerSettingsScreen(GameObject root)
+        {
+            var window = root.GetComponent<TuningWindowScript>();
+            window.rootSettings = Child(root, "Lists/Root").transform;
+            window.tuningGrid = Child(root, "Lists/Root/TuningGrid").transform;
+            window.top3Grid = Child(root, "Lists/Root/Top3Grid").transform;
+            window.customSavedGrid = Child(root, "Lists/Root/CustomSavedGrid").transform;
+            window.tuningPref = Template(root, "TuningRow", typeof(LayoutElement), typeof(TuningListItem));
+            window.tuningCustomNewPref = Template(root, "CustomNewRow", typeof(LayoutElement), typeof(TuningListItem));
+            window.tuningCustomPref = Template(root, "CustomRow", typeof(LayoutElement), typeof(TuningListItem));
         }
 
         /// <summary>The tuner's headstock: a string button with its reference sound per string.</summary>

@@ -49,6 +49,7 @@ namespace Player
                 catch (Exception e)
                 {
                     Console.WriteLine("error: " + (e.InnerException ?? e).Message);
+                    Console.Error.WriteLine(e.InnerException ?? e);
                 }
                 if (Application.quitRequested) break;
             }

@@ -101,6 +101,8 @@ namespace UnityEngine
 
         internal static void Attached(Component c)
         {
+            if (c is Animation animation && c.gameObject.activeInHierarchy && animation.playAutomatically && animation.clip != null)
+                animation.Play(animation.clip.name);
             if (!(c is MonoBehaviour mb) || c.gameObject.isAsset) return;
             behaviours.Add(mb);
             if (c.gameObject.activeInHierarchy) Wake(mb);
@@ -126,6 +128,8 @@ namespace UnityEngine
                 if (now == pair.Value) continue;
                 foreach (var c in go.components.ToArray())
                 {
+                    if (now && c is Animation animation && animation.enabled && animation.playAutomatically && animation.clip != null)
+                        animation.Play(animation.clip.name);
                     if (!(c is MonoBehaviour mb) || mb.destroyed) continue;
                     if (now) Wake(mb);
                     else

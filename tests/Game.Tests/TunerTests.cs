@@ -30,3 +30,62 @@ public class TunerTests
         Assert.StartsWith("+", history.needleCents.text);
     }
 }
+
+[Collection("Engine")]
+public class TuningListTests
+{
+    const string Settings = "Canvas/Fullscreen/TunerSettings(Clone)";
+
+    [Fact]
+    public void ChoosingATuningFromTheListRetunesTheTunerAndIsRemembered()
+    {
+        Engine.StartGame(Engine.Tone(69));
+        Engine.Run("call AndroidTopBarManager SettingsPressed");
+        EngineLoop.RunSeconds(1f);
+        Engine.Run("call ShortTuningList PressedTab 2");
+
+        Engine.Run("call " + Settings + "/Lists/Root/TuningGrid/d2a_ukul_ Pressed");
+        EngineLoop.RunSeconds(4f);
+
+        Assert.False(GameObject.Find(Settings).activeSelf);
+        Assert.Equal("d2a_ukul_", GuitarTunaSettings.Instance.tuningName);
+        Assert.Equal(TuningsAndInstruments.Instrument.Ukulele, GuitarTunaSettings.Instance.tunerInstrument);
+        Assert.Equal("d2a_ukul_", PlayerPrefs.GetString("T0"));
+        Assert.Equal("67,60,64,69,0,0,0,0,0,0,0,0", PlayerPrefs.GetString("M0"));
+        Assert.Equal(TuningsAndInstruments.DefaultGuitarTuning, PlayerPrefs.GetString("T1"));
+        Assert.Equal(4, TuningsAndInstruments.howManyStrings);
+        // The A4 heard is the ukulele's fourth string.
+        Assert.Equal(3, Engine.Find<TunerHistory>().activeNote);
+    }
+
+    [Fact]
+    public void ALockedTuningPackOpensTheShop()
+    {
+        Engine.StartGame();
+        Engine.Run("call AndroidTopBarManager SettingsPressed");
+        EngineLoop.RunSeconds(1f);
+        Engine.Run("call ShortTuningList PressedTab 0");
+
+        Engine.Run("call " + Settings + "/Lists/Root/TuningGrid/a1__powe0 Pressed");
+        EngineLoop.RunSeconds(1f);
+
+        Assert.Equal(AppConstants.MainScreens.Shop, GUIStarterAndLoader.currentMenu);
+        Assert.Equal(TuningsAndInstruments.DefaultGuitarTuning, GuitarTunaSettings.Instance.tuningName);
+    }
+}
+
+[Collection("Engine")]
+public class ManualStringTests
+{
+    [Fact]
+    public void TappingAStringListensToThatStringOnly()
+    {
+        Engine.StartGame(Engine.Tone(45));
+
+        Engine.Run("call Canvas/Fullscreen/TunerMain(Clone)/Headstock/String0 Pressed");
+        EngineLoop.RunSeconds(3f);
+
+        Assert.False(GuitarTunaSettings.Instance.autoMode);
+        Assert.Equal(0, LanleTor.ExerciseAudioHost.GetExerciseSong().GetEvaluatorHost().GetTargetString());
+    }
+}
