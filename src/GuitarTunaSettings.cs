@@ -234,9 +234,27 @@ public class GuitarTunaSettings : SingletonBehaviour<GuitarTunaSettings>
             PlayerPrefs.Save();
         }
 
+        if (PlayerPrefs.GetString("Metronome1", "-100") != "-100")
+        {
+            // The two old integers become one "beats,unit" string, with 4 as the default for each.
+            PlayerPrefs.SetString("Metronome", "" + PlayerPrefs.GetInt("Metronome1", 4) + "," + PlayerPrefs.GetInt("Metronome2", 4));
+            // This is saved before the old keys are deleted, so the combined value is persisted
+            // first.
+            PlayerPrefs.Save();
+            PlayerPrefs.DeleteKey("Metronome1");
+            PlayerPrefs.DeleteKey("Metronome2");
+        }
+
+        // "4,4" is used when nothing is stored. Only the first two comma-separated fields are
+        // read.
+        string[] rhythms = PlayerPrefs.GetString("Metronome","4,4").Split(",".ToCharArray());
+
+        // TryParse leaves 0 in an element when its field is not a number.
+        for(int i=0;i<2;i++)
+        int.TryParse(rhythms[i], out metronomeRhythm[i]);
+
         // v350 is set on the first pass. On every later launch the method returns here, so
-        // everything below runs on that one launch only. This includes reading "Metronome" into
-        // metronomeRhythm. Later launches keep the {4, 4} set in Awake.
+        // everything below runs on that one launch only.
         if (PlayerPrefs.GetInt("v350", 0) == 0)
             PlayerPrefs.SetInt("v350", 1);
         else
@@ -554,24 +572,6 @@ public class GuitarTunaSettings : SingletonBehaviour<GuitarTunaSettings>
         PlayerPrefs.DeleteKey("V_31");
         PlayerPrefs.DeleteKey("AndroidYS");
 
-        if (PlayerPrefs.GetString("Metronome1", "-100") != "-100")
-        {
-            // The two old integers become one "beats,unit" string, with 4 as the default for each.
-            PlayerPrefs.SetString("Metronome", "" + PlayerPrefs.GetInt("Metronome1", 4) + "," + PlayerPrefs.GetInt("Metronome2", 4));
-            // This is saved before the old keys are deleted, so the combined value is persisted
-            // first.
-            PlayerPrefs.Save();
-            PlayerPrefs.DeleteKey("Metronome1");
-            PlayerPrefs.DeleteKey("Metronome2");
-        }
-
-        // "4,4" is used when nothing is stored. Only the first two comma-separated fields are
-        // read.
-        string[] rhythms = PlayerPrefs.GetString("Metronome","4,4").Split(",".ToCharArray());
-
-        // TryParse leaves 0 in an element when its field is not a number.
-        for(int i=0;i<2;i++)
-        int.TryParse(rhythms[i], out metronomeRhythm[i]);
 
         PlayerPrefs.Save();
     }

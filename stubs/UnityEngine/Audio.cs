@@ -84,7 +84,9 @@ namespace UnityEngine
     public sealed class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f;
+        float volumeValue = 1f;
+        /// <summary>Kept within 0 and 1, as Unity keeps it.</summary>
+        public float volume { get { return volumeValue; } set { volumeValue = Math.Max(0f, Math.Min(1f, value)); } }
         public float pitch = 1f;
         public float panStereo;
         public bool loop;

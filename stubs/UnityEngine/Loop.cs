@@ -423,6 +423,7 @@ namespace UnityEngine
             if (value is Array array)
             {
                 var copy = (Array)array.Clone();
+                if (array.Rank > 1) return copy;
                 for (int i = 0; i < copy.Length; i++) copy.SetValue(CopyValue(array.GetValue(i), map, depth + 1), i);
                 return copy;
             }

@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class MetronomeTests
+{
+    static MainMetronome OpenMetronome()
+    {
+        Engine.Run("call Canvas/BottomMenuCanvas/Android_BottomMainMenu/BottomMainMenu_Android(Clone)/Tools Pressed");
+        Engine.Run("call ToolsMain PressedMetronome");
+        EngineLoop.RunSeconds(0.5f);
+        return Engine.Find<MainMetronome>();
+    }
+
+    static AudioClip Click(float amplitude)
+    {
+        var clip = AudioClip.Create("click", 6615, 1, 44100, false);
+        var samples = new float[6615];
+        for (int i = 0; i < samples.Length; i++) samples[i] = amplitude * Mathf.Sin(2 * Mathf.PI * 1000 * i / 44100f);
+        clip.SetData(samples, 0);
+        return clip;
+    }
+
+    /// <summary>Start times and peaks of the clicks in the rendered mix.</summary>
+    static List<(double time, float peak)> Clicks(string wav)
+    {
+        var samples = WavFile.Read(wav, out int rate);
+        var clicks = new List<(double, float)>();
+        for (int i = 0; i < samples.Length; i++)
+        {
+            if (Math.Abs(samples[i]) < 0.05f) continue;
+            float peak = 0f;
+            int end = Math.Min(samples.Length, i + 2205);
+            for (int j = i; j < end; j++) peak = Math.Max(peak, Math.Abs(samples[j]));
+            clicks.Add(((double)i / rate, peak));
+            i += rate * 3 / 10;
+        }
+        return clicks;
+    }
+
+    [Fact]
+    public void PlayingClicksOnTheBeatWithTheFirstBeatAccented()
+    {
+        Engine.StartGame();
+        var metronome = OpenMetronome();
+        metronome.audioSourceMetronome.clickAudio = Click(0.4f);
+        metronome.audioSourceMetronome.firstBeatClick = Click(0.8f);
+        string wav = Path.Combine(Path.GetTempPath(), "metronome_mix.wav");
+        AudioRenderer.WriteMixTo(wav);
+
+        Engine.Run("call MainMetronome PlaySound");
+        EngineLoop.RunSeconds(4.2f);
+        Engine.Run("call MainMetronome StopSound");
+        EngineLoop.RunSeconds(1f);
+        AudioRenderer.CloseMix();
+
+        var clicks = Clicks(wav);
+        Assert.InRange(clicks.Count, 8, 9);
+        for (int i = 1; i < clicks.Count; i++) Assert.Equal(0.5, clicks[i].time - clicks[i - 1].time, 2);
+        var accented = clicks.FindAll(c => c.peak > 0.6f);
+        Assert.Equal(0.8f, accented[0].peak, 1);
+        Assert.Equal(2.0, accented[1].time - accented[0].time, 2);
+        Assert.Equal(clicks.Count - accented.Count, clicks.FindAll(c => c.peak < 0.6f).Count);
+    }
+
+    [Fact]
+    public void TheTempoFollowsTheButtonsWithinItsRangeAndIsSaved()
+    {
+        Engine.StartGame();
+        var metronome = OpenMetronome();
+
+        Engine.Run("call MainMetronome IncreaseBPM");
+        Assert.Equal("121", metronome.displayBpm.text);
+        Assert.Equal(121, PlayerPrefs.GetInt("BPM"));
+        metronome.SetBPM(240, 0);
+        Engine.Run("call MainMetronome IncreaseBPM");
+        Assert.Equal("240", metronome.displayBpm.text);
+        Assert.Equal(240f, metronome.audioSourceMetronome.tempoBPM);
+    }
+
+    [Fact]
+    public void TappingSetsTheTempoFromTheTapIntervals()
+    {
+        Engine.StartGame();
+        var metronome = OpenMetronome();
+
+        for (int i = 0; i < 4; i++)
+        {
+            Engine.Run("call MainMetronome TapPressed");
+            EngineLoop.RunSeconds(0.6f - Time.frameStep);
+        }
+
+        Assert.Equal("100", metronome.displayBpm.text);
+        Assert.Equal(100f, metronome.audioSourceMetronome.tempoBPM);
+    }
+
+    [Fact]
+    public void AChosenTimeSignatureIsSavedAndComesBackNextTime()
+    {
+        Engine.StartGame();
+        var metronome = OpenMetronome();
+        Engine.Run("call MainMetronome ChangeKey 7");
+        Assert.Equal("6/8", metronome.metronomeKey.text);
+        var saved = new Dictionary<string, object>();
+        foreach (var pair in PlayerPrefs.All) saved[pair.Key] = pair.Value;
+
+        Engine.Reset();
+        foreach (var pair in saved)
+        {
+            if (pair.Value is int i) PlayerPrefs.SetInt(pair.Key, i);
+            else PlayerPrefs.SetString(pair.Key, pair.Value.ToString());
+        }
+        Player.Session.Start();
+        EngineLoop.RunSeconds(1f);
+        metronome = OpenMetronome();
+
+        Assert.Equal("6/8", metronome.metronomeKey.text);
+        Assert.Equal(6, metronome.audioSourceMetronome.timeSignatureNumerator);
+        Assert.Equal(8, metronome.audioSourceMetronome.timeSignatureDenominator);
+    }
+}
