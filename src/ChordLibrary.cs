@@ -86,7 +86,7 @@ public static class ChordLibrary {
 		case 7:
 			a.Add(new AppConstants.Chords(6, ChordTools.ChordType.Fifth, "F#5", -1, -1, -1, -1, 4, 2, 0, 0));
 			a.Add(new AppConstants.Chords(1, ChordTools.ChordType.Fifth, "C#5", -1, -1, -1, 3, 1, -1, 4, 0));
-			a.Add(new AppConstants.Chords(7, ChordTools.ChordType.Fifth, "G#5", -1, -1, -1, -1, 3, 1, 4, 0));
+			a.Add(new AppConstants.Chords(8, ChordTools.ChordType.Fifth, "G#5", -1, -1, -1, -1, 3, 1, 4, 0));
 			a.Add(new AppConstants.Chords(11, ChordTools.ChordType.Fifth, "B5", -1, -1, -1, 4, 2, -1, 0, 0));
 			a.Add(new AppConstants.Chords(4, ChordTools.ChordType.Fifth, "E5(7th)", -1, -1, -1, 3, 1, -1, 7, 0));
 			break;
@@ -98,8 +98,7 @@ public static class ChordLibrary {
 			a.Add(new AppConstants.Chords(0,  ChordTools.ChordType.Major, "C", 1, 3, 3, 3, 1, -1, 3, 0));
 			a.Add(new AppConstants.Chords(0,  ChordTools.ChordType.Minor, "Cm", 1, 2, 3, 3, 1, -1, 3, 0));
 			a.Add(new AppConstants.Chords(2,  ChordTools.ChordType.Major, "D", 1, 3, 3, 3, 1, -1, 5, 0));
-			// Same root 2 as D one line up; only the name and the fret differ.
-			a.Add(new AppConstants.Chords(2,  ChordTools.ChordType.Major, "D#", 1, 3, 3, 3, 1, -1, 6, 0));
+			a.Add(new AppConstants.Chords(3,  ChordTools.ChordType.Major, "D#", 1, 3, 3, 3, 1, -1, 6, 0));
 			break;
 		case 9:
 			a.Add(new AppConstants.Chords(10, ChordTools.ChordType.Major, "Bb", 1, 3, 3, 3, 1, -1, 1, 0));
@@ -119,8 +118,8 @@ public static class ChordLibrary {
 		case 11:
 			a.Add(new AppConstants.Chords(6, ChordTools.ChordType.Major, "F#", 1, 1, 2, 3, 3, 1, 2, 0));
 			a.Add(new AppConstants.Chords(6, ChordTools.ChordType.Minor, "F#m", 1, 1, 1, 3, 3, 1, 2, 0));
-			a.Add(new AppConstants.Chords(7, ChordTools.ChordType.Major, "G#", 1, 1, 2, 3, 3, 1, 4, 0));
-			a.Add(new AppConstants.Chords(7, ChordTools.ChordType.Minor, "G#m", 1, 1, 1, 3, 3, 1, 4, 0));
+			a.Add(new AppConstants.Chords(8, ChordTools.ChordType.Major, "G#", 1, 1, 2, 3, 3, 1, 4, 0));
+			a.Add(new AppConstants.Chords(8, ChordTools.ChordType.Minor, "G#m", 1, 1, 1, 3, 3, 1, 4, 0));
 			a.Add(new AppConstants.Chords(9, ChordTools.ChordType.Major, "A", 1, 1, 2, 3, 3, 1, 5, 0));
 			break;
 		}

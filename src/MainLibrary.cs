@@ -330,7 +330,7 @@ public class MainLibrary : SingletonBehaviour<MainLibrary>
 				hasBarre = false;
 			}
 
-			chordBoardScript [amount].Present (new AppConstants.Chords (A, B, string.Empty, tmpFrets [0], tmpFrets [1], tmpFrets [2], tmpFrets [3], tmpFrets [4], tmpFrets [5], tmpMinimumFret, hasBarre ? barreFret : 0));
+			chordBoardScript [amount].Present (new AppConstants.Chords (this.id, this.quality, string.Empty, tmpFrets [0], tmpFrets [1], tmpFrets [2], tmpFrets [3], tmpFrets [4], tmpFrets [5], tmpMinimumFret, hasBarre ? barreFret : 0));
 
 			amount++;
 		}

@@ -33,6 +33,8 @@ namespace Player
                     if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                     if (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) continue;
                     if (LeftEmpty.Contains(type.Name + "." + field.Name)) continue;
+                    // Hidden from the editor, so a prefab never sets it.
+                    if (field.IsDefined(typeof(HideInInspector), false)) continue;
                     if (field.GetValue(component) is object current && !(current is Array a && a.Length == 0) && !IsFakeNull(current)) continue;
                     var value = Make(component, field, depth);
                     if (value != null) field.SetValue(component, value);

@@ -39,6 +39,9 @@ namespace Player
             Scene("Main Camera", typeof(Camera), typeof(AudioListener));
             var synth = Scene("Synthesizer", typeof(GuitarSynthesizer));
             synth.tag = "Synthesizer";
+            var synthesizer = synth.GetComponent<GuitarSynthesizer>();
+            synthesizer.guitarSamples.soundSamples = new[] { Sample("GuitarE3", 52) };
+            synthesizer.ukuleleSamples.soundSamples = new[] { Sample("UkuleleG4", 67) };
             Scene("Settings", typeof(LanguageScript), typeof(GuitarTunaSettings), typeof(SaveShop), typeof(TuningsAndInstruments),
                 typeof(FontManager), typeof(FlurryStuff), typeof(FacebookStuff), typeof(MetricsManager), typeof(VideoPlayer),
                 typeof(ABTests), typeof(InternetChecker), typeof(Notifications));
@@ -66,6 +69,12 @@ namespace Player
             Canvas.SetActive(true);
 
             LanleTor.ExerciseAudioHost.Initialize();
+        }
+
+        /// <summary>An instrument sample: a silent placeholder clip of two seconds at a MIDI note.</summary>
+        static InstrumentSoundSample Sample(string name, int midiNote)
+        {
+            return new InstrumentSoundSample { audioClips = new[] { AudioClip.Create(name, 88200, 1, 44100, false) }, midiNote = midiNote, volume = 1f };
         }
 
         static GameObject Scene(string name, params Type[] components)
@@ -165,7 +174,7 @@ namespace Player
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/GamesCustomMain", Of(typeof(CustomPackMenu)));
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/MetronomeMain", Of(typeof(MainMetronome), typeof(AudioSourceMetronome), typeof(AudioBeatTimer)));
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/SongsMain", Of(typeof(MainSongs)));
-            Prefab("PrefabsUGUI/Main/2Parts_Bottom/LibraryMain", Of(typeof(MainLibrary)));
+            Prefab("PrefabsUGUI/Main/2Parts_Bottom/LibraryMain", Of(typeof(MainLibrary)), null, LibraryScreen);
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/ShopMain", Of(typeof(ShopWindowUI)), new[] { "item:ShopItem" });
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/ToolsMain", Of(typeof(ToolsMain)));
             foreach (var top in new[] { "TunerTop", "GamesTop", "LevelsTop", "GamesCustomTop", "MetronomeTop", "SongsTop", "LibraryTop" })
@@ -212,6 +221,28 @@ namespace Player
             var template = Child(root, "Templates/" + name);
             foreach (var type in components) template.AddComponent(type);
             return template;
+        }
+
+        /// <summary>The chord library: the root and type rows, the scrolled boards and their
+        /// templates (a button with its letter, a guitar and a ukulele board).</summary>
+        static void LibraryScreen(GameObject root)
+        {
+            var library = root.GetComponent<MainLibrary>();
+            library.gridFirst = Child(root, "FirstLine/Grid").transform;
+            library.gridSecond = Child(root, "SecondLine/Grid").transform;
+            library.gridChord = Child(root, "Boards/Grid").transform;
+            library.centerOnChildFirst = Child(root, "FirstLine").AddComponent<UGUICenterOnChild>();
+            library.centerOnChildFirst.content = library.gridFirst;
+            library.centerOnChildSecond = Child(root, "SecondLine").AddComponent<UGUICenterOnChild>();
+            library.centerOnChildSecond.content = library.gridSecond;
+            library.centerOnChild = Child(root, "Boards").AddComponent<UGUICenterOnChild>();
+            library.centerOnChild.content = library.gridChord;
+            var button = Template(root, "ChordButton", typeof(ChordButton));
+            button.GetComponent<ChordButton>().text = Child(button, "LetterDNCF:Text").GetComponent<Text>();
+            library.chordListButton = button;
+            library.chordGuitarBoard = Template(root, "GuitarBoard", typeof(ChordBoard));
+            library.chordUkuleleBoard = Template(root, "UkuleleBoard", typeof(ChordBoard));
+            AutoFill.ArrayLengths["MainLibrary.page"] = 10;
         }
 
         /// <summary>The tuner settings: the tuning lists' rows are TuningListItem templates.</summary>

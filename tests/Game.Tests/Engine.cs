@@ -35,6 +35,21 @@ public static class Engine
         EngineLoop.RunSeconds(1f);
     }
 
+    /// <summary>Quits and starts the game again, keeping what it saved in PlayerPrefs.</summary>
+    public static void Restart()
+    {
+        var saved = PlayerPrefs.All.ToList();
+        Reset();
+        foreach (var pair in saved)
+        {
+            if (pair.Value is int i) PlayerPrefs.SetInt(pair.Key, i);
+            else if (pair.Value is float f) PlayerPrefs.SetFloat(pair.Key, f);
+            else PlayerPrefs.SetString(pair.Key, (string)pair.Value);
+        }
+        Player.Session.Start();
+        EngineLoop.RunSeconds(1f);
+    }
+
     public static string Run(string command) { return Player.Session.Execute(command); }
 
     public static T Find<T>() where T : Component { return UnityEngine.Object.FindObjectOfType<T>(); }

@@ -104,17 +104,8 @@ public class MetronomeTests
         var metronome = OpenMetronome();
         Engine.Run("call MainMetronome ChangeKey 7");
         Assert.Equal("6/8", metronome.metronomeKey.text);
-        var saved = new Dictionary<string, object>();
-        foreach (var pair in PlayerPrefs.All) saved[pair.Key] = pair.Value;
 
-        Engine.Reset();
-        foreach (var pair in saved)
-        {
-            if (pair.Value is int i) PlayerPrefs.SetInt(pair.Key, i);
-            else PlayerPrefs.SetString(pair.Key, pair.Value.ToString());
-        }
-        Player.Session.Start();
-        EngineLoop.RunSeconds(1f);
+        Engine.Restart();
         metronome = OpenMetronome();
 
         Assert.Equal("6/8", metronome.metronomeKey.text);

@@ -1,0 +1,83 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection("Engine")]
+public class LibraryTests
+{
+    const string Library = "Canvas/Fullscreen/LibraryMain(Clone)";
+
+    static void OpenLibrary()
+    {
+        Engine.Run("call Canvas/BottomMenuCanvas/Android_BottomMainMenu/BottomMainMenu_Android(Clone)/Tools Pressed");
+        Engine.Run("call ToolsMain PressedLibrary");
+        EngineLoop.RunSeconds(0.5f);
+    }
+
+    static string Labels(int board)
+    {
+        return string.Concat(Enumerable.Range(0, 6).Select(i => GameObject.Find(Library + "/Boards/Grid/" + board + "/topLabels" + i).GetComponent<Text>().text));
+    }
+
+    [Fact]
+    public void PickingARootAndATypeShowsItsVoicings()
+    {
+        Engine.StartGame();
+        OpenLibrary();
+
+        Engine.Run("call " + Library + "/FirstLine/Grid/c Clicked");
+        Engine.Run("call " + Library + "/SecondLine/Grid/b Clicked");
+
+        // D minor (xx0231), highest string first: only the D string is open, the two lowest muted.
+        Assert.Equal("   oxx", Labels(0));
+        Assert.Equal("D", GameObject.Find(Library + "/FirstLine/Grid/c/LetterDNCF").GetComponent<Text>().text);
+        Assert.Equal(Color.white, GameObject.Find(Library + "/SecondLine/Grid/b/LetterDNCF").GetComponent<Text>().color);
+    }
+
+    [Fact]
+    public void PlayingTheChordStrumsEachStringAtItsNote()
+    {
+        Engine.StartGame();
+        OpenLibrary();
+
+        Engine.Run("call MainLibrary PlayChord");
+
+        var sources = GameObject.Find("Synthesizer").GetComponentsInChildren<AudioSource>().Where(s => s.isPlaying).ToList();
+        var notes = sources.Select(s => (int)Math.Round(52 + 12 * Math.Log(s.pitch, 2))).OrderBy(n => n).ToArray();
+        // Open C major, x32010: C3 E3 G3 C4 E4.
+        Assert.Equal(new[] { 48, 52, 55, 60, 64 }, notes);
+    }
+
+    [Fact]
+    public void FlatsReplaceSharpsFromTheTopBar()
+    {
+        Engine.StartGame();
+        OpenLibrary();
+
+        Engine.Run("call AndroidTopBarManager LibrarySignButtonPressed");
+
+        Assert.False(MainLibrary.sharp);
+        Assert.Equal("D♭", GameObject.Find(Library + "/FirstLine/Grid/b/LetterDNCF").GetComponent<Text>().text);
+        MainLibrary.sharp = true;
+    }
+
+    [Fact]
+    public void RotatedDiagramsAreSavedAndShownRotatedNextTime()
+    {
+        Engine.StartGame();
+        OpenLibrary();
+        Engine.Run("call AndroidTopBarManager SettingsPressed");
+        EngineLoop.RunSeconds(1f);
+
+        Engine.Run("call LibrarySettings PressedRotation");
+        Engine.Run("call LibrarySettings ChangedRotation");
+
+        Assert.Equal(1, PlayerPrefs.GetInt("RotateDiagCL"));
+        Assert.Equal(90f, GameObject.Find(Library + "/Boards/Grid/0").transform.eulerAngles.z, 1);
+        Engine.Restart();
+        OpenLibrary();
+        Assert.Equal(90f, GameObject.Find(Library + "/Boards/Grid/0").transform.eulerAngles.z, 1);
+    }
+}
