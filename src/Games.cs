@@ -143,9 +143,15 @@ public class Games : MonoBehaviour
 	{
 		SetState(gameScreen);
 		inGame = true;
+		// The clock restarts at the game type's time, stopped; pausing and resuming at once starts
+		// it from there.
 		if (OnResetTime != null)
 		{
 			OnResetTime();
+		}
+		if (OnPauseTime != null)
+		{
+			OnPauseTime();
 		}
 		if (OnResumeTime != null)
 		{

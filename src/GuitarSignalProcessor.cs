@@ -5,18 +5,14 @@ using UnityEngine;
 /// <summary>
 /// Hears whether the chord the microphone games ask for is played. While listening, the microphone
 /// audio is gathered in windows and folded into a pitch-class chroma by the project's
-/// ChromaExtractor: a loud window whose energy lies mostly on the chord's pitch classes is a
-/// correct answer, a run of loud windows that do not is a wrong one. The answer goes to the game's
+/// ChromaExtractor: a loud window whose strongest pitch classes (as many as the chord has, up to
+/// three) all belong to the chord is a correct answer, a run of loud windows that are not is a
+/// wrong one. The answer goes to the game's
 /// diagram through IGuitarSignal, or to Diagrams where the diagram has none.
 /// </summary>
 public class GuitarSignalProcessor
 {
 	const int WindowSize = 4096;
-
-	/// <summary>
-	/// Share of the chroma's energy that must lie on the chord's pitch classes.
-	/// </summary>
-	const float MatchShare = 0.7f;
 
 	/// <summary>
 	/// RMS below which a window counts as silence.
@@ -92,17 +88,27 @@ public class GuitarSignalProcessor
 		}
 		float[,] bars = chroma.ComputeChroma(frame, rate, WindowSize, WindowSize);
 		bool[] inChord = PitchClasses(diagrams.RoundChords[correctChordNumber]);
-		float onChord = 0f;
-		float total = 0f;
-		for (int pitchClass = 0; pitchClass < 12; pitchClass++)
+		int chordClasses = 0;
+		foreach (bool member in inChord)
 		{
-			total += bars[pitchClass, 0];
-			if (inChord[pitchClass])
-			{
-				onChord += bars[pitchClass, 0];
-			}
+			chordClasses += member ? 1 : 0;
 		}
-		if (total > 0f && onChord / total >= MatchShare)
+		bool matches = chordClasses > 0;
+		bool[] taken = new bool[12];
+		for (int rank = 0; rank < Mathf.Min(3, chordClasses); rank++)
+		{
+			int strongest = -1;
+			for (int pitchClass = 0; pitchClass < 12; pitchClass++)
+			{
+				if (!taken[pitchClass] && (strongest < 0 || bars[pitchClass, 0] > bars[strongest, 0]))
+				{
+					strongest = pitchClass;
+				}
+			}
+			taken[strongest] = true;
+			matches &= inChord[strongest];
+		}
+		if (matches)
 		{
 			listen = false;
 			Answer(true);

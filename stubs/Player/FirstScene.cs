@@ -170,7 +170,7 @@ namespace Player
             Prefab("PrefabsUGUI/Main/Fullscreen/InMiniGameScreen", Of(typeof(Games)), null, MiniGameScreen);
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/TunerMain", Of(typeof(TunerHistory), typeof(AudioSource)), null, Headstock);
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/GamesMain", Of(typeof(GamesMenu)));
-            Prefab("PrefabsUGUI/Main/2Parts_Bottom/LevelsMain", Of(typeof(LevelsMenu)));
+            Prefab("PrefabsUGUI/Main/2Parts_Bottom/LevelsMain", Of(typeof(LevelsMenu)), null, Closes(AppConstants.SecondaryScreens.Games_Levels));
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/GamesCustomMain", Of(typeof(CustomPackMenu)));
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/MetronomeMain", Of(typeof(MainMetronome), typeof(AudioSourceMetronome), typeof(AudioBeatTimer)));
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/SongsMain", Of(typeof(MainSongs)));
@@ -182,8 +182,8 @@ namespace Player
             Prefab("PrefabsUGUI/Settings/LibrarySettings", Of(typeof(LibrarySettings)));
             Prefab("PrefabsUGUI/Settings/MetronomeSettings", Of(typeof(MetronomeSettings)));
             Prefab("PrefabsUGUI/Settings/TunerSettings", Of(typeof(TunerSettings), typeof(TuningWindowScript)), null, TunerSettingsScreen);
-            Prefab("PrefabsUGUI/Settings/GamesCustomLoadSettings", Of(typeof(SetsCustomWindow)));
-            Prefab("PrefabsUGUI/Settings/GamesCustomTypeSettings", Of(typeof(GamesCustomWindow)));
+            Prefab("PrefabsUGUI/Settings/GamesCustomLoadSettings", Of(typeof(SetsCustomWindow)), null, Closes(AppConstants.SecondaryScreens.Games_CustomLoad));
+            Prefab("PrefabsUGUI/Settings/GamesCustomTypeSettings", Of(typeof(GamesCustomWindow)), null, Closes(AppConstants.SecondaryScreens.Games_CustomType));
             Prefab("PrefabsUGUI/Settings/EmptyAndroidSettings", Of(typeof(Animation), typeof(AndroidEmptySettings)), null,
                 root => DefaultClip(root.GetComponent<Animation>(), "EmptyAndroidMenu_Show"));
             Prefab("PrefabsUGUI/Songs/LoadingSong", Of(typeof(YSLoadingScreen)));
@@ -205,6 +205,12 @@ namespace Player
             Prefab("VoiceStuff", Of(typeof(AudioSource), typeof(VoicePlayer)));
             Prefab("BackgroundTrackSynthesizer", Of(typeof(BackgroundTrackSynthesizer)));
             Prefab("YsMainGamePlay", Of(typeof(YSMainGamePlay)), null, root => root.tag = "GamePlay");
+        }
+
+        /// <summary>A secondary screen hides itself when it is left (MenuDisabler).</summary>
+        static Action<GameObject> Closes(AppConstants.SecondaryScreens screen)
+        {
+            return root => root.AddComponent<MenuDisabler>().secondaryScreen = screen;
         }
 
         /// <summary>The clip an Animation plays by itself whenever its object is enabled.</summary>
@@ -297,6 +303,8 @@ namespace Player
             games.pauseScreen = Child(root, "PauseScreen");
             games.timeUpScreen = Child(root, "TimeUpScreen");
             games.endScreen = Child(root, "EndScreen");
+            games.stars = new[] { Child(root, "EndScreen/Star1"), Child(root, "EndScreen/Star2"), Child(root, "EndScreen/Star3") };
+            games.correctText = Child(root, "EndScreen/Correct:Text").GetComponent<Text>();
             var screen = Child(root, "GameScreen");
             games.gameScreen = screen;
             var diagrams = screen.AddComponent<Diagrams>();
@@ -307,7 +315,20 @@ namespace Player
             clock.AddComponent<TimeScript>();
             var buttons = Child(root, "GameScreen/Buttons");
             buttons.AddComponent<Animation>();
-            buttons.AddComponent<Buttons>();
+            var answers = buttons.AddComponent<Buttons>();
+            answers.buttons = new Image[4];
+            answers.gradients = new Image[4];
+            answers.correctParticles = new GameObject[4];
+            answers.wrongParticles = new GameObject[4];
+            for (int i = 0; i < 4; i++)
+            {
+                answers.buttons[i] = Child(buttons, "Button" + i + "/Image:Image").GetComponent<Image>();
+                answers.buttons[i].gameObject.AddComponent<Animation>();
+                Child(buttons, "Button" + i + "/Image/Text:Text");
+                answers.gradients[i] = Child(buttons, "Button" + i + "/Gradient:Image").GetComponent<Image>();
+                answers.correctParticles[i] = Child(buttons, "Button" + i + "/CorrectParticles");
+                answers.wrongParticles[i] = Child(buttons, "Button" + i + "/WrongParticles");
+            }
             var types = new[] { typeof(Diagram1st), typeof(Diagram2nd), typeof(Diagram3rd), typeof(Diagram4th), typeof(Diagram5th), typeof(Diagram6th) };
             diagrams.diagramObjects = new GameObject[types.Length];
             for (int i = 0; i < types.Length; i++)

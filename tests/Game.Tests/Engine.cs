@@ -57,16 +57,30 @@ public static class Engine
     /// <summary>A WAV of a plucked-string-like tone (five harmonics) at a MIDI note, cents off.</summary>
     public static string Tone(float midi, float cents = 0f, float seconds = 6f)
     {
-        var path = Path.Combine(Path.GetTempPath(), "tone_" + midi + "_" + cents + "_" + seconds + ".wav");
+        return Wav("tone_" + midi + "_" + cents + "_" + seconds, seconds, 0.15, 0.7, 5, 0, midi + cents / 100f);
+    }
+
+    /// <summary>A WAV of a chord strummed every two seconds, its notes fading out.</summary>
+    public static string Strum(params int[] notes)
+    {
+        return Wav("strum_" + string.Join("_", notes), 60f, 0.08, 0.6, 4, 1.5, notes.Select(n => (float)n).ToArray());
+    }
+
+    static string Wav(string name, float seconds, double gain, double rolloff, int harmonics, double decay, params float[] notes)
+    {
+        var path = Path.Combine(Path.GetTempPath(), name + ".wav");
         if (File.Exists(path)) return path;
         int rate = 44100;
-        double f = 440.0 * Math.Pow(2, (midi - 69 + cents / 100.0) / 12);
         var samples = new float[(int)(rate * seconds)];
         for (int i = 0; i < samples.Length; i++)
         {
-            double v = 0;
-            for (int h = 1; h <= 5; h++) v += Math.Pow(0.7, h - 1) * Math.Sin(2 * Math.PI * f * h * i / rate);
-            samples[i] = (float)(0.15 * v);
+            double t = (double)(i % (2 * rate)) / rate, v = 0;
+            foreach (var note in notes)
+            {
+                double f = 440.0 * Math.Pow(2, (note - 69) / 12);
+                for (int h = 1; h <= harmonics; h++) v += Math.Pow(rolloff, h - 1) * Math.Sin(2 * Math.PI * f * h * i / rate);
+            }
+            samples[i] = (float)(gain * Math.Exp(-t * decay) * v);
         }
         WavFile.Write(path, samples, 1, rate);
         return path;

@@ -1,0 +1,130 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection("Engine")]
+public class MiniGameTests
+{
+    const string Screen = "Canvas/Fullscreen/InMiniGameScreen(Clone)";
+
+    static Diagrams Round { get { return GameObject.Find(Screen + "/GameScreen").GetComponent<Diagrams>(); } }
+
+    static float Clock { get { return float.Parse(GameObject.Find(Screen + "/GameScreen/Time/timeLabel").GetComponent<Text>().text, System.Globalization.CultureInfo.InvariantCulture); } }
+
+    /// <summary>Opens a level of a game type from the games menu and starts it.</summary>
+    static void PlayLevel(int gameType, int level)
+    {
+        Engine.Run("call Canvas/BottomMenuCanvas/Android_BottomMainMenu/BottomMainMenu_Android(Clone)/Games Pressed");
+        Engine.Run("call GamesMenu PressedGame " + gameType);
+        Engine.Run("call LevelsMenu PressedLevel " + level);
+        Engine.Run("call Games Play");
+        EngineLoop.RunSeconds(1.5f);
+    }
+
+    /// <summary>Makes a custom pack of the same chord four times and starts it as a game type.</summary>
+    static void PlayCustomPack(int gameType, int pack, int chord)
+    {
+        Engine.Run("call Canvas/BottomMenuCanvas/Android_BottomMainMenu/BottomMainMenu_Android(Clone)/Games Pressed");
+        Engine.Run("call GamesMenu PressedCustom");
+        for (int i = 0; i < 4; i++) Engine.Run("call CustomPackMenu ChordPressed true " + chord + " " + pack);
+        Engine.Run("call CustomPackMenu ShowGamesButton");
+        Engine.Run("call GamesCustomWindow PressedGame " + gameType);
+        Engine.Run("call Games Play");
+        EngineLoop.RunSeconds(4.5f);
+    }
+
+    static int CorrectButton()
+    {
+        var buttons = GameObject.Find(Screen + "/GameScreen/Buttons").GetComponent<Buttons>();
+        return (int)typeof(Buttons).GetField("correct", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(buttons);
+    }
+
+    [Fact]
+    public void NamingTheShownChordCountsRightAndWrongAnswersAgainstTheClock()
+    {
+        Engine.StartGame();
+        // Buttons.OnEnable reads texts of buttons it has just hidden; Unity logs that and goes on.
+        EngineSettings.ThrowExceptions = false;
+        PlayLevel(1, 0);
+        float start = Clock;
+
+        int right = CorrectButton();
+        string rightName = GameObject.Find(Screen + "/GameScreen/Buttons/Button" + right + "/Image/Text").GetComponent<Text>().text;
+        Engine.Run("call Buttons Pressed" + (right + 1));
+        EngineLoop.RunSeconds(1.2f);
+        Engine.Run("call Buttons Pressed" + ((CorrectButton() + 1) % 4 + 1));
+
+        Assert.Contains(rightName, new[] { "G", "D", "Em", "C" });
+        Assert.Equal(1, Round.CorrectCount);
+        Assert.Equal(1, Round.WrongCount);
+        // +2 s for the right answer, -2 s for the wrong one, as the time went by.
+        Assert.InRange(Clock, start - 1.3f - 0.1f, start - 1.3f + 0.1f);
+    }
+
+    [Fact]
+    public void AtTheEndOfTheRoundStarsAndTheHighScoreAreKeptAndShownOnTheLevel()
+    {
+        Engine.StartGame();
+        EngineSettings.ThrowExceptions = false;
+        PlayLevel(1, 0);
+
+        for (int i = 0; i < HighScore.HowManyChords(1, 1); i++)
+        {
+            Engine.Run("call Buttons Pressed" + (CorrectButton() + 1));
+            EngineLoop.RunSeconds(1.2f);
+        }
+        EngineLoop.RunSeconds(40f);
+
+        Assert.True(GameObject.Find(Screen + "/EndScreen").activeSelf);
+        Assert.Equal("5", GameObject.Find(Screen + "/EndScreen/Correct").GetComponent<Text>().text);
+        Assert.True(GameObject.Find(Screen + "/EndScreen/Star1").activeSelf);
+        Assert.False(GameObject.Find(Screen + "/EndScreen/Star2").activeSelf);
+        Assert.StartsWith("5,0,", PlayerPrefs.GetString("HS_1"));
+
+        Engine.Run("call Games Close");
+        var levels = Engine.Find<LevelsMenu>();
+        Assert.True(levels.stars[0].activeSelf);
+        Assert.False(levels.stars[1].activeSelf);
+    }
+
+    [Fact]
+    public void PlayingTheAskedChordIntoTheMicrophoneIsRight()
+    {
+        // C major strummed: C3 E3 G3 C4 E4; the pack is four times the C of pack 0.
+        Engine.StartGame(Engine.Strum(48, 52, 55, 60, 64));
+        PlayCustomPack(4, 0, 3);
+
+        EngineLoop.RunSeconds(6f);
+
+        Assert.True(Round.CorrectCount >= 3);
+        Assert.Equal(0, Round.WrongCount);
+    }
+
+    [Fact]
+    public void PlayingAnotherChordIntoTheMicrophoneIsWrong()
+    {
+        // D major strummed while C is asked.
+        Engine.StartGame(Engine.Strum(50, 57, 62, 66));
+        PlayCustomPack(5, 0, 3);
+
+        EngineLoop.RunSeconds(6f);
+
+        Assert.Equal(0, Round.CorrectCount);
+        Assert.True(Round.WrongCount >= 1);
+    }
+
+    [Fact]
+    public void ALockedLevelOpensTheShop()
+    {
+        Engine.StartGame();
+
+        Engine.Run("call Canvas/BottomMenuCanvas/Android_BottomMainMenu/BottomMainMenu_Android(Clone)/Games Pressed");
+        Engine.Run("call GamesMenu PressedGame 1");
+        Engine.Run("call LevelsMenu PressedLevel 4");
+
+        Assert.Equal(AppConstants.MainScreens.Shop, GUIStarterAndLoader.currentMenu);
+        Assert.Null(GameObject.Find(Screen));
+    }
+}
