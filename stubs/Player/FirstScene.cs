@@ -175,7 +175,7 @@ namespace Player
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/MetronomeMain", Of(typeof(MainMetronome), typeof(AudioSourceMetronome), typeof(AudioBeatTimer)));
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/SongsMain", Of(typeof(MainSongs)));
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/LibraryMain", Of(typeof(MainLibrary)), null, LibraryScreen);
-            Prefab("PrefabsUGUI/Main/2Parts_Bottom/ShopMain", Of(typeof(ShopWindowUI)), new[] { "item:ShopItem" });
+            Prefab("PrefabsUGUI/Main/2Parts_Bottom/ShopMain", Of(typeof(ShopWindowUI)), null, ShopScreen);
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/ToolsMain", Of(typeof(ToolsMain)));
             foreach (var top in new[] { "TunerTop", "GamesTop", "LevelsTop", "GamesCustomTop", "MetronomeTop", "SongsTop", "LibraryTop" })
                 Prefab("PrefabsUGUI/Main/2Parts_Top/" + top, Of());
@@ -227,6 +227,23 @@ namespace Player
             var template = Child(root, "Templates/" + name);
             foreach (var type in components) template.AddComponent(type);
             return template;
+        }
+
+        /// <summary>The shop: two tabs, each a scrolled grid of product cards cloned from a template
+        /// whose price, buy button and full price sit in holders of their own.</summary>
+        static void ShopScreen(GameObject root)
+        {
+            var ui = root.GetComponent<ShopWindowUI>();
+            ui.grid1 = Child(root, "Tab1/Scroll/Viewport/Grid");
+            ui.grid2 = Child(root, "Tab2/Scroll/Viewport/Grid");
+            var card = Template(root, "Item", typeof(ShopItem));
+            var item = card.GetComponent<ShopItem>();
+            item.priceText = Child(card, "Price/priceText:Text").GetComponent<Text>();
+            item.buyButtonBG = Child(card, "Buy/buyButtonBG:Image").GetComponent<Image>();
+            item.fullPrice = Child(card, "FullPrice/fullPrice:Text").GetComponent<Text>();
+            item.purchased = Child(card, "purchased");
+            item.purchased.SetActive(false);
+            ui.item = card;
         }
 
         /// <summary>The chord library: the root and type rows, the scrolled boards and their

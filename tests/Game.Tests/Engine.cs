@@ -18,6 +18,10 @@ public static class Engine
         PlayerPrefs.File = null;
         PlayerPrefs.Clear();
         Microphone.WavFile = null;
+        Prime31.GoogleIAB.Catalogue.Clear();
+        Prime31.GoogleIAB.OwnedForTest.Clear();
+        Prime31.GoogleIAB.NextPurchaseForTest = null;
+        Prime31.GoogleIAB.Calls.Clear();
         GUIStarterAndLoader.currentMenu = AppConstants.MainScreens.None;
         GUIStarterAndLoader.currentSecondaryMenu = AppConstants.SecondaryScreens.None;
         Application.systemLanguage = SystemLanguage.English;
