@@ -1,0 +1,45 @@
+using System.IO;
+using System.Linq;
+using PhoneGuitarTab.Tablature.GuitarPro;
+using Xunit;
+
+public class GuitarProReaderTests
+{
+    static string SongFile(string name)
+    {
+        var dir = new DirectoryInfo(System.AppContext.BaseDirectory);
+        while (!Directory.Exists(Path.Combine(dir.FullName, "stubs"))) dir = dir.Parent;
+        return Path.Combine(dir.FullName, "stubs", "GameServer", "songs", name);
+    }
+
+    [Fact]
+    public void AGuitarPro4SongIsReadWithItsTracksMeasuresBeatsAndLyrics()
+    {
+        GuitarProSong song;
+        using (var stream = File.OpenRead(SongFile("riff.gp4"))) song = GuitarProReader.Read(stream);
+
+        Assert.Equal("Stand-in Riff", song.Header.Tablature.Title);
+        Assert.Equal(100, song.Header.AdditionalInfo.Tempo);
+        Assert.Equal(1, song.Header.Lyrics.TrackNumber);
+        Assert.Equal("Hel-lo world, play a-long", song.Header.Lyrics.Lines[0]);
+        var track = song.Body.Tracks.Single();
+        Assert.Equal(new[] { 64, 59, 55, 50, 45, 40 }, track.StringTuning);
+        Assert.Equal(25, song.Header.AdditionalInfo.MidiChannels[track.Channel].Instrument);
+        Assert.All(song.Body.Measures, m => Assert.Equal((4, 4), (m.NumeratorSignature, m.DenominatorSignature)));
+        var first = song.Body.MeasureTrackPairs[0].Beats;
+        Assert.Equal(new[] { 0, 3, 0, 2 }, first.Select(b => b.Notes.Single().FretNumber));
+        Assert.Equal(new[] { 5, 5, 4, 4 }, first.Select(b => b.Notes.Single().StringIndex));
+        var chord = song.Body.MeasureTrackPairs[3].Beats.Single();
+        Assert.Equal(Duration.Whole, chord.Duration);
+        Assert.Equal(new[] { 0, 1, 0, 2, 3 }, chord.Notes.Select(n => n.FretNumber));
+    }
+
+    [Fact]
+    public void ACutFileIsRefused()
+    {
+        var bytes = File.ReadAllBytes(SongFile("riff.gp4"));
+
+        Assert.ThrowsAny<System.Exception>(() => GuitarProReader.Read(new MemoryStream(bytes.Take(bytes.Length / 2).ToArray())));
+        Assert.Throws<InvalidDataException>(() => GuitarProReader.Read(new MemoryStream(new byte[64])));
+    }
+}
