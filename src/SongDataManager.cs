@@ -196,6 +196,8 @@ public class SongDataManager : SingletonBehaviour<SongDataManager>
             songData.AudioURL += songVersionParameter;
             songData.GuitarProURL += songVersionParameter;
         }
+        songData.AudioURL = GameSettings.ResolveUrl(songData.AudioURL);
+        songData.GuitarProURL = GameSettings.ResolveUrl(songData.GuitarProURL);
 
         if (d.ContainsKey("owner"))
         {

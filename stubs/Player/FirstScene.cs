@@ -157,6 +157,10 @@ namespace Player
             AutoFill.ArrayLengths["SetsCustomWindow.setNames"] = 9;
             AutoFill.ArrayLengths["Diagram6th.chordName"] = 5;
             AutoFill.ArrayLengths["TuningListItem.notesLetter"] = 9;
+            AutoFill.ArrayLengths["MainSongs.songsStars"] = 9;
+            AutoFill.ArrayLengths["MainSongs.songsTitle"] = 3;
+            AutoFill.ArrayLengths["MainSongs.levelIcon"] = 3;
+            AutoFill.ArrayLengths["MainSongs.songsLoadingIcon"] = 4;
             AutoFill.ArrayLengths["TuningListItem.notesObj"] = 9;
 
             Prefab("GameAnalytics", Of());
@@ -173,7 +177,12 @@ namespace Player
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/LevelsMain", Of(typeof(LevelsMenu)), null, Closes(AppConstants.SecondaryScreens.Games_Levels));
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/GamesCustomMain", Of(typeof(CustomPackMenu)));
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/MetronomeMain", Of(typeof(MainMetronome), typeof(AudioSourceMetronome), typeof(AudioBeatTimer)));
-            Prefab("PrefabsUGUI/Main/2Parts_Bottom/SongsMain", Of(typeof(MainSongs)));
+            Prefab("PrefabsUGUI/Main/2Parts_Bottom/SongsMain", Of(typeof(MainSongs)), null, root =>
+            {
+                var more = Child(root, "moreSongs:Text");
+                more.AddComponent<LocalizeUGUI>();
+                root.GetComponent<MainSongs>().moreSongs = more.GetComponent<Text>();
+            });
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/LibraryMain", Of(typeof(MainLibrary)), null, LibraryScreen);
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/ShopMain", Of(typeof(ShopWindowUI)), null, ShopScreen);
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/ToolsMain", Of(typeof(ToolsMain)));

@@ -5,6 +5,7 @@
 //   screen | prefs | quit
 // TARGET is a hierarchy path or a component type name (its first active instance). Options:
 //   --prefs FILE  --mic FILE.wav  --audio-out FILE.wav  --hosts host=127.0.0.1:PORT,...  --script FILE
+//   --serve PORT (starts the stand-in of the game's servers on this machine and maps its hosts)
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -31,6 +32,10 @@ namespace Player
                     case "--audio-out": AudioRenderer.WriteMixTo(args[i + 1]); break;
                     case "--hosts": Session.MapHosts(args[i + 1]); break;
                     case "--script": script = args[i + 1]; break;
+                    case "--serve":
+                        var server = new GameServer.LoopbackServer(int.Parse(args[i + 1]));
+                        Session.MapHosts(server.HostMap);
+                        break;
                     default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
                 }
             }

@@ -54,6 +54,19 @@ public static class Engine
         EngineLoop.RunSeconds(1f);
     }
 
+    /// <summary>Runs frames until the condition holds, giving real time to real requests (at most
+    /// ten seconds of it).</summary>
+    public static void RunUntil(Func<bool> condition)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(10);
+        while (!condition() && DateTime.UtcNow < deadline)
+        {
+            EngineLoop.Step();
+            System.Threading.Thread.Sleep(2);
+        }
+        Assert.True(condition(), "the game did not get there in time");
+    }
+
     public static string Run(string command) { return Player.Session.Execute(command); }
 
     public static T Find<T>() where T : Component { return UnityEngine.Object.FindObjectOfType<T>(); }
