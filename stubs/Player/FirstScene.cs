@@ -198,7 +198,18 @@ namespace Player
             Prefab("PrefabsUGUI/Songs/LoadingSong", Of(typeof(YSLoadingScreen)));
             Prefab("PrefabsUGUI/Songs/EndSong", Of(typeof(YSEndScreen)));
             Prefab("PrefabsUGUI/Songs/PauseSong", Of(typeof(YSPauseMenu)));
-            Prefab("PrefabsUGUI/Songs/PlaySong", Of(typeof(YSMainScreen)));
+            Prefab("PrefabsUGUI/Songs/PlaySong", Of(typeof(YSMainScreen)), null, root =>
+            {
+                var screen = root.GetComponent<YSMainScreen>();
+                AutoFill.FillComponent(screen, 3);
+                foreach (var field in typeof(YSMainScreen).GetFields())
+                    if (field.FieldType == typeof(GameObject[]))
+                        foreach (GameObject heart in (GameObject[])field.GetValue(screen))
+                        {
+                            heart.AddComponent<Animation>();
+                            heart.AddComponent<LoseHeartAnimation>();
+                        }
+            });
             Prefab("PrefabsUGUI/MainMenu/TopMainMenu_Android", Of(typeof(AndroidTopBarManager)));
             Prefab("PrefabsUGUI/MainMenu/BottomMainMenu_Android", Of(), null, BottomMenu);
             Prefab("PrefabsUGUI/MainMenu/BottomMainMenu_iOS", Of());
@@ -213,7 +224,7 @@ namespace Player
             Prefab("PrefabsUGUI/Popup/InstrumentTutorial", Of());
             Prefab("VoiceStuff", Of(typeof(AudioSource), typeof(VoicePlayer)));
             Prefab("BackgroundTrackSynthesizer", Of(typeof(BackgroundTrackSynthesizer)));
-            Prefab("YsMainGamePlay", Of(typeof(YSMainGamePlay)), null, root => root.tag = "GamePlay");
+            Prefab("YsMainGamePlay", Of(typeof(YSMainGamePlay), typeof(MainGameplayController), typeof(ScoringHandler)), null, GameplayScene);
         }
 
         /// <summary>A secondary screen hides itself when it is left (MenuDisabler).</summary>
@@ -236,6 +247,60 @@ namespace Player
             var template = Child(root, "Templates/" + name);
             foreach (var type in components) template.AddComponent(type);
             return template;
+        }
+
+        /// <summary>The play-along scene: the 3D tab highway with its strings, the camera rig and
+        /// the backing-track synthesizer.</summary>
+        static void GameplayScene(GameObject root)
+        {
+            root.tag = "GamePlay";
+            var highway = Child(root, "TabBlocks");
+            var blocks = highway.AddComponent<TabBlocks>();
+            blocks.gtrStringsRef = Child(root, "TabBlocks/Strings").AddComponent<GtrStringObjects>();
+            blocks.ballTrajectoryParticles = Child(root, "TabBlocks/Trajectory").transform;
+            blocks.ballTrajectoryParticles.gameObject.AddComponent<ParticleSystem>();
+
+            var chord = Template(root, "ChordBlock", typeof(TabChordBlock), typeof(TabBlockBouncer));
+            chord.GetComponent<TabChordBlock>().chordBlock = MeshChild(chord, "Block");
+            blocks.chordPool = Pool(root, "ChordPool", chord);
+
+            var note = Template(root, "NoteBlock", typeof(SingleNote3DBlock));
+            var single = note.GetComponent<SingleNote3DBlock>();
+            single.start = MeshChild(note, "Start");
+            single.middle = MeshChild(note, "Middle");
+            single.end = MeshChild(note, "End");
+            var group = Template(root, "NoteGroup", typeof(SingleNoteGroup), typeof(TabBlockBouncer));
+            group.GetComponent<SingleNoteGroup>().singleNoteBlockPool = Pool(group, "NotePool", note);
+            blocks.noteGroupPool = Pool(root, "NoteGroupPool", group);
+
+            var grid = Child(root, "BeatGrid").AddComponent<BeatGridObjects>();
+            var gridBlock = Template(root, "GridBlock", typeof(FretboardBlock));
+            gridBlock.GetComponent<FretboardBlock>().rodRenderer = MeshChild(gridBlock, "Rod").GetComponent<Renderer>();
+            gridBlock.GetComponent<FretboardBlock>().lightBlockMesh = new Mesh();
+            gridBlock.GetComponent<FretboardBlock>().darkBlockMesh = new Mesh();
+            grid.gridObjectPrefab = gridBlock;
+            blocks.beatGridRef = grid;
+
+            Child(root, "Camera").AddComponent<MGP3DCameraRotator>();
+            var lighter = Child(root, "StringLighter").AddComponent<GuitarStringLighter>();
+            lighter.guitarStringLightSetters = new[] { Child(root, "StringLighter/Bars").AddComponent<GuitarStringLightSetterToRenderer>() };
+        }
+
+        /// <summary>A 3D part: a child with a mesh and its renderer.</summary>
+        static GameObject MeshChild(GameObject parent, string name)
+        {
+            var child = Child(parent, name);
+            child.AddComponent<MeshFilter>();
+            child.AddComponent<MeshRenderer>();
+            return child;
+        }
+
+        /// <summary>An object pool of clones of the template.</summary>
+        static GameObjectPool Pool(GameObject parent, string name, GameObject prototype)
+        {
+            var pool = Child(parent, name).AddComponent<GameObjectPool>();
+            pool.prototype = prototype;
+            return pool;
         }
 
         /// <summary>The shop: two tabs, each a scrolled grid of product cards cloned from a template
