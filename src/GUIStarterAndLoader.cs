@@ -647,12 +647,12 @@ public class GUIStarterAndLoader : SingletonBehaviour<GUIStarterAndLoader>
     }
 
     /// <summary>
-    /// Ignored while currentMenu is None. The 2 s wait gives time before the menus are built or the
-    /// warning is shown again.
+    /// Answers the request of the permission warning, shown while currentMenu is None (the intro
+    /// handles its own). The 2 s wait gives time before the menus are built or the warning is shown again.
     /// </summary>
     void PermissionGranted(bool A)
     {
-        if (currentMenu != AppConstants.MainScreens.None)
+        if (currentMenu == AppConstants.MainScreens.None)
             StartCoroutine(PermissionGrantedCoroutine(A));
     }
 

@@ -64,8 +64,7 @@ public class PopupsWindow : MonoBehaviour
         {
             PopupsWindow.OnOk();
         }
-        // Hiding the object directly leaves popupActive set to true.
-        base.gameObject.SetActive(false);
+        PopupsWindow.ShowWindow(false);
     }
 
     public void CancelPressed()
@@ -74,7 +73,7 @@ public class PopupsWindow : MonoBehaviour
         {
             PopupsWindow.OnCancel();
         }
-        base.gameObject.SetActive(false);
+        PopupsWindow.ShowWindow(false);
     }
 
     public void OkInputPressed()
@@ -84,6 +83,6 @@ public class PopupsWindow : MonoBehaviour
             // Reads the label inside the input field, which shows the typed value.
             PopupsWindow.OnSave(base.transform.Find("InputField/Text").GetComponent<Text>().text);
         }
-        base.gameObject.SetActive(false);
+        PopupsWindow.ShowWindow(false);
     }
 }

@@ -6,6 +6,7 @@
 // TARGET is a hierarchy path or a component type name (its first active instance). Options:
 //   --prefs FILE  --mic FILE.wav  --audio-out FILE.wav  --hosts host=127.0.0.1:PORT,...  --script FILE
 //   --serve PORT (starts the stand-in of the game's servers on this machine and maps its hosts)
+//   --permission granted|ask|refused (the microphone permission: held, granted when asked, refused)
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -32,6 +33,10 @@ namespace Player
                     case "--audio-out": AudioRenderer.WriteMixTo(args[i + 1]); break;
                     case "--hosts": Session.MapHosts(args[i + 1]); break;
                     case "--script": script = args[i + 1]; break;
+                    case "--permission":
+                        NoodlePermissionGranter.Granted = args[i + 1] == "granted";
+                        NoodlePermissionGranter.AnswerGrant = args[i + 1] != "refused";
+                        break;
                     case "--serve":
                         var server = new GameServer.LoopbackServer(int.Parse(args[i + 1]));
                         Session.MapHosts(server.HostMap);

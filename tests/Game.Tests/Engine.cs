@@ -25,6 +25,11 @@ public static class Engine
         GUIStarterAndLoader.currentMenu = AppConstants.MainScreens.None;
         GUIStarterAndLoader.currentSecondaryMenu = AppConstants.SecondaryScreens.None;
         Application.systemLanguage = SystemLanguage.English;
+        Application.quitRequested = false;
+        NoodlePermissionGranter.Granted = true;
+        NoodlePermissionGranter.AnswerGrant = true;
+        WarningPopUp.warningActive = false;
+        PopupsWindow.popupActive = false;
         EngineSettings.ThrowExceptions = true;
         Debug.quiet = true;
     }

@@ -1,0 +1,140 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection("Engine")]
+public class AppShellTests
+{
+    const string Bottom = "Canvas/BottomMenuCanvas/Android_BottomMainMenu/BottomMainMenu_Android(Clone)";
+    const string Tuner = "Canvas/Fullscreen/TunerMain(Clone)";
+
+    static bool Shown(string path)
+    {
+        var go = GameObject.Find(path);
+        return go != null && go.activeInHierarchy;
+    }
+
+    static string WarningText()
+    {
+        return GameObject.Find("Canvas/Popup/Warning(Clone)/Text").GetComponent<Text>().text;
+    }
+
+    [Fact]
+    public void TheFirstSessionShowsTheIntroAndLaterSessionsOpenTheTuner()
+    {
+        Engine.Reset();
+        NoodlePermissionGranter.Granted = false;
+        Player.Session.Start();
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(AppConstants.MainScreens.Intro, GUIStarterAndLoader.currentMenu);
+        Assert.True(Shown("Canvas/Background/IntroScreen(Clone)"));
+
+        Engine.Run("call IntroMain ContinueButtonPressed");
+        EngineLoop.RunSeconds(2f);
+        Assert.False(Shown("Canvas/Background/IntroScreen(Clone)"));
+        Assert.True(Shown(Tuner));
+        Assert.Equal(AppConstants.MainScreens.Tuner, GUIStarterAndLoader.currentMenu);
+        Assert.Null(Engine.Find<ShopWindow>());
+        EngineLoop.RunSeconds(2.5f);
+        Assert.NotNull(Engine.Find<ShopWindow>());
+
+        Engine.Restart();
+        Assert.False(Shown("Canvas/Background/IntroScreen(Clone)"));
+        Assert.True(Shown(Tuner));
+    }
+
+    [Fact]
+    public void ARefusedMicrophoneWarnsUntilTheWarningsRequestIsGranted()
+    {
+        Engine.Reset();
+        PlayerPrefs.SetInt("showCarosel", 1);
+        NoodlePermissionGranter.Granted = false;
+        NoodlePermissionGranter.AnswerGrant = false;
+        Player.Session.Start();
+        EngineLoop.RunSeconds(1f);
+        Assert.True(WarningPopUp.warningActive);
+        var text = WarningText();
+        Assert.False(Shown(Tuner));
+
+        Engine.Run("call Canvas/Popup/Warning(Clone) ClosePopup");
+        EngineLoop.RunSeconds(2.5f);
+        Assert.True(WarningPopUp.warningActive);
+        Assert.Equal(text, WarningText());
+        Assert.False(Shown(Tuner));
+
+        NoodlePermissionGranter.AnswerGrant = true;
+        Engine.Run("call Canvas/Popup/Warning(Clone) ClosePopup");
+        EngineLoop.RunSeconds(2.5f);
+        Assert.False(WarningPopUp.warningActive);
+        Assert.True(Shown(Tuner));
+    }
+
+    [Fact]
+    public void EachTabMakesItsScreenOnceAndShowsOnlyIt()
+    {
+        Engine.StartGame();
+        var tuner = GameObject.Find(Tuner);
+
+        Engine.Run("call " + Bottom + "/Games Pressed");
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(AppConstants.MainScreens.Games, GUIStarterAndLoader.currentMenu);
+        Assert.False(tuner.activeSelf);
+        Engine.Run("call " + Bottom + "/Tools Pressed");
+        EngineLoop.RunSeconds(1f);
+        Engine.Run("call ToolsMain PressedMetronome");
+        EngineLoop.RunSeconds(1f);
+        Assert.True(Shown("Canvas/Fullscreen/MetronomeMain(Clone)"));
+        Assert.False(Shown("Canvas/Fullscreen/GamesMain(Clone)"));
+
+        Engine.Run("call " + Bottom + "/Tuner Pressed");
+        EngineLoop.RunSeconds(1f);
+        Assert.Same(tuner, GameObject.Find(Tuner));
+        Assert.True(tuner.activeSelf);
+        Assert.False(Shown("Canvas/Fullscreen/MetronomeMain(Clone)"));
+        Assert.Single(GameObject.Find("Canvas/Fullscreen").transform.GetComponentsInChildren<TunerHistory>(true));
+    }
+
+    [Fact]
+    public void TheBackKeyClosesThePopupThenTheSettingsThenQuits()
+    {
+        Engine.StartGame();
+        Engine.Run("call AndroidTopBarManager SettingsPressed");
+        EngineLoop.RunSeconds(2f);
+        Assert.True(Shown("Canvas/Fullscreen/TunerSettings(Clone)"));
+        PopupsWindow.ShowWindow(true);
+        Engine.Run("call Canvas/Popup/SavePopup(Clone) CancelPressed");
+        Assert.False(Shown("Canvas/Popup/SavePopup(Clone)"));
+
+        Engine.Run("key Escape");
+        EngineLoop.RunSeconds(2f);
+        Assert.False(Shown("Canvas/Fullscreen/TunerSettings(Clone)"));
+        Assert.True(Shown(Tuner));
+        Assert.False(Application.quitRequested);
+
+        Engine.Run("key Escape");
+        Assert.True(Application.quitRequested);
+    }
+
+    [Fact]
+    public void APrivarenClickIsPostedWithItsCopyVariantThenTheLinkOpens()
+    {
+        using var server = new GameServer.LoopbackServer();
+        WWW.HostMap.Clear();
+        Player.Session.MapHosts(server.HostMap);
+        try
+        {
+            Engine.StartGame();
+            Engine.RunUntil(() => ABTests.listABText[ABText.PRIVAREN_TAB] == "tab-b");
+            Engine.Run("call " + Bottom + "/Privaren Pressed");
+            EngineLoop.RunSeconds(1f);
+            Application.openedUrls.Clear();
+
+            Engine.Run("call MainPrivaren ButtonTwoPressed");
+            Engine.RunUntil(() => Application.openedUrls.Count > 0);
+
+            lock (server.Posts) Assert.Contains(server.Posts, p => p.Key == "/click" && p.Value.Contains("\"id\":\"tab-b\""));
+            Assert.Equal("http://www.lessonsapp.example", Application.openedUrls[0]);
+        }
+        finally { WWW.HostMap.Clear(); }
+    }
+}
