@@ -1258,8 +1258,9 @@ public class ExerciseSong : MonoBehaviour
 		
 		if(autoStopSong)
 		{
-			// Any position outside the range jumps to just after the range start.
-			if(curTimestamp < playbackStartTimeSec || curTimestamp > playbackEndTimeSec)
+			// Any position outside the range jumps to just after the range start. The start is checked
+			// on the position the seek sets, not the latency-compensated one, which stays behind it.
+			if(exerciseAudioTrack.GetPlaybackPositionSeconds() < playbackStartTimeSec || curTimestamp > playbackEndTimeSec)
 			{
 				exerciseAudioTrack.SeekToSeconds(playbackStartTimeSec+0.01f);
 			}

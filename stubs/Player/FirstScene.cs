@@ -196,7 +196,12 @@ namespace Player
             Prefab("PrefabsUGUI/Settings/EmptyAndroidSettings", Of(typeof(Animation), typeof(AndroidEmptySettings)), null,
                 root => DefaultClip(root.GetComponent<Animation>(), "EmptyAndroidMenu_Show"));
             Prefab("PrefabsUGUI/Songs/LoadingSong", Of(typeof(YSLoadingScreen)));
-            Prefab("PrefabsUGUI/Songs/EndSong", Of(typeof(YSEndScreen)));
+            Prefab("PrefabsUGUI/Songs/EndSong", Of(typeof(YSEndScreen)), null,
+                root =>
+                {
+                    AutoFill.FillComponent(root.GetComponent<YSEndScreen>(), 3);
+                    root.GetComponent<YSEndScreen>().percent.gameObject.AddComponent<AudioSource>();
+                });
             Prefab("PrefabsUGUI/Songs/PauseSong", Of(typeof(YSPauseMenu)));
             Prefab("PrefabsUGUI/Songs/PlaySong", Of(typeof(YSMainScreen)), null, root =>
             {
@@ -259,6 +264,9 @@ namespace Player
             blocks.gtrStringsRef = Child(root, "TabBlocks/Strings").AddComponent<GtrStringObjects>();
             blocks.ballTrajectoryParticles = Child(root, "TabBlocks/Trajectory").transform;
             blocks.ballTrajectoryParticles.gameObject.AddComponent<ParticleSystem>();
+            var colors = highway.AddComponent<TabColors>();
+            colors.singleNoteColorsByFinger = new[] { Color.white, Color.red, Color.yellow, Color.green, Color.blue };
+            colors.pitchClassColors = new[] { Color.red, Color.yellow, Color.green, Color.cyan, Color.blue, Color.magenta, Color.red, Color.yellow, Color.green, Color.cyan, Color.blue, Color.magenta };
 
             var chord = Template(root, "ChordBlock", typeof(TabChordBlock), typeof(TabBlockBouncer));
             chord.GetComponent<TabChordBlock>().chordBlock = MeshChild(chord, "Block");
@@ -274,10 +282,10 @@ namespace Player
             blocks.noteGroupPool = Pool(root, "NoteGroupPool", group);
 
             var grid = Child(root, "BeatGrid").AddComponent<BeatGridObjects>();
-            var gridBlock = Template(root, "GridBlock", typeof(FretboardBlock));
+            var gridBlock = Template(root, "GridBlock", typeof(MeshFilter), typeof(MeshRenderer), typeof(FretboardBlock));
             gridBlock.GetComponent<FretboardBlock>().rodRenderer = MeshChild(gridBlock, "Rod").GetComponent<Renderer>();
-            gridBlock.GetComponent<FretboardBlock>().lightBlockMesh = new Mesh();
-            gridBlock.GetComponent<FretboardBlock>().darkBlockMesh = new Mesh();
+            gridBlock.GetComponent<FretboardBlock>().lightBlockMesh = Quad();
+            gridBlock.GetComponent<FretboardBlock>().darkBlockMesh = Quad();
             grid.gridObjectPrefab = gridBlock;
             blocks.beatGridRef = grid;
 
@@ -286,13 +294,23 @@ namespace Player
             lighter.guitarStringLightSetters = new[] { Child(root, "StringLighter/Bars").AddComponent<GuitarStringLightSetterToRenderer>() };
         }
 
-        /// <summary>A 3D part: a child with a mesh and its renderer.</summary>
+        /// <summary>A 3D part: a child with a mesh (a blank quad) and its renderer.</summary>
         static GameObject MeshChild(GameObject parent, string name)
         {
             var child = Child(parent, name);
-            child.AddComponent<MeshFilter>();
+            child.AddComponent<MeshFilter>().mesh = Quad();
             child.AddComponent<MeshRenderer>();
             return child;
+        }
+
+        /// <summary>The placeholder of a model's mesh: a unit quad, vertices 0 and 3 on its right edge.</summary>
+        static Mesh Quad()
+        {
+            return new Mesh
+            {
+                vertices = new[] { new Vector3(1, 0, 0), new Vector3(0, 0, 0), new Vector3(0, 0, 1), new Vector3(1, 0, 1) },
+                colors32 = new Color32[4], triangles = new[] { 0, 1, 2, 0, 2, 3 }
+            };
         }
 
         /// <summary>An object pool of clones of the template.</summary>

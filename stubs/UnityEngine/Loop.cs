@@ -15,6 +15,8 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
         static float fixedAccumulator;
+        static readonly System.Diagnostics.Stopwatch wallClock = new System.Diagnostics.Stopwatch();
+        static float wallClockStart;
         public static int frameCount { get; private set; }
 
         /// <summary>Builds an asset (a prefab): its objects stay outside the scene and run no messages.</summary>
@@ -56,7 +58,9 @@ namespace UnityEngine
         public static void Step()
         {
             frameCount++;
+            if (!EngineSettings.RealTime || !wallClock.IsRunning) { wallClock.Restart(); wallClockStart = Time.time; }
             Time.Advance();
+            while (EngineSettings.RealTime && wallClock.Elapsed.TotalSeconds < Time.time - wallClockStart) System.Threading.Thread.Sleep(1);
             foreach (var mb in Live())
                 if (!mb.started && mb.awoken && mb.isActiveAndEnabled)
                 {
@@ -232,6 +236,9 @@ namespace UnityEngine
     {
         /// <summary>Unity logs an exception in a message and goes on; tests set this to see it thrown.</summary>
         public static bool ThrowExceptions;
+        /// <summary>Frames keep pace with the wall clock, which some scripts read (DateTime.Now)
+        /// beside Time.time; otherwise they run as fast as they can.</summary>
+        public static bool RealTime;
     }
 
     public sealed class Coroutine : YieldInstruction

@@ -31,6 +31,7 @@ public static class Engine
         WarningPopUp.warningActive = false;
         PopupsWindow.popupActive = false;
         EngineSettings.ThrowExceptions = true;
+        EngineSettings.RealTime = false;
         Debug.quiet = true;
     }
 
@@ -60,10 +61,10 @@ public static class Engine
     }
 
     /// <summary>Runs frames until the condition holds, giving real time to real requests (at most
-    /// ten seconds of it).</summary>
-    public static void RunUntil(Func<bool> condition)
+    /// ten seconds of it, unless told).</summary>
+    public static void RunUntil(Func<bool> condition, int seconds = 10)
     {
-        var deadline = DateTime.UtcNow.AddSeconds(10);
+        var deadline = DateTime.UtcNow.AddSeconds(seconds);
         while (!condition() && DateTime.UtcNow < deadline)
         {
             EngineLoop.Step();
@@ -86,6 +87,27 @@ public static class Engine
     public static string Strum(params int[] notes)
     {
         return Wav("strum_" + string.Join("_", notes), 60f, 0.08, 0.6, 4, 1.5, notes.Select(n => (float)n).ToArray());
+    }
+
+    /// <summary>A WAV of plucked notes (MIDI note, start second), each ringing until the next.</summary>
+    public static string Melody(string name, float seconds, params (int midi, float start)[] notes)
+    {
+        var path = Path.Combine(Path.GetTempPath(), name + ".wav");
+        int rate = 44100;
+        var samples = new float[(int)(rate * seconds)];
+        foreach (var group in notes.GroupBy(n => n.start).OrderBy(g => g.Key))
+        {
+            var next = notes.Where(n => n.start > group.Key).Select(n => n.start).DefaultIfEmpty(seconds).Min();
+            for (int i = (int)(group.Key * rate); i < (int)(next * rate) && i < samples.Length; i++)
+            {
+                double t = i / (double)rate - group.Key, v = 0;
+                foreach (var note in group)
+                    for (int h = 1; h <= 5; h++) v += Math.Pow(0.7, h - 1) * Math.Sin(2 * Math.PI * 440.0 * Math.Pow(2, (note.midi - 69) / 12.0) * h * t);
+                samples[i] = (float)(0.15 * Math.Exp(-t * 1.5) * v);
+            }
+        }
+        WavFile.Write(path, samples, 1, rate);
+        return path;
     }
 
     static string Wav(string name, float seconds, double gain, double rolloff, int harmonics, double decay, params float[] notes)

@@ -58,4 +58,73 @@ public class SongsTests : IDisposable
 
         Assert.Equal("More songs soon", GameObject.Find(Songs + "/moreSongs").GetComponent<Text>().text);
     }
+
+    /// <summary>Opens the first song from the songs screen and waits for its files; the loading
+    /// screen stays up here, as the install-source check holds it on a build not from the store.</summary>
+    static void LoadFirstSong()
+    {
+        OpenSongs();
+        Engine.Run("call MainSongs SongPressed 0");   // the first press shows the how-to video
+        EngineLoop.RunSeconds(1f);
+        Engine.Run("call MainSongs SongPressed 0");
+        EngineLoop.RunSeconds(1f);
+        Engine.RunUntil(() => Engine.Find<YSMainScreen>() != null && !Engine.Find<YSMainGamePlay>().loadingSong);
+    }
+
+    [Fact]
+    public void ASongLoadsItsTabIntoTheExerciseAndTheHighway()
+    {
+        Engine.StartGame();
+        LoadFirstSong();
+        EngineLoop.RunSeconds(0.5f);
+
+        Assert.Same(SongDataManager.Instance.SyllabusSongs[0], MainGameplayController.Instance.LoadedSongData);
+        var song = LanleTor.ExerciseAudioHost.GetExerciseSong();
+        Assert.Equal(13, song.GetTotalNotes());
+        Assert.Equal(6.6f, song.GetTargetTime(11), 3);
+        Assert.Equal(5, song.GetNoteCount(12));
+        var frets = GameObject.Find("YsMainGamePlay(Clone)/TabBlocks").GetComponentsInChildren<TextMesh>()
+            .Where(t => t.name == "fretLabel").Select(t => t.text).Take(4);
+        Assert.Equal(new[] { "0", "3", "0", "2" }, frets);
+        Assert.Equal(AppConstants.MainScreens.Gameplay, GUIStarterAndLoader.currentMenu);
+        Assert.True(GameObject.Find("Canvas/Background/LoadingSong(Clone)").activeSelf);
+    }
+
+    [Fact]
+    public void TheBackKeyPausesAndResumesAndQuitReturnsToTheSongs()
+    {
+        Engine.StartGame();
+        LoadFirstSong();
+        var track = LanleTor.ExerciseAudioHost.GetExerciseAudioTrack();
+        GUIStarterAndLoader.currentSecondaryMenu = AppConstants.SecondaryScreens.None;   // as the loading screen would close
+
+        Engine.Run("key Escape");
+        Assert.Equal(ExerciseAudioTrack.PlaybackStatus.Paused, track.GetPlaybackStatus());
+        Assert.Equal(AppConstants.SecondaryScreens.SongsPause, GUIStarterAndLoader.currentSecondaryMenu);
+        Engine.Run("key Escape");
+        Assert.Equal(ExerciseAudioTrack.PlaybackStatus.Playing, track.GetPlaybackStatus());
+
+        Engine.Run("call YSMainScreen PausePressed");
+        Engine.Run("call YSPauseMenu QuitPressed");
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(AppConstants.MainScreens.Songs, GUIStarterAndLoader.currentMenu);
+        Assert.True(GameObject.Find("Canvas/Fullscreen/SongsMain(Clone)").activeSelf);
+        Assert.Null(MainGameplayController.Instance.LoadedSongData);
+    }
+
+    [Fact]
+    public void WithNothingPlayedTheLivesRunOutAndTheSongEndsOnTheEndScreen()
+    {
+        Engine.StartGame();
+        LoadFirstSong();
+        EngineSettings.RealTime = true;
+
+        Engine.RunUntil(() => ScoringHandler.Instance.SongStoppedDueToUserFailing, 20);
+        EngineLoop.RunSeconds(1f);
+
+        Assert.Equal(0, ScoringHandler.Instance.scoreCalculator.Lives);
+        Assert.True(GameObject.Find("Canvas/Background/EndSong(Clone)").activeSelf);
+        Assert.Equal(0, ScoringHandler.Instance.GetStarCountOnFinishedSong());
+        Assert.Equal(0, PlayerPrefs.GetInt("song_riff1"));
+    }
 }
