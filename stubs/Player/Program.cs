@@ -44,6 +44,8 @@ namespace Player
                     default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
                 }
             }
+            // A player's frames keep pace with the wall clock, which the song transport reads.
+            EngineSettings.RealTime = true;
             Session.Start();
             var input = script != null ? new StreamReader(script) : Console.In;
             string line;
