@@ -127,4 +127,26 @@ public class SongsTests : IDisposable
         Assert.Equal(0, ScoringHandler.Instance.GetStarCountOnFinishedSong());
         Assert.Equal(0, PlayerPrefs.GetInt("song_riff1"));
     }
+
+    [Fact]
+    public void PlayingTheRiffInTimeTurnsItsNotesGreenAndKeepsTheLives()
+    {
+        // The riff of the stand-in song (100 BPM quarter notes), heard from 4 s after a restart at
+        // 8 s: song time 0 comes after the 4 s lead-in.
+        int[] riff = { 40, 43, 45, 47, 40, 43, 45, 47, 50, 52, 48, 47 };
+        var mic = Engine.Melody("riff", 24f, riff.Select((midi, i) => (midi, 12.1f + 0.6f * i)).ToArray());
+        Engine.StartGame(mic);
+        EngineSettings.RealTime = true;
+        LoadFirstSong();
+        EngineLoop.RunSeconds(8f - Time.time);
+        Engine.Run("call MainGameplayController Restart");
+
+        EngineLoop.RunSeconds(9.5f);
+
+        var song = LanleTor.ExerciseAudioHost.GetExerciseSong();
+        Assert.All(Enumerable.Range(1, 7), i => Assert.True(song.IsCorrect(i), "note " + i));
+        Assert.True(ScoringHandler.Instance.scoreCalculator.NotesHit >= 7);
+        Assert.True(ScoringHandler.Instance.scoreCalculator.Lives >= ScoreCalculator.MaxLives - 1);
+        Assert.False(ScoringHandler.Instance.SongStoppedDueToUserFailing);
+    }
 }

@@ -37,9 +37,10 @@ namespace Drasaren.WelEvaluator
 		public static readonly float[] NoteWeights = Blocks(30, RankCount, new[] { 100f, 0f, 0f, -100f, 0f });
 
 		/// <summary>
-		/// Pass, onset, relative onset and crosstalk thresholds of single notes.
+		/// Pass, onset, relative onset and crosstalk thresholds of single notes. A clean pluck's onset
+		/// strength (its salience rise over the score curve) is about 0.3, so its threshold is 0.15.
 		/// </summary>
-		public static readonly float[,] NoteThresholds = Row(Blocks(4 * StringCount, 1, new[] { 50f, 0.5f, 0.5f, 0.5f }));
+		public static readonly float[,] NoteThresholds = Row(Blocks(4 * StringCount, 1, new[] { 50f, 0.15f, 0.5f, 0.5f }));
 
 		/// <summary>
 		/// Per rank, three blocks of StringCount: bend onset salience, mean and constant weights.
