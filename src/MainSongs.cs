@@ -190,6 +190,7 @@ public class MainSongs : MonoBehaviour {
 					break;
 				
 				case (3):
+				case (4):
 					songsStars[i*3+0].SetActive(true);
 					songsStars[i*3+1].SetActive(true);
 					songsStars[i*3+2].SetActive(true);

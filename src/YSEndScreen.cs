@@ -132,7 +132,7 @@ public class YSEndScreen : MonoBehaviour {
 			FlurryStuff.Instance.SendToFlurry ("SongEndScreen", "Accuracy", ((int)(accuracyPercent*100)).ToString ());
 			FlurryStuff.Instance.SendToFlurry ("SongEndScreen", "Timing", timingAccuracies[0].ToString("0.0")+"/"+timingAccuracies[1].ToString("0.0")+"/"+timingAccuracies[2].ToString("0.0")+"/"+timingAccuracies[3].ToString("0.0")+"/"+timingAccuracies[4].ToString("0.0"));
 
-			// Values outside 0 to 3 match no case and leave the stars as they were last shown.
+			// A perfect run (4) shows the three stars too.
 			switch (starAmount) {
 				case 0:
 					this.starsSongs [0].SetActive (false);
@@ -150,6 +150,7 @@ public class YSEndScreen : MonoBehaviour {
 					this.starsSongs [2].SetActive (false);
 					break;
 				case 3:
+				case 4:
 					this.starsSongs [0].SetActive (true);
 					this.starsSongs [1].SetActive (true);
 					this.starsSongs [2].SetActive (true);

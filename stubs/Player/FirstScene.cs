@@ -27,6 +27,10 @@ namespace Player
         /// <summary>Builds the scene and starts the audio pipeline, as the first scene's load does.</summary>
         public static void Build()
         {
+            // The project's Script Execution Order: the exercise runs last, so the gameplay
+            // controller sees the song pass its end (and opens the end screen) before the exercise
+            // rewinds and stops it.
+            EngineSettings.ExecutionOrder[typeof(ExerciseSong)] = 100;
             Animation.AutoClips = true;
             Animation.ClipEvents.Clear();
             foreach (var e in clipEvents)

@@ -100,7 +100,7 @@ namespace UnityEngine
         static List<MonoBehaviour> Live()
         {
             behaviours.RemoveAll(b => b.destroyed);
-            return behaviours.ToList();
+            return behaviours.OrderBy(b => EngineSettings.ExecutionOrder.TryGetValue(b.GetType(), out var order) ? order : 0).ToList();
         }
 
         internal static void Attached(Component c)
@@ -239,6 +239,9 @@ namespace UnityEngine
         /// <summary>Frames keep pace with the wall clock, which some scripts read (DateTime.Now)
         /// beside Time.time; otherwise they run as fast as they can.</summary>
         public static bool RealTime;
+        /// <summary>The project's Script Execution Order: scripts listed here get their messages
+        /// before (negative) or after (positive) the others, which keep their order.</summary>
+        public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
     }
 
     public sealed class Coroutine : YieldInstruction

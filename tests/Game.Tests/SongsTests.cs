@@ -36,6 +36,7 @@ public class SongsTests : IDisposable
     {
         Engine.StartGame();
         PlayerPrefs.SetInt("song_riff2", 2);
+        PlayerPrefs.SetInt("song_riff3", 4);   // a perfect run
 
         OpenSongs();
 
@@ -44,6 +45,7 @@ public class SongsTests : IDisposable
         Assert.Equal("3", GameObject.Find(Songs + "/levelIcon1/levelText").GetComponent<Text>().text);
         Assert.Equal(new[] { true, true, false }, Enumerable.Range(3, 3).Select(i => GameObject.Find(Songs + "/songsStars" + i).activeSelf));
         Assert.False(GameObject.Find(Songs + "/songsStars0").activeSelf);
+        Assert.True(GameObject.Find(Songs + "/songsStars8").activeSelf);
         var slow = SongDataManager.Instance.SyllabusSongs[1];
         Assert.EndsWith("/testsongs/riff.gp4?version=2", slow.GuitarProURL);
         Assert.Equal(SongDefinition.SongType.GuitarTunaSkilltestSong, SongDataManager.Instance.SyllabusSongs[3].Type);
@@ -129,24 +131,30 @@ public class SongsTests : IDisposable
     }
 
     [Fact]
-    public void PlayingTheRiffInTimeTurnsItsNotesGreenAndKeepsTheLives()
+    public void PlayingTheSongAlongScoresItsNotesAndEndsWithTheStarsSaved()
     {
-        // The riff of the stand-in song (100 BPM quarter notes), heard from 4 s after a restart at
-        // 8 s: song time 0 comes after the 4 s lead-in.
+        // The riff of the stand-in song (100 BPM quarter notes, then a C major chord), heard from
+        // 4 s after a restart at 8 s: song time 0 comes after the 4 s lead-in.
         int[] riff = { 40, 43, 45, 47, 40, 43, 45, 47, 50, 52, 48, 47 };
-        var mic = Engine.Melody("riff", 24f, riff.Select((midi, i) => (midi, 12.1f + 0.6f * i)).ToArray());
-        Engine.StartGame(mic);
+        var notes = riff.Select((midi, i) => (midi, 12.1f + 0.6f * i)).Concat(new[] { 48, 52, 55, 60, 64 }.Select(midi => (midi, 12.1f + 7.2f)));
+        Engine.StartGame(Engine.Melody("riff", 30f, notes.ToArray()));
         EngineSettings.RealTime = true;
         LoadFirstSong();
         EngineLoop.RunSeconds(8f - Time.time);
         Engine.Run("call MainGameplayController Restart");
 
         EngineLoop.RunSeconds(9.5f);
-
         var song = LanleTor.ExerciseAudioHost.GetExerciseSong();
         Assert.All(Enumerable.Range(1, 7), i => Assert.True(song.IsCorrect(i), "note " + i));
-        Assert.True(ScoringHandler.Instance.scoreCalculator.NotesHit >= 7);
         Assert.True(ScoringHandler.Instance.scoreCalculator.Lives >= ScoreCalculator.MaxLives - 1);
-        Assert.False(ScoringHandler.Instance.SongStoppedDueToUserFailing);
+
+        // At the end the exercise rewinds and stops, after the end screen took the scores.
+        Engine.RunUntil(() => MainGameplayController.Instance.InSongEndScreen, 12);
+        EngineLoop.RunSeconds(1.5f);
+        int stars = PlayerPrefs.GetInt("song_riff1");
+        Assert.True(stars >= 2, "stars " + stars);
+        const string end = "Canvas/Background/EndSong(Clone)";
+        Assert.Equal(stars, Enumerable.Range(0, 3).Count(i => GameObject.Find(end + "/starsSongs" + i).activeSelf));
+        Assert.Matches("^[5-9][0-9]%$", GameObject.Find(end + "/percent").GetComponent<AccuracyTextAnimator>().label.text);
     }
 }
