@@ -163,8 +163,8 @@ public class MainSongs : MonoBehaviour {
 	
 	private void CheckStars() {
         List<SongDefinition> syllabusSongs = songDataManager.SyllabusSongs;
-        // songsStars holds three objects per song, so song i uses slots i*3 to i*3+2. Counts
-        // outside 0 to 3 leave the stars unchanged.
+        // songsStars holds three objects per song, so song i uses slots i*3 to i*3+2. A perfect
+        // run (4) shows the three stars too.
         for (int i = 0; i < 3; i++)
 		{
 			int stars = PlayerPrefs.GetInt("song_"+syllabusSongs[i].SongId,0);

@@ -36,7 +36,6 @@ public class SongsTests : IDisposable
     {
         Engine.StartGame();
         PlayerPrefs.SetInt("song_riff2", 2);
-        PlayerPrefs.SetInt("song_riff3", 4);   // a perfect run
 
         OpenSongs();
 
@@ -45,6 +44,11 @@ public class SongsTests : IDisposable
         Assert.Equal("3", GameObject.Find(Songs + "/levelIcon1/levelText").GetComponent<Text>().text);
         Assert.Equal(new[] { true, true, false }, Enumerable.Range(3, 3).Select(i => GameObject.Find(Songs + "/songsStars" + i).activeSelf));
         Assert.False(GameObject.Find(Songs + "/songsStars0").activeSelf);
+        Assert.False(GameObject.Find(Songs + "/songsStars8").activeSelf);
+
+        PlayerPrefs.SetInt("song_riff3", 4);   // a perfect run
+        Engine.Run("call GUIStarterAndLoader ProcessMenu Tuner");
+        Engine.Run("call GUIStarterAndLoader ProcessMenu Songs");
         Assert.True(GameObject.Find(Songs + "/songsStars8").activeSelf);
         var slow = SongDataManager.Instance.SyllabusSongs[1];
         Assert.EndsWith("/testsongs/riff.gp4?version=2", slow.GuitarProURL);
