@@ -293,6 +293,13 @@ namespace Player
             grid.gridObjectPrefab = gridBlock;
             blocks.beatGridRef = grid;
 
+            var lyrics = Child(root, "Lyrics").AddComponent<Lyrics3D>();
+            lyrics.lyricsLoader = lyrics.gameObject.AddComponent<LyricsLoader>();
+            lyrics.labelGrid = Child(root, "Lyrics/Grid").AddComponent<TextTimeGrid>();
+            lyrics.labelGrid.textPrototype = Child(root, "Lyrics/Grid/Syllable");
+            lyrics.labelGrid.textPrototype.AddComponent<TextMesh>();
+            lyrics.labelGrid.textPrototype.SetActive(false);
+
             Child(root, "Camera").AddComponent<MGP3DCameraRotator>();
             var lighter = Child(root, "StringLighter").AddComponent<GuitarStringLighter>();
             lighter.guitarStringLightSetters = new[] { Child(root, "StringLighter/Bars").AddComponent<GuitarStringLightSetterToRenderer>() };

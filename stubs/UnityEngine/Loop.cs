@@ -367,11 +367,9 @@ namespace UnityEngine
             foreach (var pair in map)
                 if (pair.Key is Component from) CopyFields(from, (Component)pair.Value, map);
             copy.name = source.name + "(Clone)";
-            if (parent != null)
-            {
-                copy.transform.parentValue = parent;
-                parent.children.Add(copy.transform);
-            }
+            // A clone starts at the scene root, or under the given parent.
+            copy.transform.parentValue = parent;
+            if (parent != null) parent.children.Add(copy.transform);
             if (EngineLoop.buildingAssets == 0)
             {
                 foreach (var t in copy.transform.SelfAndDescendants())

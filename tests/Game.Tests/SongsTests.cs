@@ -92,6 +92,9 @@ public class SongsTests : IDisposable
         var frets = GameObject.Find("YsMainGamePlay(Clone)/TabBlocks").GetComponentsInChildren<TextMesh>()
             .Where(t => t.name == "fretLabel").Select(t => t.text).Take(4);
         Assert.Equal(new[] { "0", "3", "0", "2" }, frets);
+        var lyrics = GameObject.Find("YsMainGamePlay(Clone)/Lyrics/Grid").GetComponentsInChildren<TextMesh>().Select(t => t.text);
+        Assert.Equal(new[] { "Hel -", "lo", "world,", "play", "a -", "long" }, lyrics);
+        Assert.Equal(3f, Engine.Find<LyricsLoader>().LyricTimes[5], 3);
         Assert.Equal(AppConstants.MainScreens.Gameplay, GUIStarterAndLoader.currentMenu);
         Assert.True(GameObject.Find("Canvas/Background/LoadingSong(Clone)").activeSelf);
     }
