@@ -42,4 +42,50 @@ public class GuitarProReaderTests
         Assert.ThrowsAny<System.Exception>(() => GuitarProReader.Read(new MemoryStream(bytes.Take(bytes.Length / 2).ToArray())));
         Assert.Throws<InvalidDataException>(() => GuitarProReader.Read(new MemoryStream(new byte[64])));
     }
+
+    static GuitarProSong Riff()
+    {
+        return SongDefinition.ParseGuitarProBytes(File.ReadAllBytes(SongFile("riff.gp4")));
+    }
+
+    [Fact]
+    public void MarkersSplitTheSongIntoPartsAndWithoutThemItIsOnePart()
+    {
+        var song = Riff();
+        var whole = TimeSection.BuildSections(song).Single();
+        Assert.Equal(("Full song", 0, 3), (whole.SectionId, whole.FirstMeasureIndex, whole.LastMeasureIndex));
+
+        song.Body.Measures[1].PresenceMarker = new GuitarProMeasure.Marker { Name = "Verse" };
+        song.Body.Measures[3].PresenceMarker = new GuitarProMeasure.Marker { Name = "End" };
+        var parts = TimeSection.BuildSections(song);
+
+        Assert.Equal(new[] { ("Verse", 1, 2), ("End", 3, 3) }, parts.Select(p => (p.SectionId, p.FirstMeasureIndex, p.LastMeasureIndex)));
+    }
+
+    [Fact]
+    public void TheBackingTrackTimesEachBeatOfTheTrack()
+    {
+        var song = Riff();
+        var grid = new GuitarProTimeGrid();
+        grid.LoadSong(song);
+
+        var notes = GuitarProTrackSynthesizer.GetAudioTimedNotesForTrack(song, grid, 0, 0, 3);
+
+        // 100 BPM: a quarter note lasts 0.6 s; the last measure is one whole-note chord.
+        Assert.Equal(13, notes.Count);
+        Assert.Equal(new[] { 0.6f, 1.2f, 7.2f, 9.6f }, new[] { notes[1].startTime, notes[1].endTime, notes[12].startTime, notes[12].endTime }, new Near());
+        Assert.Equal(5, notes[12].beat.Notes.Length);
+    }
+
+    [Fact]
+    public void BadBytesGiveNoSong()
+    {
+        Assert.Null(SongDefinition.ParseGuitarProBytes(new byte[64]));
+    }
+
+    class Near : System.Collections.Generic.IEqualityComparer<float>
+    {
+        public bool Equals(float a, float b) { return System.Math.Abs(a - b) < 1e-4f; }
+        public int GetHashCode(float value) { return 0; }
+    }
 }
