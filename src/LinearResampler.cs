@@ -76,8 +76,9 @@ public class LinearResampler : IProcessor<float>
             timeUntilInputSample += readAhead;
         }
 
-        // For next chunk, we'll need the last sample
-        this.previousSample = samples.Data[samples.Offset + samples.Count - 1];
+        // For next chunk, we'll need the last sample read, which is not the slice's last when the
+        // destination filled up first
+        this.previousSample = samples.Data[Math.Min(readIndex, readMax) - 1];
 
         this.destination.CommitWrite(writeIndex - writeRegion.Offset);
 
