@@ -508,7 +508,8 @@ public class TunerHistory : SingletonBehaviour<TunerHistory>
 				wrongStringFrameCounter++;
 			}
 
-			if (Mathf.Abs(frequency - micHandler.GetTuningNoteReferenceFrequency(notePressed)) > 3.5f)
+			// Both sides are MIDI notes: strings more than 3.5 semitones apart.
+			if (Mathf.Abs(frequency - micHandler.HzToMidiNote(micHandler.GetTuningNoteReferenceFrequency(notePressed))) > 3.5f)
 			{
 				// The warning appears only after more than 90 stable frames. It is hidden as soon
 				// as the pitch falls back within range or the signal drops.

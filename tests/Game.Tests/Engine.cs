@@ -46,10 +46,11 @@ public static class Engine
     }
 
     /// <summary>Quits and starts the game again, keeping what it saved in PlayerPrefs.</summary>
-    public static void Restart()
+    public static void Restart(string micWav = null)
     {
         var saved = PlayerPrefs.All.ToList();
         Reset();
+        Microphone.WavFile = micWav;
         foreach (var pair in saved)
         {
             if (pair.Value is int i) PlayerPrefs.SetInt(pair.Key, i);

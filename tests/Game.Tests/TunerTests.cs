@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -29,6 +30,57 @@ public class TunerTests
         Assert.Equal("A", history.letterDisplay.text);
         Assert.StartsWith("+", history.needleCents.text);
     }
+
+    [Fact]
+    public void TuningAllSixStringsInTurnIsNoticed()
+    {
+        int[] strings = { 40, 45, 50, 55, 59, 64 };
+        Engine.StartGame(Engine.Melody("six_strings", 26f, strings.Select((midi, i) => (midi, 1f + 4f * i)).ToArray()));
+        int tuned = 0;
+        TunerHistory.TunerHistory_Callback count = () => tuned++;
+        TunerHistory.OnAllStringsTuned += count;
+        try { EngineLoop.RunSeconds(25f); }
+        finally { TunerHistory.OnAllStringsTuned -= count; }
+
+        Assert.Equal(1, tuned);
+    }
+
+    [Fact]
+    public void TheReferencePitchAndNoteNamingAreSavedAndUsedNextTime()
+    {
+        Engine.StartGame();
+        Engine.Run("call AndroidTopBarManager SettingsPressed");
+        EngineLoop.RunSeconds(2f);
+        Engine.Run("call TunerSettings CalibrateIncrease");
+        Engine.Run("call TunerSettings CalibrateIncrease");
+        Engine.Run("call TunerSettings ConventionPressed 2");   // Do, Re, Mi
+        EngineLoop.RunSeconds(2f);
+
+        Engine.Restart(Engine.Tone(45));
+        EngineLoop.RunSeconds(4f);
+
+        // An A at 440 Hz is below the A of a 442 Hz reference.
+        var history = Engine.Find<TunerHistory>();
+        Assert.Equal(442, GuitarTunaSettings.Instance.calibrateHz);
+        Assert.Equal("La", history.letterDisplay.text);
+        Assert.StartsWith("-", history.needleCents.text);
+    }
+
+    [Fact]
+    public void AFreshInstallGetsDefaultTuningsAndAnOlderChordSetIsConverted()
+    {
+        Engine.Reset();
+        PlayerPrefs.SetString("CMG_0_0_Name", "Am");
+        int[] frets = { 0, 1, 2, 2, 0, 0 };
+        for (int n = 0; n < 6; n++) PlayerPrefs.SetInt("CMG_0_0_N_" + (n + 1), frets[n]);
+        Player.Session.Start();
+
+        Assert.Equal(TuningsAndInstruments.DefaultGuitarTuning, PlayerPrefs.GetString("T0"));
+        Assert.Equal("40,45,50,55,59,64,0,0,0,0,0,0", PlayerPrefs.GetString("M0"));
+        Assert.Equal("Am,0,1,2,2,0,0,0", PlayerPrefs.GetString("CMG_0_0_Chord"));
+        Assert.Equal("-100", PlayerPrefs.GetString("CMG_0_0_Name", "-100"));
+        Assert.Equal(AppConstants.MainScreens.Intro, GUIStarterAndLoader.currentMenu);
+    }
 }
 
 [Collection("Engine")]
@@ -56,6 +108,21 @@ public class TuningListTests
         Assert.Equal(4, TuningsAndInstruments.howManyStrings);
         // The A4 heard is the ukulele's fourth string.
         Assert.Equal(3, Engine.Find<TunerHistory>().activeNote);
+    }
+
+    [Fact]
+    public void AnotherStringThanTheTappedOneIsWarnedAbout()
+    {
+        Engine.StartGame(Engine.Tone(69, 0f, 12f));   // A4 on a ukulele whose E4 string is tapped
+        Engine.Run("call AndroidTopBarManager SettingsPressed");
+        EngineLoop.RunSeconds(1f);
+        Engine.Run("call ShortTuningList PressedTab 2");
+        Engine.Run("call " + Settings + "/Lists/Root/TuningGrid/d2a_ukul_ Pressed");
+        EngineLoop.RunSeconds(2f);
+        Engine.Run("call Canvas/Fullscreen/TunerMain(Clone)/Headstock/String2 Pressed");
+        EngineLoop.RunSeconds(5f);
+
+        Assert.True(Engine.Find<TunerHistory>().wrongStringMessage.activeSelf);
     }
 
     [Fact]
