@@ -123,8 +123,8 @@ public class CustomPackMenu : MonoBehaviour {
 			}
 		}
 
-		// Saves the loaded pack back, using the saveTo slot left from the last ShowGamesButton,
-		// which may differ from A.
+		// Saves the loaded pack back to its own slot.
+		saveTo = A;
 		SaveAndStart();
 		amountOfChoosedChords = 0;
 	}

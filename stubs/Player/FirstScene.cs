@@ -4,6 +4,7 @@
 // children it looks up; serialized fields are filled by AutoFill. No art, no layout.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -195,7 +196,12 @@ namespace Player
             Prefab("PrefabsUGUI/Settings/LibrarySettings", Of(typeof(LibrarySettings)));
             Prefab("PrefabsUGUI/Settings/MetronomeSettings", Of(typeof(MetronomeSettings)));
             Prefab("PrefabsUGUI/Settings/TunerSettings", Of(typeof(TunerSettings), typeof(TuningWindowScript)), null, TunerSettingsScreen);
-            Prefab("PrefabsUGUI/Settings/GamesCustomLoadSettings", Of(typeof(SetsCustomWindow)), null, Closes(AppConstants.SecondaryScreens.Games_CustomLoad));
+            Prefab("PrefabsUGUI/Settings/GamesCustomLoadSettings", Of(typeof(SetsCustomWindow)), null, root =>
+            {
+                // One button a pack slot, its label inside.
+                root.GetComponent<SetsCustomWindow>().setNames = Enumerable.Range(0, 9).Select(i => Child(root, "Set" + i + "/Name").AddComponent<Text>()).ToArray();
+                Closes(AppConstants.SecondaryScreens.Games_CustomLoad)(root);
+            });
             Prefab("PrefabsUGUI/Settings/GamesCustomTypeSettings", Of(typeof(GamesCustomWindow)), null, Closes(AppConstants.SecondaryScreens.Games_CustomType));
             Prefab("PrefabsUGUI/Settings/EmptyAndroidSettings", Of(typeof(Animation), typeof(AndroidEmptySettings)), null,
                 root => DefaultClip(root.GetComponent<Animation>(), "EmptyAndroidMenu_Show"));

@@ -103,6 +103,18 @@ public class MiniGameTests
     }
 
     [Fact]
+    public void PlayingTheSequencesChordIntoTheMicrophoneIsRight()
+    {
+        Engine.StartGame(Engine.Strum(48, 52, 55, 60, 64));
+        PlayCustomPack(6, 0, 3);
+
+        EngineLoop.RunSeconds(6f);
+
+        Assert.True(Round.CorrectCount >= 2);
+        Assert.Equal(0, Round.WrongCount);
+    }
+
+    [Fact]
     public void PlayingAnotherChordIntoTheMicrophoneIsWrong()
     {
         // D major strummed while C is asked.
@@ -113,6 +125,32 @@ public class MiniGameTests
 
         Assert.Equal(0, Round.CorrectCount);
         Assert.True(Round.WrongCount >= 1);
+    }
+
+    [Fact]
+    public void ACustomPackIsSavedToAFreeSlotAndLoadsBackIntoItNextTime()
+    {
+        Engine.StartGame();
+        Engine.Run("call Canvas/BottomMenuCanvas/Android_BottomMainMenu/BottomMainMenu_Android(Clone)/Games Pressed");
+        Engine.Run("call GamesMenu PressedCustom");
+        foreach (var chord in new[] { 0, 1, 2, 3 }) Engine.Run("call CustomPackMenu ChordPressed true " + chord + " 0");
+        Engine.Run("call CustomPackMenu ShowGamesButton");
+        var saved = PlayerPrefs.GetString("CMG_0_UserName");
+        Assert.Equal(4, saved.Split(' ', System.StringSplitOptions.RemoveEmptyEntries).Length);
+
+        Engine.Restart();
+        Engine.Run("call Canvas/BottomMenuCanvas/Android_BottomMainMenu/BottomMainMenu_Android(Clone)/Games Pressed");
+        EngineLoop.RunSeconds(1f);
+        Engine.Run("call GamesMenu PressedCustom");
+        EngineLoop.RunSeconds(1f);
+        Engine.Run("call AndroidTopBarManager SettingsPressed");
+        EngineLoop.RunSeconds(2f);
+        Engine.Run("call SetsCustomWindow PressedSet 0");
+
+        Assert.Equal(100, Games.packNumber);
+        Assert.Equal(saved, PlayerPrefs.GetString("CMG_0_UserName"));
+        Assert.Equal("", PlayerPrefs.GetString("CMG_-1_UserName", ""));
+        Assert.Equal("", PlayerPrefs.GetString("CMG_1_UserName", ""));
     }
 
     [Fact]
