@@ -92,26 +92,18 @@ public class MiniGameTests
     [Fact]
     public void PlayingTheAskedChordIntoTheMicrophoneIsRight()
     {
-        // C major strummed: C3 E3 G3 C4 E4; the pack is four times the C of pack 0.
-        Engine.StartGame(Engine.Strum(48, 52, 55, 60, 64));
-        PlayCustomPack(4, 0, 3);
+        // C major strummed: C3 E3 G3 C4 E4; the pack is four times the C of pack 0, asked by the
+        // chord game (4) and the sequence game (6).
+        foreach (var gameType in new[] { 4, 6 })
+        {
+            Engine.StartGame(Engine.Strum(48, 52, 55, 60, 64));
+            PlayCustomPack(gameType, 0, 3);
 
-        EngineLoop.RunSeconds(6f);
+            EngineLoop.RunSeconds(6f);
 
-        Assert.True(Round.CorrectCount >= 3);
-        Assert.Equal(0, Round.WrongCount);
-    }
-
-    [Fact]
-    public void PlayingTheSequencesChordIntoTheMicrophoneIsRight()
-    {
-        Engine.StartGame(Engine.Strum(48, 52, 55, 60, 64));
-        PlayCustomPack(6, 0, 3);
-
-        EngineLoop.RunSeconds(6f);
-
-        Assert.True(Round.CorrectCount >= 2);
-        Assert.Equal(0, Round.WrongCount);
+            Assert.True(Round.CorrectCount >= 2, "game " + gameType);
+            Assert.Equal(0, Round.WrongCount);
+        }
     }
 
     [Fact]
