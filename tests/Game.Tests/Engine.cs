@@ -30,6 +30,7 @@ public static class Engine
         NoodlePermissionGranter.AnswerGrant = true;
         WarningPopUp.warningActive = false;
         PopupsWindow.popupActive = false;
+        PromodePopup.popupActive = false;
         EngineSettings.ThrowExceptions = true;
         EngineSettings.RealTime = false;
         Debug.quiet = true;

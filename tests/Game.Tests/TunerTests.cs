@@ -31,18 +31,40 @@ public class TunerTests
         Assert.StartsWith("+", history.needleCents.text);
     }
 
-    [Fact]
-    public void TuningAllSixStringsInTurnIsNoticed()
+    /// <summary>The six strings of the guitar played in turn, four seconds each, then silence.</summary>
+    static int TuneAllStrings(params (string key, int value)[] prefs)
     {
         int[] strings = { 40, 45, 50, 55, 59, 64 };
-        Engine.StartGame(Engine.Melody("six_strings", 26f, strings.Select((midi, i) => (midi, 1f + 4f * i)).ToArray()));
+        Engine.Reset();
+        PlayerPrefs.SetInt("showCarosel", 1);
+        foreach (var pref in prefs) PlayerPrefs.SetInt(pref.key, pref.value);
+        Microphone.WavFile = Engine.Melody("six_strings", 26f, strings.Select((midi, i) => (midi, 1f + 4f * i)).ToArray());
+        Player.Session.Start();
         int tuned = 0;
         TunerHistory.TunerHistory_Callback count = () => tuned++;
         TunerHistory.OnAllStringsTuned += count;
-        try { EngineLoop.RunSeconds(25f); }
+        try { EngineLoop.RunSeconds(30f); }
         finally { TunerHistory.OnAllStringsTuned -= count; }
+        return tuned;
+    }
 
-        Assert.Equal(1, tuned);
+    [Fact]
+    public void TuningAllSixStringsIsNoticedAndBringsThePromptsThatAreDue()
+    {
+        Assert.Equal(1, TuneAllStrings());
+        Assert.Null(GameObject.Find("Canvas/Fullscreen/YSTuned(Clone)"));
+
+        // A second session: the pro-mode offer, which turns pro accuracy on.
+        Assert.Equal(1, TuneAllStrings(("sessionCount", 1)));
+        Assert.True(PromodePopup.popupActive);
+        Engine.Run("call Canvas/Popup/PromodeTutorial(Clone) OkPressed");
+        Assert.Equal((1, 1), (PlayerPrefs.GetInt("ProAccuracy"), PlayerPrefs.GetInt("TutorialPro")));
+        Assert.True(WarningPopUp.warningActive);
+
+        // A third session, with pro accuracy on: the "tuned" prompt is due.
+        Assert.Equal(1, TuneAllStrings(("sessionCount", 2), ("ProAccuracy", 1)));
+        Assert.True(GameObject.Find("Canvas/Fullscreen/YSTuned(Clone)").activeSelf);
+        Assert.Equal(3, PlayerPrefs.GetInt("TunedPreviousTime"));
     }
 
     [Fact]
