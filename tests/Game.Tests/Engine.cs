@@ -31,6 +31,7 @@ public static class Engine
         WarningPopUp.warningActive = false;
         PopupsWindow.popupActive = false;
         PromodePopup.popupActive = false;
+        TutorialScript.tutorialState = TutorialScript.Tutorial.None;
         EngineSettings.ThrowExceptions = true;
         EngineSettings.RealTime = false;
         Debug.quiet = true;
