@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 using Xunit;
 
 public class AudioBufferTests
@@ -59,5 +60,37 @@ public class AudioBufferTests
         var fifthUp = Shift(1, 1.5);
         Assert.InRange(fifthUp.frequency, 650, 670);
         Assert.InRange(fifthUp.lengthRatio, 0.95, 1.05);
+    }
+}
+
+[Collection("Engine")]
+public class SynthTests
+{
+    [Fact]
+    public void AKeyPlaysAStringToneAtItsNoteThatTheGameOutputCaptureRecords()
+    {
+        Engine.StartGame();
+        var synth = new GameObject("Synth");
+        synth.AddComponent<KarplusStrong>();
+        synth.AddComponent<KeyboardController>();
+        synth.AddComponent<AudioSource>().Play();
+        EngineLoop.Step();
+
+        Engine.Run("key Period");   // one octave up: N is A2
+        Engine.Run("key N");
+        EngineLoop.RunSeconds(0.15f);
+
+        var recorder = Engine.Find<GameAudioRecorder>();
+        var samples = new float[4096];
+        recorder.ReadSamples(samples, samples.Length);
+        // The strongest repetition period of the recorded output.
+        int best = 0; double bestScore = 0;
+        for (int lag = 100; lag < 1000; lag++)
+        {
+            double score = 0;
+            for (int i = 0; i + lag < samples.Length; i++) score += samples[i] * samples[i + lag];
+            if (score > bestScore) { bestScore = score; best = lag; }
+        }
+        Assert.InRange(recorder.outputSampleRate / (double)best, KeyboardController.Midi2Hz(45) * 0.97, KeyboardController.Midi2Hz(45) * 1.03);
     }
 }
