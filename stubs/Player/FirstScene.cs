@@ -411,6 +411,13 @@ namespace Player
                 var tab = Child(root, screen.ToString());
                 tab.AddComponent<Animation>();
                 tab.AddComponent<MainMenuButton_Android>().buttonName = screen;
+                // The red-dot badge of the tabs that have one, its count inside.
+                if (Enum.TryParse(screen.ToString(), out RedDots dot))
+                {
+                    var badge = tab.AddComponent<HotSpotChecker>();
+                    badge.id = dot;
+                    badge.hotSpotText = Child(root, screen + "/RedDot/Count").AddComponent<Text>();
+                }
             }
         }
 

@@ -95,6 +95,28 @@ public class AppShellTests
     }
 
     [Fact]
+    public void TheToolsBadgeCountsUnseenToolsInItsSessionAndTheOthersWait()
+    {
+        Engine.Reset();
+        PlayerPrefs.SetInt("showCarosel", 1);
+        PlayerPrefs.SetInt("sessionCount", 1);
+        PlayerPrefs.SetString("nextDotToShow", "Tools");
+        Player.Session.Start();
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal("2", GameObject.Find(Bottom + "/Tools/RedDot/Count").GetComponent<Text>().text);
+        Assert.True(Shown(Bottom + "/Tools/RedDot"));
+        Assert.False(Shown(Bottom + "/Games/RedDot"));
+
+        Engine.Run("call " + Bottom + "/Tools Pressed");
+        EngineLoop.RunSeconds(1f);
+        Engine.Run("call ToolsMain PressedMetronome");
+        EngineLoop.RunSeconds(1f);
+
+        Assert.Equal("1", GameObject.Find(Bottom + "/Tools/RedDot/Count").GetComponent<Text>().text);
+        Assert.Equal("1,1,0,0,0,0", PlayerPrefs.GetString("Voice"));
+    }
+
+    [Fact]
     public void TheBackKeyClosesThePopupThenTheSettingsThenQuits()
     {
         Engine.StartGame();
