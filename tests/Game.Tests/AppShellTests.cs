@@ -28,6 +28,12 @@ public class AppShellTests
         EngineLoop.RunSeconds(1f);
         Assert.Equal(AppConstants.MainScreens.Intro, GUIStarterAndLoader.currentMenu);
         Assert.True(Shown("Canvas/Background/IntroScreen(Clone)"));
+        // The lessons app's page: after the install post (no server here), the web link, as the
+        // store app is not the installer.
+        Application.openedUrls.Clear();
+        Engine.Run("call IntroMain OpenYS");
+        EngineLoop.RunSeconds(0.5f);
+        Assert.Equal(new[] { "http://www.tutorapp.example" }, Application.openedUrls);
 
         Engine.Run("call IntroMain ContinueButtonPressed");
         EngineLoop.RunSeconds(2f);
