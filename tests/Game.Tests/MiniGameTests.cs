@@ -146,6 +146,31 @@ public class MiniGameTests
     }
 
     [Fact]
+    public void TheBackKeyPausesAndResumesTheGameThenClosesItsEndScreen()
+    {
+        Engine.StartGame();
+        EngineSettings.ThrowExceptions = false;   // as in the quiz test
+        PlayLevel(1, 0);
+        float clock = Clock;
+
+        Engine.Run("key Escape");
+        EngineLoop.RunSeconds(2f);
+        Assert.True(Games.activePause);
+        Assert.Equal(clock, Clock, 1);   // the clock stands still
+        Engine.Run("key Escape");
+        EngineLoop.RunSeconds(1f);
+        Assert.False(Games.activePause);
+        Assert.True(Games.inGame);
+
+        EngineLoop.RunSeconds(70f);   // the round runs out
+        Assert.True(Games.activeEndScreen);
+        Engine.Run("key Escape");
+        EngineLoop.RunSeconds(1f);
+        Assert.False(Games.inGame);
+        Assert.NotEqual(AppConstants.SecondaryScreens.Games_InGame, GUIStarterAndLoader.currentSecondaryMenu);
+    }
+
+    [Fact]
     public void ALockedLevelOpensTheShop()
     {
         Engine.StartGame();
