@@ -32,7 +32,7 @@ public class AppShellTests
         // store app is not the installer.
         Application.openedUrls.Clear();
         Engine.Run("call IntroMain OpenYS");
-        EngineLoop.RunSeconds(0.5f);
+        Engine.RunUntil(() => Application.openedUrls.Count > 0);
         Assert.Equal(new[] { "http://www.tutorapp.example" }, Application.openedUrls);
 
         Engine.Run("call IntroMain ContinueButtonPressed");
