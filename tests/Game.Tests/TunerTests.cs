@@ -68,13 +68,19 @@ public class TunerTests
     }
 
     [Fact]
-    public void TheReferencePitchAndNoteNamingAreSavedAndUsedNextTime()
+    public void TheTunerSettingsAreSavedAndUsedNextTime()
     {
         Engine.StartGame();
         Engine.Run("call AndroidTopBarManager SettingsPressed");
         EngineLoop.RunSeconds(2f);
         Engine.Run("call TunerSettings CalibrateIncrease");
         Engine.Run("call TunerSettings CalibrateIncrease");
+        foreach (var toggle in new[] { "Hand", "Mute" })
+        {
+            Engine.Run("call TunerSettings Pressed" + toggle);
+            Engine.Run("call TunerSettings Changed" + toggle);   // the slider's change
+        }
+        Engine.Run("call TunerSettings ElectricPressed");
         Engine.Run("call TunerSettings ConventionPressed 2");   // Do, Re, Mi
         EngineLoop.RunSeconds(2f);
 
@@ -84,6 +90,8 @@ public class TunerTests
         // An A at 440 Hz is below the A of a 442 Hz reference.
         var history = Engine.Find<TunerHistory>();
         Assert.Equal(442, GuitarTunaSettings.Instance.calibrateHz);
+        var settings = GuitarTunaSettings.Instance;
+        Assert.Equal((false, true, false), (settings.rightHand, settings.muteSound, settings.acousticHeadstock));
         Assert.Equal("La", history.letterDisplay.text);
         Assert.StartsWith("-", history.needleCents.text);
     }
