@@ -152,6 +152,7 @@ namespace Player
         static void RegisterPrefabs()
         {
             AutoFill.LeftEmpty.Add("GUIStarterAndLoader.shopScript");
+            AutoFill.LeftEmpty.Add("CustomTuning.prevNote");
             AutoFill.ArrayLengths["Buttons.buttons"] = 4;
             AutoFill.ArrayLengths["Buttons.gradients"] = 4;
             AutoFill.ArrayLengths["Buttons.correctParticles"] = 4;
@@ -388,6 +389,15 @@ namespace Player
             window.tuningPref = Template(root, "TuningRow", typeof(LayoutElement), typeof(TuningListItem));
             window.tuningCustomNewPref = Template(root, "CustomNewRow", typeof(LayoutElement), typeof(TuningListItem));
             window.tuningCustomPref = Template(root, "CustomRow", typeof(LayoutElement), typeof(TuningListItem));
+
+            // The custom tuning screen: a headstock button per string and the list of notes.
+            var custom = Child(root, "customCanvas").AddComponent<CustomTuning>();
+            root.GetComponent<TunerSettings>().customCanvas = custom.gameObject;
+            custom.instrumentRoot = Child(root, "customCanvas/Instrument").transform;
+            for (int i = 0; i < 6; i++) Child(root, "customCanvas/Instrument/AcousticGuitar/Buttons/" + i).AddComponent<CustomTuningButton>();
+            custom.grid = Child(root, "customCanvas/Grid");
+            custom.prefab = Template(root, "NoteItem", typeof(CustomTuningListItem));
+            custom.prefab.GetComponent<CustomTuningListItem>().letter = Child(root, "Templates/NoteItem/Text").AddComponent<Text>();
         }
 
         /// <summary>The tuner's headstock: a string button with its reference sound per string.</summary>

@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [Collection("Engine")]
@@ -153,6 +154,29 @@ public class TuningListTests
         EngineLoop.RunSeconds(5f);
 
         Assert.True(Engine.Find<TunerHistory>().wrongStringMessage.activeSelf);
+    }
+
+    [Fact]
+    public void ACustomTuningIsMadeStringByStringAndSavedByName()
+    {
+        Engine.StartGame();
+        Engine.Run("call AndroidTopBarManager SettingsPressed");
+        EngineLoop.RunSeconds(1f);
+        Engine.Run("call ShortTuningList PressedCustomInstrument");
+        EngineLoop.RunSeconds(1f);
+        const string custom = Settings + "/customCanvas";
+        Engine.Run("call " + custom + "/Instrument/AcousticGuitar/Buttons/5 Activate");   // the lowest string
+        Engine.Run("call " + custom + "/Grid/af Clicked");   // D2
+        Assert.Equal("D", GameObject.Find(custom + "/Instrument/AcousticGuitar/Buttons/5/letter").GetComponent<Text>().text);
+
+        // The save popup of an empty custom row, with a name typed in.
+        PopupsWindow.ShowWindow(true);
+        GameObject.Find("Canvas/Popup/SavePopup(Clone)/InputField/Text").GetComponent<Text>().text = "Drop D";
+        Engine.Run("call Canvas/Popup/SavePopup(Clone) OkInputPressed");
+
+        Assert.Equal("d0b_Drop D", PlayerPrefs.GetString("CT_0_Name"));
+        Assert.Equal("38,45,50,55,59,64,0,0,0,0,0,0", PlayerPrefs.GetString("CT_0_Midi"));
+        Assert.Equal(38, TuningsAndInstruments.Instance.midi[0]);
     }
 
     [Fact]
