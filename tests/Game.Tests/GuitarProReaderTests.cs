@@ -35,6 +35,28 @@ public class GuitarProReaderTests
     }
 
     [Fact]
+    public void RestsDottedNotesTupletsEffectsTiesMarkersAndEndingsAreRead()
+    {
+        var song = SongDefinition.ParseGuitarProBytes(File.ReadAllBytes(SongFile("effects.gp4")));
+        var first = song.Body.MeasureTrackPairs[0].Beats;
+        var second = song.Body.MeasureTrackPairs[1].Beats;
+
+        Assert.True(first[0].RestBit);
+        Assert.True(first[1].DottedNotes);
+        Assert.True(first[2].Notes[0].Effects.HammerOnPullOff);
+        var bend = first[3].Notes[0].Effects.Bend;
+        Assert.Equal(100, bend.Value);
+        Assert.Equal(new[] { 0, 30, 60 }, bend.Points.Select(p => p.Position));
+        Assert.All(second.Take(3), b => Assert.Equal(3, b.NTuplet));
+        Assert.True(second[3].Notes[0].IsTieNote);
+        Assert.Equal(3, second[3].Notes[0].FretNumber);   // the tied note keeps the last fret
+        Assert.Equal(Slide.ShiftSlide, second[4].Notes[0].Effects.Slide);
+        Assert.Equal("Intro", song.Body.Measures[0].PresenceMarker.Name);
+        // The repeat plays its first ending, then the second.
+        Assert.Equal(new[] { 0, 1, 0, 2 }, GuitarProHelpers.GetRolledOutMeasureIds(song.Body.Measures));
+    }
+
+    [Fact]
     public void ACutFileIsRefused()
     {
         var bytes = File.ReadAllBytes(SongFile("riff.gp4"));
