@@ -164,4 +164,28 @@ public class SongsTests : IDisposable
         Assert.Equal(stars, Enumerable.Range(0, 3).Count(i => GameObject.Find(end + "/starsSongs" + i).activeSelf));
         Assert.Matches("^[5-9][0-9]%$", GameObject.Find(end + "/percent").GetComponent<AccuracyTextAnimator>().label.text);
     }
+
+    [Fact]
+    public void ATrackBecomesExerciseEventsWithItsTiesRepeatsAndBends()
+    {
+        Engine.StartGame();
+        LoadFirstSong();   // the highway the builder sizes its strings on
+        var dir = new System.IO.DirectoryInfo(System.AppContext.BaseDirectory);
+        while (!System.IO.Directory.Exists(System.IO.Path.Combine(dir.FullName, "stubs"))) dir = dir.Parent;
+        var song = SongDefinition.ParseGuitarProBytes(System.IO.File.ReadAllBytes(System.IO.Path.Combine(dir.FullName, "stubs", "GameServer", "songs", "effects.gp4")));
+        var grid = new GuitarProTimeGrid();
+        grid.LoadSong(song);
+        var evaluator = new Drasaren.WelEvaluator.ExerciseEvaluator(44100, 1, 0, 0);
+
+        new TabChordBuilder().BuildChordEvents(evaluator, song, grid, 0, 0, 3);
+
+        // 120 BPM: after the rest a dotted quarter, an eighth, the bent note, three triplet
+        // eighths (the tied half note joins the last), the slide; then the first measure again.
+        var times = Enumerable.Range(0, evaluator.EventCount).Select(i => System.Math.Round(evaluator.Events[i].time, 2));
+        Assert.Equal(new[] { 0.5, 1.25, 1.5, 2, 2.17, 2.33, 3.5, 4.5, 5.25, 5.5 }, times);
+        var bent = evaluator.Events[2];
+        Assert.Equal(Drasaren.WelEvaluator.ExerciseEventType.singleNoteWithBend, bent.eventType);
+        Assert.True(bent.expressions[4].IsBend());
+        Assert.Equal(2f, bent.expressions[4].extent);
+    }
 }
