@@ -2,7 +2,7 @@
 """Writes the stand-in server's Guitar Pro 4 songs. songs/riff.gp4: one guitar track in standard
 tuning, 100 BPM, four 4/4 measures of quarter notes on the low strings, the last measure a
 C major chord. songs/effects.gp4: the beats and effects real files have (a marker, a repeat with
-two endings, a rest, a dotted note, a triplet, hammer-on, bend, tie and slide). Run it again after
+two endings, a tempo change, a rest, a dotted note, a triplet, hammer-on, bend, tie and slide). Run it again after
 changing the notes."""
 import struct
 out = bytearray()
@@ -92,7 +92,11 @@ def effects():
     note(5, 0, duration=-1, kind=2)            # a half note tied to the last: fret 3
     note(4, 2, effects=slide)
     i32(1)
-    byte(0x40); byte(0x02); sbyte(-2); byte(0) # a whole rest
+    byte(0x50); byte(0x02); sbyte(-2)          # a whole rest, where the tempo changes to 60
+    sbyte(-1)
+    for _ in range(6): sbyte(-1)
+    i32(60); byte(0); byte(0)
+    byte(0)
 
 def marker(): byte(4); byte(4); ibstring('Intro'); i32(0)
 song('songs/effects.gp4', 'Stand-in Effects', '', 120,

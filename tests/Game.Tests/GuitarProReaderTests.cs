@@ -54,6 +54,11 @@ public class GuitarProReaderTests
         Assert.Equal("Intro", song.Body.Measures[0].PresenceMarker.Name);
         // The repeat plays its first ending, then the second.
         Assert.Equal(new[] { 0, 1, 0, 2 }, GuitarProHelpers.GetRolledOutMeasureIds(song.Body.Measures));
+        // 120 BPM until the last measure's tempo change to 60: it starts at 6 s and lasts 4 s.
+        var grid = new GuitarProTimeGrid();
+        grid.LoadSong(song);
+        Assert.Equal(60, song.Body.MeasureTrackPairs[2].Beats[0].MixTableChange.Tempo.NewValue);
+        Assert.Equal(new[] { 6f, 10f }, new[] { grid.AudioTimeAtMeasureBeat(3, 0f), grid.AudioTimeAtMeasureBeat(3, 4f) }, new Near());
     }
 
     [Fact]
