@@ -76,7 +76,7 @@ public class TunerTests
         EngineLoop.RunSeconds(2f);
         Engine.Run("call TunerSettings CalibrateIncrease");
         Engine.Run("call TunerSettings CalibrateIncrease");
-        foreach (var toggle in new[] { "Hand", "Mute" })
+        foreach (var toggle in new[] { "Hand", "Mute", "Notification" })
         {
             Engine.Run("call TunerSettings Pressed" + toggle);
             Engine.Run("call TunerSettings Changed" + toggle);   // the slider's change
@@ -92,7 +92,7 @@ public class TunerTests
         var history = Engine.Find<TunerHistory>();
         Assert.Equal(442, GuitarTunaSettings.Instance.calibrateHz);
         var settings = GuitarTunaSettings.Instance;
-        Assert.Equal((false, true, false), (settings.rightHand, settings.muteSound, settings.acousticHeadstock));
+        Assert.Equal((false, true, false, false), (settings.rightHand, settings.muteSound, settings.notification, settings.acousticHeadstock));
         Assert.Equal("La", history.letterDisplay.text);
         Assert.StartsWith("-", history.needleCents.text);
     }
