@@ -300,6 +300,13 @@ namespace Player
             grid.gridObjectPrefab = gridBlock;
             blocks.beatGridRef = grid;
 
+            // The timing texts over the notes played ("Perfect!", early or late), from a pool.
+            var timing = Child(root, "TimingTexts").AddComponent<NoteTimingTextsRunner>();
+            timing.tabBlocks = blocks;
+            timing.timingTexts = timing.gameObject.AddComponent<NoteTimingTexts>();
+            timing.timingTexts.textPrototype = Child(root, "TimingTexts/Text");
+            timing.timingTexts.textPrototype.AddComponent<TextMesh>();
+
             var lyrics = Child(root, "Lyrics").AddComponent<Lyrics3D>();
             lyrics.lyricsLoader = lyrics.gameObject.AddComponent<LyricsLoader>();
             lyrics.labelGrid = Child(root, "Lyrics/Grid").AddComponent<TextTimeGrid>();

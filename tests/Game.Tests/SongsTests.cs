@@ -154,6 +154,8 @@ public class SongsTests : IDisposable
         var song = LanleTor.ExerciseAudioHost.GetExerciseSong();
         Assert.All(Enumerable.Range(1, 7), i => Assert.True(song.IsCorrect(i), "note " + i));
         Assert.True(ScoringHandler.Instance.scoreCalculator.Lives >= ScoreCalculator.MaxLives - 1);
+        var timingTexts = GameObject.Find("YsMainGamePlay(Clone)/TimingTexts").GetComponentsInChildren<TextMesh>().Select(t => t.text);
+        Assert.Contains("Perfect!", timingTexts);
 
         // At the end the exercise rewinds and stops, after the end screen took the scores.
         Engine.RunUntil(() => MainGameplayController.Instance.InSongEndScreen, 12);
