@@ -132,6 +132,8 @@ public class SongsTests : IDisposable
         EngineLoop.RunSeconds(1f);
 
         Assert.Equal(0, ScoringHandler.Instance.scoreCalculator.Lives);
+        // The rods of the beat grid take the colour of the lowest multiplier.
+        Assert.Equal(Color.red, Engine.Find<BeatGridObjects>().rodColorChanger.currentColor);
         Assert.True(GameObject.Find("Canvas/Background/EndSong(Clone)").activeSelf);
         Assert.Equal(0, ScoringHandler.Instance.GetStarCountOnFinishedSong());
         Assert.Equal(0, PlayerPrefs.GetInt("song_riff1"));
