@@ -44,23 +44,26 @@ public class MiniGameTests
     [Fact]
     public void NamingTheShownChordCountsRightAndWrongAnswersAgainstTheClock()
     {
-        Engine.StartGame();
-        // Buttons.OnEnable reads texts of buttons it has just hidden; Unity logs that and goes on.
-        EngineSettings.ThrowExceptions = false;
-        PlayLevel(1, 0);
-        float start = Clock;
+        // The chord named from its diagram (1) and from its sound (2).
+        foreach (var gameType in new[] { 1, 2 })
+        {
+            Engine.StartGame();
+            // Buttons.OnEnable reads texts of buttons it has just hidden; Unity logs that and goes on.
+            EngineSettings.ThrowExceptions = false;
+            PlayLevel(gameType, 0);
+            float start = Clock;
 
-        int right = CorrectButton();
-        string rightName = GameObject.Find(Screen + "/GameScreen/Buttons/Button" + right + "/Image/Text").GetComponent<Text>().text;
-        Engine.Run("call Buttons Pressed" + (right + 1));
-        EngineLoop.RunSeconds(1.2f);
-        Engine.Run("call Buttons Pressed" + ((CorrectButton() + 1) % 4 + 1));
+            int right = CorrectButton();
+            string rightName = GameObject.Find(Screen + "/GameScreen/Buttons/Button" + right + "/Image/Text").GetComponent<Text>().text;
+            Engine.Run("call Buttons Pressed" + (right + 1));
+            EngineLoop.RunSeconds(1.2f);
+            Engine.Run("call Buttons Pressed" + ((CorrectButton() + 1) % 4 + 1));
 
-        Assert.Contains(rightName, new[] { "G", "D", "Em", "C" });
-        Assert.Equal(1, Round.CorrectCount);
-        Assert.Equal(1, Round.WrongCount);
-        // +2 s for the right answer, -2 s for the wrong one, as the time went by.
-        Assert.InRange(Clock, start - 1.3f - 0.1f, start - 1.3f + 0.1f);
+            Assert.Contains(rightName, new[] { "G", "D", "Em", "C" });
+            Assert.Equal((1, 1), (Round.CorrectCount, Round.WrongCount));
+            // +2 s for the right answer, -2 s for the wrong one, as the time went by.
+            Assert.InRange(Clock, start - 1.3f - 0.1f, start - 1.3f + 0.1f);
+        }
     }
 
     [Fact]
