@@ -80,16 +80,15 @@ public class MetricsManager : SingletonBehaviour<MetricsManager> {
 
         yield return new WaitForSeconds(1f);
 
-        // The new count goes to the separate key; the combined string is rewritten only in
-        // FlurryMetrics, which runs only with a connection.
+        // The new count goes to the combined string; the separate keys that Start folds in are
+        // read for older saves only, and deleted on every start.
         try {
             if (thereIsConnection) {
                 internetYes += 1;
-                PlayerPrefs.SetInt("InternetYes", internetYes);
             } else {
                 internetNo += 1;
-                PlayerPrefs.SetInt("InternetNo", internetNo);
             }
+            PlayerPrefs.SetString("Internet", internetSended + "," + internetYes + "," + internetNo);
         } catch (Exception e) {
             Debug.Log(string.Empty + e);
         }

@@ -123,6 +123,21 @@ public class AppShellTests
     }
 
     [Fact]
+    public void StartsWithAndWithoutAConnectionAreBothCounted()
+    {
+        Engine.StartGame();
+        Application.internetReachability = NetworkReachability.NotReachable;
+        Engine.Restart();
+        EngineLoop.RunSeconds(2f);
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Engine.Restart();
+        EngineLoop.RunSeconds(2f);
+
+        // "sent,yes,no": this start and the first online, the one before it offline.
+        Assert.Equal("0,2,1", PlayerPrefs.GetString("Internet"));
+    }
+
+    [Fact]
     public void TheBackKeyClosesThePopupThenTheSettingsThenQuits()
     {
         Engine.StartGame();

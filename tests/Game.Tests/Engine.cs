@@ -26,6 +26,7 @@ public static class Engine
         GUIStarterAndLoader.currentSecondaryMenu = AppConstants.SecondaryScreens.None;
         Application.systemLanguage = SystemLanguage.English;
         Application.quitRequested = false;
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         NoodlePermissionGranter.Granted = true;
         NoodlePermissionGranter.AnswerGrant = true;
         WarningPopUp.warningActive = false;
@@ -47,11 +48,14 @@ public static class Engine
         EngineLoop.RunSeconds(1f);
     }
 
-    /// <summary>Quits and starts the game again, keeping what it saved in PlayerPrefs.</summary>
+    /// <summary>Quits and starts the game again, keeping what it saved in PlayerPrefs and the
+    /// device's connection.</summary>
     public static void Restart(string micWav = null)
     {
         var saved = PlayerPrefs.All.ToList();
+        var reachability = Application.internetReachability;
         Reset();
+        Application.internetReachability = reachability;
         Microphone.WavFile = micWav;
         foreach (var pair in saved)
         {
