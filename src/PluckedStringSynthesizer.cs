@@ -81,11 +81,12 @@ public class PluckedStringSynthesizer : MonoBehaviour {
 	}
 
 	public void SetFundamentalFrequency(float f0) {
-		// Delay in samples may be fractional, e.g. 48000/261.6 ≈ 183.5; it must fit in the 4096
-		// buffer.
-		stringLoop.Setdelay(SamplingRate / f0);
+		// The loop inverts its output, so a period takes two passes: the delay is half a period
+		// and may be fractional, e.g. 48000/261.6/2 ≈ 91.7; it must fit in the 4096 buffer.
+		stringLoop.Setdelay(SamplingRate / (2f * f0));
 		if (DecayOn) {
-			decayMultiplier = Mathf.Pow(0.001f, 1.0f / (f0 * decayTimeT60));
+			// Per pass, two a period: -60 dB after decayTimeT60 seconds.
+			decayMultiplier = Mathf.Pow(0.001f, 1.0f / (2f * f0 * decayTimeT60));
 		} else {
 			decayMultiplier = 1.0f;
 		}

@@ -69,28 +69,31 @@ public class SynthTests
     [Fact]
     public void AKeyPlaysAStringToneAtItsNoteThatTheGameOutputCaptureRecords()
     {
-        Engine.StartGame();
-        var synth = new GameObject("Synth");
-        synth.AddComponent<KarplusStrong>();
-        synth.AddComponent<KeyboardController>();
-        synth.AddComponent<AudioSource>().Play();
-        EngineLoop.Step();
-
-        Engine.Run("key Period");   // one octave up: N is A2
-        Engine.Run("key N");
-        EngineLoop.RunSeconds(0.15f);
-
-        var recorder = Engine.Find<GameAudioRecorder>();
-        var samples = new float[4096];
-        recorder.ReadSamples(samples, samples.Length);
-        // The strongest repetition period of the recorded output.
-        int best = 0; double bestScore = 0;
-        for (int lag = 100; lag < 1000; lag++)
+        foreach (var synthType in new[] { typeof(KarplusStrong), typeof(PluckedStringSynthesizer) })
         {
-            double score = 0;
-            for (int i = 0; i + lag < samples.Length; i++) score += samples[i] * samples[i + lag];
-            if (score > bestScore) { bestScore = score; best = lag; }
+            Engine.StartGame();
+            var synth = new GameObject("Synth");
+            synth.AddComponent(synthType);
+            synth.AddComponent<KeyboardController>();
+            synth.AddComponent<AudioSource>().Play();
+            EngineLoop.Step();
+
+            Engine.Run("key Period");   // one octave up: N is A2
+            Engine.Run("key N");
+            EngineLoop.RunSeconds(0.15f);
+
+            var recorder = Engine.Find<GameAudioRecorder>();
+            var samples = new float[4096];
+            recorder.ReadSamples(samples, samples.Length);
+            // The strongest repetition period of the recorded output.
+            int best = 0; double bestScore = 0;
+            for (int lag = 100; lag < 1000; lag++)
+            {
+                double score = 0;
+                for (int i = 0; i + lag < samples.Length; i++) score += samples[i] * samples[i + lag];
+                if (score > bestScore) { bestScore = score; best = lag; }
+            }
+            Assert.InRange(recorder.outputSampleRate / (double)best, KeyboardController.Midi2Hz(45) * 0.97, KeyboardController.Midi2Hz(45) * 1.03);
         }
-        Assert.InRange(recorder.outputSampleRate / (double)best, KeyboardController.Midi2Hz(45) * 0.97, KeyboardController.Midi2Hz(45) * 1.03);
     }
 }
