@@ -100,7 +100,7 @@ namespace UnityEngine
         static List<MonoBehaviour> Live()
         {
             behaviours.RemoveAll(b => b.destroyed);
-            return behaviours.OrderBy(b => EngineSettings.ExecutionOrder.TryGetValue(b.GetType(), out var order) ? order : 0).ToList();
+            return behaviours.ToList();
         }
 
         internal static void Attached(Component c)
@@ -108,8 +108,16 @@ namespace UnityEngine
             if (c is Animation animation && c.gameObject.activeInHierarchy && animation.playAutomatically && animation.clip != null)
                 animation.Play(animation.clip.name);
             if (!(c is MonoBehaviour mb) || c.gameObject.isAsset) return;
-            behaviours.Add(mb);
+            // Kept in execution order; scripts of the same order keep the order they came in.
+            int at = behaviours.Count;
+            while (at > 0 && ExecutionOrder(behaviours[at - 1]) > ExecutionOrder(mb)) at--;
+            behaviours.Insert(at, mb);
             if (c.gameObject.activeInHierarchy) Wake(mb);
+        }
+
+        static int ExecutionOrder(MonoBehaviour mb)
+        {
+            return EngineSettings.ExecutionOrder.TryGetValue(mb.GetType(), out var order) ? order : 0;
         }
 
         static void Wake(MonoBehaviour mb)
@@ -240,7 +248,8 @@ namespace UnityEngine
         /// beside Time.time; otherwise they run as fast as they can.</summary>
         public static bool RealTime;
         /// <summary>The project's Script Execution Order: scripts listed here get their messages
-        /// before (negative) or after (positive) the others, which keep their order.</summary>
+        /// before (negative) or after (positive) the others, which keep their order. Set it before
+        /// the scripts are attached.</summary>
         public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
     }
 
