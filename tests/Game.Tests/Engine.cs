@@ -108,8 +108,7 @@ public static class Engine
             for (int i = (int)(group.Key * rate); i < (int)(next * rate) && i < samples.Length; i++)
             {
                 double t = i / (double)rate - group.Key, v = 0;
-                foreach (var note in group)
-                    for (int h = 1; h <= 5; h++) v += Math.Pow(0.7, h - 1) * Math.Sin(2 * Math.PI * 440.0 * Math.Pow(2, (note.midi - 69) / 12.0) * h * t);
+                foreach (var note in group) v += Partials(note.midi, t, 5, 0.7);
                 samples[i] = (float)(0.15 * Math.Exp(-t * 1.5) * v);
             }
         }
@@ -126,14 +125,18 @@ public static class Engine
         for (int i = 0; i < samples.Length; i++)
         {
             double t = (double)(i % (2 * rate)) / rate, v = 0;
-            foreach (var note in notes)
-            {
-                double f = 440.0 * Math.Pow(2, (note - 69) / 12);
-                for (int h = 1; h <= harmonics; h++) v += Math.Pow(rolloff, h - 1) * Math.Sin(2 * Math.PI * f * h * i / rate);
-            }
+            foreach (var note in notes) v += Partials(note, (double)i / rate, harmonics, rolloff);
             samples[i] = (float)(gain * Math.Exp(-t * decay) * v);
         }
         WavFile.Write(path, samples, 1, rate);
         return path;
+    }
+
+    /// <summary>A note's partials at a time: each harmonic `rolloff` times the one below.</summary>
+    static double Partials(double midi, double time, int harmonics, double rolloff)
+    {
+        double f = 440.0 * Math.Pow(2, (midi - 69) / 12), v = 0;
+        for (int h = 1; h <= harmonics; h++) v += Math.Pow(rolloff, h - 1) * Math.Sin(2 * Math.PI * f * h * time);
+        return v;
     }
 }
