@@ -5,7 +5,8 @@ using Xunit;
 
 public class GuitarProReaderTests
 {
-    static string SongFile(string name)
+    /// <summary>A song file of the stand-in server.</summary>
+    internal static string SongFile(string name)
     {
         var dir = new DirectoryInfo(System.AppContext.BaseDirectory);
         while (!Directory.Exists(Path.Combine(dir.FullName, "stubs"))) dir = dir.Parent;

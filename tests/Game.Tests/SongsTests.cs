@@ -174,9 +174,7 @@ public class SongsTests : IDisposable
     {
         Engine.StartGame();
         LoadFirstSong();   // the highway the builder sizes its strings on
-        var dir = new System.IO.DirectoryInfo(System.AppContext.BaseDirectory);
-        while (!System.IO.Directory.Exists(System.IO.Path.Combine(dir.FullName, "stubs"))) dir = dir.Parent;
-        var song = SongDefinition.ParseGuitarProBytes(System.IO.File.ReadAllBytes(System.IO.Path.Combine(dir.FullName, "stubs", "GameServer", "songs", "effects.gp4")));
+        var song = SongDefinition.ParseGuitarProBytes(System.IO.File.ReadAllBytes(GuitarProReaderTests.SongFile("effects.gp4")));
         var grid = new GuitarProTimeGrid();
         grid.LoadSong(song);
         var evaluator = new Drasaren.WelEvaluator.ExerciseEvaluator(44100, 1, 0, 0);
