@@ -3,10 +3,10 @@
  * vector arithmetic, a real FFT, a streaming resampler and the salience analyser. Written from the
  * scripts' calls (their argument meanings, not the declarations' names, where they differ).
  *
- * Salience: a frame of samples (less the game's own playback times the crosstalk cancel factor)
- * is windowed, zero-padded and transformed; the salience of a frequency is the weighted sum of the
- * spectrum's magnitude at its first five harmonics (weights 1, 0.8, 0.64...), scaled so a sine of
- * amplitude A gives about A at its own frequency. 60 log-spaced critical bands (50 Hz to the
+ * Salience: a frame of samples is windowed, zero-padded and transformed, and the game's own
+ * playback magnitude times the crosstalk cancel factor is taken off its spectrum; the salience of
+ * a frequency is the weighted sum of the spectrum's magnitude at its first five harmonics
+ * (weights 1, 0.8, 0.64...), scaled so a sine of amplitude A gives about A at its own frequency. 60 log-spaced critical bands (50 Hz to the
  * Nyquist frequency) give band powers, compressed levels (power^0.3) and their sum as loudness.
  */
 #include <math.h>
@@ -322,24 +322,36 @@ EXPORT void SalienceCalculate(uintptr_t h,
 {
     Salience *s = (Salience *)h;
     int n = (int)(sampleCount < (size_t)s->window ? sampleCount : (size_t)s->window);
-    double total = 0, cancelled = 0, windowSum = 0;
+    double total = 0, windowSum = 0, before = 0, after = 0;
     for (int i = 0; i < s->padded; i++) { s->re[i] = 0; s->im[i] = 0; }
+    /* The mic frame goes in the real part and the playback in the imaginary part: one transform
+       gives both spectra. */
     for (int i = 0; i < n; i++)
     {
         double x = samples[sampleOffset + i];
-        double y = x;
-        if (playback && (size_t)i < playbackCount) y -= s->crosstalkFactor * playback[playbackOffset + i];
         total += x * x;
-        cancelled += y * y;
-        s->re[i] = y * s->windowFunction[i];
+        s->re[i] = x * s->windowFunction[i];
+        if (playback && (size_t)i < playbackCount) s->im[i] = playback[playbackOffset + i] * s->windowFunction[i];
         windowSum += s->windowFunction[i];
     }
     s->rmsTotal = n > 0 ? (float)sqrt(total / n) : 0;
-    s->rmsMinusCrosstalk = n > 0 ? (float)sqrt(cancelled / n) : 0;
     complex_fft(s->re, s->im, s->padded, 0);
-    /* A sine of amplitude A peaks at A * windowSum / 2. */
+    /* A sine of amplitude A peaks at A * windowSum / 2. The playback's magnitude times the
+       crosstalk cancel factor is taken off the mic's (spectral subtraction), so the game's own
+       sound heard by the mic is neither scored nor counted in the level left after it. */
     double scale = windowSum > 0 ? 2.0 / windowSum : 0;
-    for (int k = 0; k <= s->padded / 2; k++) s->mag[k] = (float)(sqrt(s->re[k] * s->re[k] + s->im[k] * s->im[k]) * scale);
+    for (int k = 0; k <= s->padded / 2; k++)
+    {
+        int m = (s->padded - k) % s->padded;
+        double mic = hypot(s->re[k] + s->re[m], s->im[k] - s->im[m]) / 2;
+        double played = hypot(s->re[k] - s->re[m], s->im[k] + s->im[m]) / 2;
+        double left = mic - s->crosstalkFactor * played;
+        if (left < 0) left = 0;
+        before += mic * mic;
+        after += left * left;
+        s->mag[k] = (float)(left * scale);
+    }
+    s->rmsMinusCrosstalk = before > 0 ? (float)(s->rmsTotal * sqrt(after / before)) : 0;
 
     size_t targets = outCount < frequencyCount ? outCount : frequencyCount;
     for (size_t t = 0; t < targets; t++)

@@ -33,9 +33,23 @@ public static class Engine
         PopupsWindow.popupActive = false;
         PromodePopup.popupActive = false;
         TutorialScript.tutorialState = TutorialScript.Tutorial.None;
+        ResetLatencyEstimates();
         EngineSettings.ThrowExceptions = true;
         EngineSettings.RealTime = false;
         Debug.quiet = true;
+    }
+
+    /// <summary>The latency estimator keeps its estimates, and the devices it asked the server
+    /// about, for the whole process: a test starts with none, as a fresh start does.</summary>
+    static void ResetLatencyEstimates()
+    {
+        foreach (var field in typeof(LatencyEstimator).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
+        {
+            if (field.FieldType == typeof(TimeSpan?)) field.SetValue(null, null);
+            else if (field.FieldType == typeof(bool)) field.SetValue(null, field.Name == "estimatePending");
+            else if (field.GetValue(null) is System.Collections.IDictionary known) known.Clear();
+        }
+        LatencyEstimator.ResetSamples();
     }
 
     /// <summary>Starts the game as the Player does, past the first-run intro, on the tuner.</summary>

@@ -56,13 +56,14 @@ public class SongsTests : IDisposable
     }
 
     [Fact]
-    public void TheServersCopyTextReplacesTheLabel()
+    public void TheServersCopyTextReplacesTheLabelAndTheDevicesLatencyIsAskedFor()
     {
         Engine.StartGame();
 
         OpenSongs();
 
         Assert.Equal("More songs soon", GameObject.Find(Songs + "/moreSongs").GetComponent<Text>().text);
+        Engine.RunUntil(() => { lock (server.Posts) return server.Posts.Any(p => p.Key == "/settings/latency/guitartuna" && p.Value.Contains("\"dsp\"")); });
     }
 
     /// <summary>Opens the first song from the songs screen and waits for its files; the loading

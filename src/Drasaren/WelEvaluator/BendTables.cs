@@ -48,9 +48,11 @@ namespace Drasaren.WelEvaluator
 		public static readonly float[] H = Blocks(30, RankCount, new[] { 100f, 0f, 0f });
 
 		/// <summary>
-		/// Bend minimums: amplitude, relative diffSal, normalised diffSal, RMS ratio.
+		/// Bend minimums: amplitude, relative diffSal, normalised diffSal, RMS ratio. The evaluator
+		/// scales the diffSal ones by 0.7; a clean pluck's relative diffSal is about 0.3, so 0.2
+		/// asks for half of it.
 		/// </summary>
-		public static readonly float[,] I = Row(Blocks(4 * StringCount, 1, new[] { 0.01f, 0.5f, 0.5f, 0.5f }));
+		public static readonly float[,] I = Row(Blocks(4 * StringCount, 1, new[] { 0.01f, 0.2f, 0.5f, 0.5f }));
 
 		/// <summary>
 		/// Per known rank, five fingerings of StringCount frets in standard tuning, highest string
