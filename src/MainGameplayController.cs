@@ -14,6 +14,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     // File player
     private GuitarProFilePlayer guitarProFilePlayer;
+    private ExerciseAudioMuffler audioMuffler;
 
     // The song data from which we parsed the current exercise
     public SongDefinition LoadedSongData { get; private set; }
@@ -111,6 +112,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         var audioTrack = ExerciseAudioHost.GetExerciseAudioTrack();
         audioTrack.ClearClip();
         audioTrack.SetPlaybackSpeed(1);
+        ComponentUtility.AddComponentIfDoesNotExist<ExerciseAudioMuffler>(audioTrack.gameObject, ref audioMuffler);
 
         InMainGamePlay = false;
         LoadedSongData = null;
@@ -119,6 +121,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
     }
 
     void OnDestroy() {
+        Destroy(audioMuffler);
         UnregisterSingleton();
     }
 

@@ -2,8 +2,9 @@
 """Writes the stand-in server's Guitar Pro 4 songs. songs/riff.gp4: one guitar track in standard
 tuning, 100 BPM, four 4/4 measures of quarter notes on the low strings, the last measure a
 C major chord. songs/effects.gp4: the beats and effects real files have (a marker, a repeat with
-two endings, a tempo change, a rest, a dotted note, a triplet, hammer-on, bend, tie and slide). Run it again after
-changing the notes."""
+two endings, a tempo change, a rest, a dotted note, a triplet, hammer-on, bend, tie and slide).
+songs/riff.mp3: the riff's audio as a blank placeholder, 10 s of silent MPEG-1 Layer III frames
+(no encoder here). Run it again after changing the notes."""
 import struct
 out = bytearray()
 def byte(v): out.extend(struct.pack('<B', v & 0xff))
@@ -101,3 +102,8 @@ def effects():
 def marker(): byte(4); byte(4); ibstring('Intro'); i32(0)
 song('songs/effects.gp4', 'Stand-in Effects', '', 120,
      [(0x03 | 0x04 | 0x20, marker), (0x08 | 0x10, lambda: (byte(1), byte(1))), (0x10, lambda: byte(2))], effects)
+
+# 128 kbit/s, 44.1 kHz, padded, mono: 418 bytes a frame of 1152 samples; zero side information and
+# main data decode to silence.
+with open('songs/riff.mp3', 'wb') as f:
+    f.write((bytes([0xFF, 0xFB, 0x92, 0xC0]) + bytes(414)) * (10 * 44100 // 1152 + 1))

@@ -66,14 +66,15 @@ public class SongsTests : IDisposable
         Engine.RunUntil(() => { lock (server.Posts) return server.Posts.Any(p => p.Key == "/settings/latency/guitartuna" && p.Value.Contains("\"dsp\"")); });
     }
 
-    /// <summary>Opens the first song from the songs screen and waits for its files; the loading
-    /// screen stays up here, as the install-source check holds it on a build not from the store.</summary>
-    static void LoadFirstSong()
+    /// <summary>Opens a song (the first unless told) from the songs screen and waits for its files;
+    /// the loading screen stays up here, as the install-source check holds it on a build not from
+    /// the store.</summary>
+    static void LoadFirstSong(int index = 0)
     {
         OpenSongs();
-        Engine.Run("call MainSongs SongPressed 0");   // the first press shows the how-to video
+        Engine.Run("call MainSongs SongPressed " + index);   // the first press shows the how-to video
         EngineLoop.RunSeconds(1f);
-        Engine.Run("call MainSongs SongPressed 0");
+        Engine.Run("call MainSongs SongPressed " + index);
         EngineLoop.RunSeconds(1f);
         Engine.RunUntil(() => Engine.Find<YSMainScreen>() != null && !Engine.Find<YSMainGamePlay>().loadingSong);
     }
@@ -120,6 +121,22 @@ public class SongsTests : IDisposable
         Assert.Equal(AppConstants.MainScreens.Songs, GUIStarterAndLoader.currentMenu);
         Assert.True(GameObject.Find("Canvas/Fullscreen/SongsMain(Clone)").activeSelf);
         Assert.Null(MainGameplayController.Instance.LoadedSongData);
+    }
+
+    [Fact]
+    public void TheSongsAudioIsClearWhileTheMultiplierIsHighAndMuffledOnceItFalls()
+    {
+        Engine.StartGame();
+        LoadFirstSong(2);   // the song with audio
+        EngineSettings.RealTime = true;
+        var track = LanleTor.ExerciseAudioHost.GetExerciseAudioTrack();
+        var filter = track.GetComponent<AudioLowPassFilter>();
+        Assert.True(track.GetComponent<AudioSource>().isPlaying);
+
+        // The start's four stars open the filter; four missed notes bring two, which muffle it.
+        Engine.RunUntil(() => !filter.enabled && filter.cutoffFrequency > 17990f, 5);
+        Engine.RunUntil(() => ScoringHandler.Instance.scoreCalculator.Lives <= 4, 10);
+        Engine.RunUntil(() => filter.enabled && filter.cutoffFrequency == 1000f, 3);
     }
 
     [Fact]
