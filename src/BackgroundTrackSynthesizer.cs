@@ -61,16 +61,17 @@ public class BackgroundTrackSynthesizer : SingletonBehaviour<BackgroundTrackSynt
 	}
 
 	/// <summary>
-	/// Always returns null for now, so any caller has to handle a missing collection.
+	/// sampleCollections holds one collection per General MIDI program, in program order, and the
+	/// drums last; a program past the ones given plays the first.
 	/// </summary>
 	public InstrumentSampleCollection GetSampleCollectionForMidiInstrument(int midiInstrument)
 	{
-		return null;
+		return sampleCollections[midiInstrument >= 0 && midiInstrument < sampleCollections.Length - 1 ? midiInstrument : 0];
 	}
 	
 	public InstrumentSampleCollection GetDrumSampleCollection()
 	{
-		return null;
+		return sampleCollections[sampleCollections.Length - 1];
 	}
 
 	public void SetPlaybackPositionInSeconds(double playbackPositionSeconds)
@@ -108,8 +109,7 @@ public class BackgroundTrackSynthesizer : SingletonBehaviour<BackgroundTrackSynt
 		newMetronomeTrackGO.transform.parent = transform;
 		
 		GPMetronomePlayer retGpmp = newMetronomeTrackGO.AddComponent<GPMetronomePlayer>();
-		// The drum collection is currently null, and no polyphony is set, so this player has no
-		// voices until something else sets them up.
+		// No polyphony is set here; the player sets up its own voices.
 		retGpmp.MidiPlayer.InstrumentSamples = GetDrumSampleCollection();
 		retGpmp.SetDoPlay (false);
 		

@@ -77,8 +77,9 @@ public class LinearResampler : IProcessor<float>
         }
 
         // For next chunk, we'll need the last sample read, which is not the slice's last when the
-        // destination filled up first
-        this.previousSample = samples.Data[Math.Min(readIndex, readMax) - 1];
+        // destination filled up first (and none when it had no room)
+        if (readIndex > samples.Offset)
+            this.previousSample = samples.Data[Math.Min(readIndex, readMax) - 1];
 
         this.destination.CommitWrite(writeIndex - writeRegion.Offset);
 

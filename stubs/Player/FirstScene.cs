@@ -82,6 +82,17 @@ namespace Player
             return new InstrumentSoundSample { audioClips = new[] { AudioClip.Create(name, 88200, 1, 44100, false) }, midiNote = midiNote, volume = 1f };
         }
 
+        /// <summary>The backing tracks' samples: one blank placeholder collection plays every
+        /// program, another the drums.</summary>
+        static void BackingSamples(GameObject root)
+        {
+            var instruments = root.transform.Find("Instruments").gameObject.AddComponent<InstrumentSampleCollection>();
+            instruments.soundSamples = new[] { Sample("Instrument", 60) };
+            var drums = root.transform.Find("Drums").gameObject.AddComponent<InstrumentSampleCollection>();
+            drums.soundSamples = new[] { Sample("Drums", 38) };
+            root.GetComponent<BackgroundTrackSynthesizer>().sampleCollections = new[] { instruments, drums };
+        }
+
         static GameObject Scene(string name, params Type[] components)
         {
             var go = new GameObject(name);
@@ -239,7 +250,7 @@ namespace Player
             Prefab("PrefabsUGUI/Popup/FirstTutorial", Of());
             Prefab("PrefabsUGUI/Popup/InstrumentTutorial", Of());
             Prefab("VoiceStuff", Of(typeof(AudioSource), typeof(VoicePlayer)));
-            Prefab("BackgroundTrackSynthesizer", Of(typeof(BackgroundTrackSynthesizer)));
+            Prefab("BackgroundTrackSynthesizer", Of(typeof(BackgroundTrackSynthesizer)), new[] { "Instruments", "Drums" }, BackingSamples);
             Prefab("YsMainGamePlay", Of(typeof(YSMainGamePlay), typeof(MainGameplayController), typeof(ScoringHandler)), null, GameplayScene);
         }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -63,9 +64,43 @@ public class AudioBufferTests
     }
 }
 
+/// <summary>Sound through the running game: the song transport, the test synths, the mic recorder.</summary>
 [Collection("Engine")]
-public class SynthTests
+public class AudioPlaybackTests
 {
+    [Fact]
+    public void TheSongTransportReportsThePositionAsItPlaysPausesSeeksAndChangesSpeed()
+    {
+        Engine.StartGame();
+        EngineSettings.RealTime = true;
+        var track = LanleTor.ExerciseAudioHost.GetExerciseAudioTrack();
+        track.SetPlaybackSpeed(1f);   // as the gameplay starts it
+        track.SetClip(AudioClip.Create("song", 44100 * 10, 1, 44100, false));
+        Assert.Equal(10f, track.GetLength(), 3);
+
+        // The position is what is heard: the pitch filter's delay behind the clip.
+        track.Play();
+        EngineLoop.RunSeconds(1f);
+        float heard = track.GetPlaybackPositionSeconds();
+        EngineLoop.RunSeconds(1f);
+        Assert.InRange(track.GetPlaybackPositionSeconds() - heard, 0.95f, 1.05f);
+        track.PausePlayback();
+        float paused = track.GetPlaybackPositionSeconds();
+        EngineLoop.RunSeconds(0.5f);
+        Assert.InRange(track.GetPlaybackPositionSeconds(), paused - 0.05f, paused + 0.05f);
+
+        track.SeekToSeconds(5f);
+        track.SetPlaybackSpeed(0.5f);
+        track.Play();
+        EngineLoop.RunSeconds(1f);
+        heard = track.GetPlaybackPositionSeconds();
+        EngineLoop.RunSeconds(1f);
+        Assert.InRange(track.GetPlaybackPositionSeconds() - heard, 0.45f, 0.55f);   // at half speed
+        Assert.InRange(heard, 4.5f, 5.5f);
+        track.StopPlayback();
+        Assert.Equal(ExerciseAudioTrack.PlaybackStatus.Stopped, track.GetPlaybackStatus());
+    }
+
     [Fact]
     public void AKeyPlaysAStringToneAtItsNoteThatTheGameOutputCaptureRecords()
     {
@@ -85,15 +120,67 @@ public class SynthTests
             var recorder = Engine.Find<GameAudioRecorder>();
             var samples = new float[4096];
             recorder.ReadSamples(samples, samples.Length);
-            // The strongest repetition period of the recorded output.
-            int best = 0; double bestScore = 0;
-            for (int lag = 100; lag < 1000; lag++)
-            {
-                double score = 0;
-                for (int i = 0; i + lag < samples.Length; i++) score += samples[i] * samples[i + lag];
-                if (score > bestScore) { bestScore = score; best = lag; }
-            }
-            Assert.InRange(recorder.outputSampleRate / (double)best, KeyboardController.Midi2Hz(45) * 0.97, KeyboardController.Midi2Hz(45) * 1.03);
+            Assert.InRange(recorder.outputSampleRate / (double)Period(samples, 0), KeyboardController.Midi2Hz(45) * 0.97, KeyboardController.Midi2Hz(45) * 1.03);
         }
+    }
+
+    [Fact]
+    public void AMidiNotePlaysTheNearestSampleAtItsPitchOnAFreeVoice()
+    {
+        Engine.StartGame();
+        var samples = new GameObject("Samples").AddComponent<InstrumentSampleCollection>();
+        samples.soundSamples = new[] { 40, 52 }.Select(note => new InstrumentSoundSample { audioClips = new[] { AudioClip.Create("E" + note, 88200, 1, 44100, false) }, midiNote = note, volume = 1f }).ToArray();
+        var player = new GameObject("Track").AddComponent<AudioSampleMidiPlayer>();
+        player.InstrumentSamples = samples;
+        player.SetMaxPolyphony(2);
+
+        var low = player.GetAudioSourceById(player.PlayMidiNote(45, 0f, 1f, 1f));
+        var high = player.GetAudioSourceById(player.PlayMidiNote(50, 0f, 1f, 1f));
+        EngineLoop.Step();
+
+        Assert.NotSame(low, high);
+        Assert.True(low.isPlaying && high.isPlaying);
+        Assert.Same(samples.soundSamples[0].audioClips[0], low.clip);   // A2, five semitones over E2
+        Assert.Equal(Mathf.Pow(2f, 5 / 12f), low.pitch, 4);
+        Assert.Same(samples.soundSamples[1].audioClips[0], high.clip);   // D3, two under E3
+        Assert.Equal(Mathf.Pow(2f, -2 / 12f), high.pitch, 4);
+    }
+
+    /// <summary>The strongest repetition period, in samples, of 4096 samples from a start.</summary>
+    static int Period(float[] samples, int start)
+    {
+        int best = 0; double bestScore = 0;
+        for (int lag = 100; lag < 1000; lag++)
+        {
+            double score = 0;
+            for (int i = start; i + lag < start + 4096; i++) score += samples[i] * samples[i + lag];
+            if (score > bestScore) { bestScore = score; best = lag; }
+        }
+        return best;
+    }
+
+    [Fact]
+    public void TheMicRecorderKeepsFourSecondsOfTheMicThenStopsAndPlaysThemBack()
+    {
+        Engine.StartGame(Engine.Tone(45));
+        var feeder = LanleTor.ExerciseAudioHost.GetMicSignalFeeder();
+        var recorder = new GameObject("Recorder").AddComponent<Drasaren.Microphone.MicSignalRecorder>();
+        recorder.MicSignalFeederReference = feeder;
+        EngineLoop.Step();
+
+        recorder.StartCapture();
+        EngineLoop.RunSeconds(3.9f);
+        Assert.True(recorder.IsCapturing());
+        EngineLoop.RunSeconds(0.3f);
+        Assert.False(recorder.IsCapturing());
+
+        var clip = recorder.GetComponent<AudioSource>().clip;
+        Assert.Equal(4 * feeder.GetSamplingRate(), clip.samples);
+        var recorded = new float[clip.samples];
+        clip.GetData(recorded, 0);
+        Assert.InRange(feeder.GetSamplingRate() / (double)Period(recorded, clip.samples / 2), 108, 112);   // the A string
+        recorder.PlayRecording();
+        EngineLoop.Step();
+        Assert.True(recorder.IsPlaying());
     }
 }

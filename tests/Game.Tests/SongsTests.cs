@@ -102,7 +102,7 @@ public class SongsTests : IDisposable
     }
 
     [Fact]
-    public void TheBackKeyPausesAndResumesAndQuitReturnsToTheSongs()
+    public void TheBackKeyPausesAndResumesAndQuitReturnsToTheSongsWhereAnotherSongLoads()
     {
         Engine.StartGame();
         LoadFirstSong();
@@ -121,6 +121,12 @@ public class SongsTests : IDisposable
         Assert.Equal(AppConstants.MainScreens.Songs, GUIStarterAndLoader.currentMenu);
         Assert.True(GameObject.Find("Canvas/Fullscreen/SongsMain(Clone)").activeSelf);
         Assert.Null(MainGameplayController.Instance.LoadedSongData);
+
+        // The backing-track synthesizer is there by now: the next song gets its track players.
+        Engine.Run("call MainSongs SongPressed 1");
+        Engine.RunUntil(() => MainGameplayController.Instance.LoadedSongData == SongDataManager.Instance.SyllabusSongs[1]);
+        Assert.Equal(13, LanleTor.ExerciseAudioHost.GetExerciseSong().GetTotalNotes());
+        Assert.Equal(2, BackgroundTrackSynthesizer.Instance.TrackSynthesizers.Count);   // the guitar track and the metronome
     }
 
     [Fact]
