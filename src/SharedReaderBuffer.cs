@@ -113,10 +113,9 @@ public class SharedReaderBuffer : RingBufferBase, IWritableBuffer
         // IReReadableBuffer
         public void RewindRead(int count)
         {
-            // A reader that rewinds does not invalidate the cached reservation, so WriteCapacity
-            // can briefly overstate the free space.
             ReadCapacity += count;
             parent.AdvanceIndex(ref readIndex, -count);
+            parent._samplesReserved = null;
         }
     } // class Reader
 } // class SharedReaderBuffer

@@ -27,6 +27,31 @@ public class AudioBufferTests
         for (int k = 0; k < output.Count; k++) Assert.Equal(0.3f * k, output[k], 3);
     }
 
+    [Fact]
+    public void AMixdownSumsItsWritersUpToTheSlowestAndARewoundReaderKeepsItsSamples()
+    {
+        var mixdown = new AsyncMixdownBuffer(8);
+        var bands = new[] { mixdown.GetWriter(), mixdown.GetWriter() };
+        bands[0].ProcessArray(new[] { 1f, 2f, 3f });
+        bands[1].ProcessArray(new[] { 10f, 20f });
+        Assert.Equal(2, mixdown.ReadCapacity);
+        var mixed = mixdown.GetReadRegion(2);
+        Assert.Equal(new[] { 11f, 22f }, new[] { mixed.Data[mixed.Offset], mixed.Data[mixed.Offset + 1] });
+        mixdown.CommitRead(2);
+        bands[1].ProcessArray(new[] { 30f });
+        Assert.Equal(33f, mixdown.GetReadRegion(1).Data[2]);
+
+        // A reader that steps back to read a frame again holds its samples against the writer.
+        var shared = new SharedReaderBuffer(8);
+        var reader = shared.GetReader();
+        var write = shared.GetWriteRegion(8);
+        shared.CommitWrite(write.Count);
+        reader.CommitRead(4);
+        Assert.Equal(4, shared.WriteCapacity);
+        reader.RewindRead(4);
+        Assert.Equal(0, shared.WriteCapacity);
+    }
+
     /// <summary>A 440 Hz sine at 48 kHz through the song's pitch shifter, block by block; gives the
     /// output's frequency (from its zero crossings) and its length over the input's.</summary>
     static (double frequency, double lengthRatio) Shift(double stretch, double resample)
