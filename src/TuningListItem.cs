@@ -389,6 +389,7 @@ public class TuningListItem : MonoBehaviour
 		}
 		
 		midi = notes;
+		state = State.Tuning;
 		// The displayed title is the stored name without its four-character prefix.
 		this.title.text = title.Substring (4, title.Length - 4);
 		if (count <= 8) {

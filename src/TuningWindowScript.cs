@@ -394,8 +394,6 @@ public class TuningWindowScript : MonoBehaviour
                 #region CUSTOM
                 InstantiateNewItem(ref m);
                 t = m.GetComponent<TuningListItem>();
-                // GUITAR_CUSTOM never gets sub-rows here, so customTuningItems holds only its
-                // header, and ShowTuningList has nothing to toggle for it.
                 m.name = GUITAR_CUSTOM;
                 if (t != null)
                 {
@@ -403,6 +401,7 @@ public class TuningWindowScript : MonoBehaviour
                     t.SetHeader(GUITAR_CUSTOM, SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.proVersion);
                     customTuningItems[0] = t;
                 }
+                AddCustomTuningRows(SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.proVersion);
                 #endregion
                 break;
 
@@ -764,6 +763,29 @@ public class TuningWindowScript : MonoBehaviour
     /// have at least E columns. E is the string count; only 3, 4, 5, 6, 7, 8 and 12 call
     /// SetSubLevel. Any other E makes rows that are stored and named but never filled.
     /// </summary>
+    /// <summary>
+    /// The custom header's rows in customSavedGrid: the three saved slots (CT_0..CT_2, each row
+    /// named as its tuning was saved, an empty one hidden), then the row that makes a new one.
+    /// </summary>
+    private void AddCustomTuningRows(bool isOpen)
+    {
+        foreach (Transform row in customSavedGrid)
+            Destroy(row.gameObject);
+        for (int slot = 0; slot < 3; slot++)
+        {
+            string name = PlayerPrefs.GetString("CT_" + slot + "_Name", "empty");
+            GameObject row = Instantiate(tuningCustomPref);
+            row.transform.SetParent(customSavedGrid);
+            row.name = name == "empty" ? "d0" + alphabet[slot + 1] + "_empty" : name;
+            int[] notes = System.Array.FindAll(System.Array.ConvertAll(PlayerPrefs.GetString("CT_" + slot + "_Midi", "0").Split(','), int.Parse), note => note > 0);
+            customTuningItems[slot + 1] = row.GetComponent<TuningListItem>();
+            customTuningItems[slot + 1].SetSubCustom(name, isOpen, notes, notes.Length);
+        }
+        customTuningItems[4] = Instantiate(tuningCustomNewPref).GetComponent<TuningListItem>();
+        customTuningItems[4].transform.SetParent(customSavedGrid);
+        customTuningItems[4].SetSubNewCustom();
+    }
+
     private void AddToTuningList(string A, int[,] B, TuningListItem[] C, bool D, int E, string F = "")
     {
         GameObject k = null;

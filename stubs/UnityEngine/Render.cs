@@ -107,7 +107,8 @@ namespace UnityEngine
             var state = this[animation];
             played.Add(animation);
             if (state == null) return false;
-            foreach (var s in states) if (s != state) s.enabled = false;
+            // The others stop, and stopping rewinds them.
+            foreach (var s in states) if (s != state) { s.enabled = false; s.time = 0f; }
             state.enabled = true;
             state.weight = 1f;
             if (!playing.Contains(this)) playing.Add(this);

@@ -138,7 +138,7 @@ public class AppShellTests
     }
 
     [Fact]
-    public void TheBackKeyClosesThePopupThenTheSettingsThenQuits()
+    public void TheBackKeyClosesThePopupThenTheSettingsWhichOpenAgainThenQuits()
     {
         Engine.StartGame();
         Engine.Run("call AndroidTopBarManager SettingsPressed");
@@ -153,6 +153,11 @@ public class AppShellTests
         Assert.False(Shown("Canvas/Fullscreen/TunerSettings(Clone)"));
         Assert.True(Shown(Tuner));
         Assert.False(Application.quitRequested);
+        Engine.Run("call AndroidTopBarManager SettingsPressed");   // and they open again
+        EngineLoop.RunSeconds(2f);
+        Assert.True(Shown("Canvas/Fullscreen/TunerSettings(Clone)"));
+        Engine.Run("key Escape");
+        EngineLoop.RunSeconds(2f);
 
         Engine.Run("key Escape");
         Assert.True(Application.quitRequested);

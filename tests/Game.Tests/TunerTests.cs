@@ -157,7 +157,7 @@ public class TuningListTests
     }
 
     [Fact]
-    public void ACustomTuningIsMadeStringByStringAndSavedByName()
+    public void ACustomTuningIsMadeStringByStringSavedByNameAndListed()
     {
         Engine.StartGame();
         Engine.Run("call AndroidTopBarManager SettingsPressed");
@@ -177,6 +177,16 @@ public class TuningListTests
         Assert.Equal("d0b_Drop D", PlayerPrefs.GetString("CT_0_Name"));
         Assert.Equal("38,45,50,55,59,64,0,0,0,0,0,0", PlayerPrefs.GetString("CT_0_Midi"));
         Assert.Equal(38, TuningsAndInstruments.Instance.midi[0]);
+
+        // The custom list has its row, kept hidden under the header while the custom tunings are
+        // not bought: the header opens the shop.
+        Engine.Run("call ShortTuningList PressedTab 1");
+        var row = GameObject.Find(Settings + "/Lists/Root/CustomSavedGrid").transform.Find("d0b_Drop D").GetComponent<TuningListItem>();
+        Assert.Equal(("Drop D", "D₂"), (row.title.text, row.notesLetter[1].text));
+        Assert.False(row.gameObject.activeSelf);
+        Engine.Run("call " + Settings + "/Lists/Root/TuningGrid/d0__cust0 Pressed");
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal(AppConstants.MainScreens.Shop, GUIStarterAndLoader.currentMenu);
     }
 
     [Fact]
