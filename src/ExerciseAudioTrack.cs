@@ -157,6 +157,8 @@ private set;
     }
     public void SeekToSeconds(float seconds) {
         trackProxy.SeekTo(System.TimeSpan.FromSeconds((double)seconds));
+        // Until the next frame's estimate, the position read is the one sought.
+        playbackPosition = estimatedPosition = System.TimeSpan.FromSeconds((double)seconds);
         ExerciseSong song = LanleTor.ExerciseAudioHost.GetExerciseSong();
         if (song != null) {
             song.ResetEvaluation();

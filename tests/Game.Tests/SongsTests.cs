@@ -146,6 +146,22 @@ public class SongsTests : IDisposable
     }
 
     [Fact]
+    public void InPracticeTheSongStartsAgainWhenItEnds()
+    {
+        Engine.StartGame();
+        LoadFirstSong();
+        EngineSettings.RealTime = true;
+        MainGameplayController.Instance.pauseMenuController.EnablePracticeMode();   // the pause menu's entry
+        var track = LanleTor.ExerciseAudioHost.GetExerciseAudioTrack();
+        track.SeekToSeconds(LanleTor.ExerciseAudioHost.GetExerciseSong().GetRangeEnd() - 1f);
+
+        Engine.RunUntil(() => track.GetPlaybackPositionSeconds() < 0f, 5);   // back in the lead-in
+        EngineLoop.RunSeconds(0.5f);
+        Assert.Equal(ExerciseAudioTrack.PlaybackStatus.Playing, track.GetPlaybackStatus());
+        Assert.False(MainGameplayController.Instance.InSongEndScreen);
+    }
+
+    [Fact]
     public void WithNothingPlayedTheLivesRunOutAndTheSongEndsOnTheEndScreen()
     {
         Engine.StartGame();
