@@ -58,6 +58,8 @@ namespace Player
             Canvas.AddComponent<MouseTouchPosition>();
             var loader = Canvas.AddComponent<GUIStarterAndLoader>();
             Canvas.AddComponent<TutorialScript>();
+            Child(Canvas, "TopPart");   // where the tutorials show
+            Child(Canvas, "AndroidPart/Tuning");
             loader.AnimationSpeed = 0f;
             loader.AnimationScale = 1f;
             loader.panel_Background = Panel(Canvas, "Background");

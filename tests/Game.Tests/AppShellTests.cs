@@ -43,10 +43,13 @@ public class AppShellTests
         Assert.Null(Engine.Find<ShopWindow>());
         EngineLoop.RunSeconds(2.5f);
         Assert.NotNull(Engine.Find<ShopWindow>());
+        Assert.True(Shown("Canvas/TopPart/FirstTutorial(Clone)"));   // the first-use tutorial
 
         Engine.Restart();
         Assert.False(Shown("Canvas/Background/IntroScreen(Clone)"));
         Assert.True(Shown(Tuner));
+        Assert.True(Shown("Canvas/AndroidPart/Tuning/InstrumentTutorial(Clone)"));   // the second session's
+        Assert.Null(GameObject.Find("Canvas/TopPart/FirstTutorial(Clone)"));
     }
 
     [Fact]

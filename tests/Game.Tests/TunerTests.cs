@@ -218,5 +218,8 @@ public class ManualStringTests
 
         Assert.False(GuitarTunaSettings.Instance.autoMode);
         Assert.Equal(0, LanleTor.ExerciseAudioHost.GetExerciseSong().GetEvaluatorHost().GetTargetString());
+        // The first tap explains the auto mode, once.
+        Assert.Equal(Localization.G("autoTutorial"), GameObject.Find("Canvas/Popup/Warning(Clone)/Text").GetComponent<Text>().text);
+        Assert.Equal(1, PlayerPrefs.GetInt("autoFirstTime"));
     }
 }
