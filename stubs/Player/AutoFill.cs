@@ -71,7 +71,8 @@ namespace Player
             if (type == typeof(Texture2D) || type == typeof(Texture)) return new Texture2D(4, 4) { name = name };
             if (type == typeof(Font)) return new Font { name = name };
             if (type == typeof(Material)) return new Material { name = name };
-            if (mayShare && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+            // A Transform field names an object of its own, never the owner's or an ancestor's.
+            if (mayShare && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !typeof(Transform).IsAssignableFrom(type))
             {
                 for (var t = owner.transform; t != null; t = t.parent)
                 {

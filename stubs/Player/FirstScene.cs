@@ -195,7 +195,7 @@ namespace Player
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/GamesMain", Of(typeof(GamesMenu)));
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/LevelsMain", Of(typeof(LevelsMenu)), null, Closes(AppConstants.SecondaryScreens.Games_Levels));
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/GamesCustomMain", Of(typeof(CustomPackMenu)));
-            Prefab("PrefabsUGUI/Main/2Parts_Bottom/MetronomeMain", Of(typeof(MainMetronome), typeof(AudioSourceMetronome), typeof(AudioBeatTimer)));
+            Prefab("PrefabsUGUI/Main/2Parts_Bottom/MetronomeMain", Of(typeof(MainMetronome), typeof(AudioSourceMetronome), typeof(AudioBeatTimer)), null, MetronomeDial);
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/SongsMain", Of(typeof(MainSongs)), null, root =>
             {
                 var more = Child(root, "moreSongs:Text");
@@ -361,6 +361,17 @@ namespace Player
 
         /// <summary>The shop: two tabs, each a scrolled grid of product cards cloned from a template
         /// whose price, buy button and full price sit in holders of their own.</summary>
+        /// <summary>The tempo dial: a round "Collider" image 600 units across, turned around its
+        /// centre, below the row of beat lights.</summary>
+        static void MetronomeDial(GameObject root)
+        {
+            var dial = Child(root, "Dial").AddComponent<CircleButton>();
+            dial.transform.localPosition = new Vector3(0f, -700f, 0f);
+            dial.mainMetro = root.GetComponent<MainMetronome>();
+            dial.centerPoint = Child(root, "Dial/Center");
+            ((RectTransform)Child(root, "Dial/Collider:Image").transform).sizeDelta = new Vector2(600f, 600f);
+        }
+
         static void ShopScreen(GameObject root)
         {
             var ui = root.GetComponent<ShopWindowUI>();

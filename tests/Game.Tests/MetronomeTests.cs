@@ -82,6 +82,23 @@ public class MetronomeTests
     }
 
     [Fact]
+    public void TouchingTheDialSetsTheTempoByTheAngleAroundItsCentre()
+    {
+        Engine.StartGame();
+        var metronome = OpenMetronome();
+        Vector2 centre = metronome.transform.Find("Dial/Center").position;
+
+        // Counterclockwise from the right: 240 BPM just past the bottom gap, 30 just before it.
+        foreach (var (degrees, bpm) in new[] { (30.5, 174), (150.5, 95), (-80.5, 240), (-100.5, 30), (-120.5, 36) })
+        {
+            double radians = degrees * System.Math.PI / 180;
+            Input.Click(centre + 200f * new Vector2((float)System.Math.Cos(radians), (float)System.Math.Sin(radians)));
+            EngineLoop.Step();
+            Assert.Equal(bpm.ToString(), metronome.displayBpm.text);
+        }
+    }
+
+    [Fact]
     public void TappingSetsTheTempoFromTheTapIntervals()
     {
         Engine.StartGame();
