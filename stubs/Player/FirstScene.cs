@@ -462,6 +462,17 @@ namespace Player
             }
         }
 
+        /// <summary>A fret of the tap-and-strum diagram: a 90-unit square, strings 100 apart across,
+        /// frets 100 apart down, below the answer buttons.</summary>
+        static void NoteCollider(GameObject diagram, int stringNumber, int fret)
+        {
+            Child(diagram, "Root").transform.localPosition = new Vector3(0f, -600f, 0f);
+            Child(diagram, "Root/Notes/" + stringNumber).transform.localPosition = new Vector3(stringNumber * 100f - 350f, 0f, 0f);
+            var note = (RectTransform)Child(diagram, "Root/Notes/" + stringNumber + "/" + fret + ":Image").transform;
+            note.localPosition = new Vector3(0f, -100f * fret, 0f);
+            note.sizeDelta = new Vector2(90f, 90f);
+        }
+
         /// <summary>The mini-game screen: the present, countdown, ready, pause, time-up and end
         /// screens, and the game screen with its clock, answer buttons and the six diagrams.</summary>
         static void MiniGameScreen(GameObject root)
@@ -512,7 +523,16 @@ namespace Player
                 diagram.AddComponent<Animation>();
                 if (types[i] == typeof(Diagram3rd))
                     for (int s = 1; s <= 6; s++)
-                        for (int f = 1; f <= 4; f++) Child(diagram, "Root/Notes/" + s + "/" + f);
+                    {
+                        for (int f = 1; f <= 4; f++) NoteCollider(diagram, s, f);
+                        // The finger dots grow and fade in over the frets (not catching touches),
+                        // the strings shake.
+                        var dot = Child(diagram, "dotsGO" + (s - 1) + ":Image");
+                        dot.GetComponent<Image>().raycastTarget = false;
+                        dot.AddComponent<ThingsResizer>();
+                        dot.AddComponent<ThingsTransChanger>();
+                        Child(diagram, "strings" + (s - 1) + ":Image").AddComponent<ThingsShake>();
+                    }
                 if (types[i] == typeof(Diagram4th) || types[i] == typeof(Diagram5th)) Child(diagram, "Board").AddComponent<ChordBoard>();
                 diagram.AddComponent(types[i]);
                 diagrams.diagramObjects[i] = diagram;

@@ -66,6 +66,38 @@ public class MiniGameTests
         }
     }
 
+    /// <summary>A touch on a fret of the tap-and-strum diagram, for one frame.</summary>
+    static void Touch(int stringNumber, int fret)
+    {
+        Input.Click(GameObject.Find(Screen + "/GameScreen/Diagram3rd/Root/Notes/" + stringNumber + "/" + fret).transform.position);
+        EngineLoop.Step();
+    }
+
+    [Fact]
+    public void TappingTheShownChordsFretsThenStrummingItsStringsIsRight()
+    {
+        Engine.StartGame();
+        EngineSettings.ThrowExceptions = false;
+        PlayLevel(3, 0);   // the first chord is D: xx0232
+
+        // A strum of the open strings is wrong.
+        foreach (var stringNumber in new[] { 1, 2, 3, 4 }) Touch(stringNumber, 1);
+        EngineLoop.RunSeconds(2.5f);
+        Assert.Equal((0, 1), (Round.CorrectCount, Round.WrongCount));
+
+        var chord = (AppConstants.Chords)typeof(Diagram3rd).GetField("rightChord", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Engine.Find<Diagram3rd>());
+        for (int s = 0; s < 6; s++)
+        {
+            if (chord.strings[s] <= 0) continue;
+            Touch(s + 1, chord.strings[s]);   // a tap puts a dot on the fret
+            EngineLoop.Step();
+        }
+        int first = System.Array.FindIndex(chord.strings, f => f >= 0), last = System.Array.FindLastIndex(chord.strings, f => f >= 0);
+        for (int s = first; s <= last; s++) Touch(s + 1, 1);   // one swipe across the played strings
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal((1, 1), (Round.CorrectCount, Round.WrongCount));
+    }
+
     [Fact]
     public void AtTheEndOfTheRoundStarsAndTheHighScoreAreKeptAndShownOnTheLevel()
     {
