@@ -64,7 +64,7 @@ public class LibraryTests
     }
 
     [Fact]
-    public void RotatedDiagramsAreSavedAndShownRotatedNextTime()
+    public void RotatedDiagramsWithoutFingerColoursAreSavedAndShownSoNextTime()
     {
         Engine.StartGame();
         OpenLibrary();
@@ -73,11 +73,15 @@ public class LibraryTests
 
         Engine.Run("call LibrarySettings PressedRotation");
         Engine.Run("call LibrarySettings ChangedRotation");
+        Engine.Run("call LibrarySettings PressedFingering");   // finger colours off
+        Engine.Run("call LibrarySettings ChangedFingering");
 
-        Assert.Equal(1, PlayerPrefs.GetInt("RotateDiagCL"));
+        Assert.Equal((1, 0), (PlayerPrefs.GetInt("RotateDiagCL"), PlayerPrefs.GetInt("FingeringCL")));
         Assert.Equal(90f, GameObject.Find(Library + "/Boards/Grid/0").transform.eulerAngles.z, 1);
+        Assert.False(Engine.Find<MainLibrary>().handImage.activeSelf);
         Engine.Restart();
         OpenLibrary();
         Assert.Equal(90f, GameObject.Find(Library + "/Boards/Grid/0").transform.eulerAngles.z, 1);
+        Assert.False(Engine.Find<MainLibrary>().handImage.activeSelf);
     }
 }
