@@ -66,6 +66,16 @@ public class TunerTests
         Assert.Equal(1, TuneAllStrings(("sessionCount", 2), ("ProAccuracy", 1)));
         Assert.True(GameObject.Find("Canvas/Fullscreen/YSTuned(Clone)").activeSelf);
         Assert.Equal(3, PlayerPrefs.GetInt("TunedPreviousTime"));
+
+        // A sixth session, the "tuned" prompt shown in the fifth: the rate gate, whose rating opens
+        // the store page and is remembered.
+        Assert.Equal(1, TuneAllStrings(("sessionCount", 5), ("ProAccuracy", 1), ("TunedPreviousTime", 5)));
+        Assert.True(RateWindow.rateWindow);
+        Application.openedUrls.Clear();
+        Engine.Run("call Canvas/Fullscreen/RateGate(Clone) Rate");
+        Assert.Equal(new[] { "https://play.google.com/store/apps/details?id=com.drasaren.guitartuna" }, Application.openedUrls);
+        Assert.Equal(1, PlayerPrefs.GetInt("Rated"));
+        Assert.False(RateWindow.rateWindow);
     }
 
     [Fact]
