@@ -166,7 +166,7 @@ public class SingleNote3DExpression : MonoBehaviour
 		// Direction is clamped to -1..1, so the arc rises at most half a unit over its width.
 		float smallerHalf = 0.5f * Mathf.Clamp(arcDirection, -1, 1);
 		float arcEdge = Mathf.Sqrt(setArcWidth * setArcWidth + smallerHalf * smallerHalf);
-		float tilt = Mathf.Sin(smallerHalf / arcEdge) * Mathf.Rad2Deg;
+		float tilt = Mathf.Asin(smallerHalf / arcEdge) * Mathf.Rad2Deg;
 		if (upsideDownSprite)
 		{
 			tilt += 180;

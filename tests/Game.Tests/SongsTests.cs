@@ -102,6 +102,21 @@ public class SongsTests : IDisposable
     }
 
     [Fact]
+    public void ASlideArcIsTiltedToJoinTheNotesItSpans()
+    {
+        Engine.StartGame();
+        var marker = new GameObject("Expression").AddComponent<SingleNote3DExpression>();
+        marker.arcRenderer = new GameObject("Arc").AddComponent<SpriteRenderer>();
+        marker.expressiveLabel = new GameObject("Label").AddComponent<TextMesh>();
+
+        marker.ShowExpression(new PhoneGuitarTab.Tablature.GuitarPro.GuitarProNote { Slide = PhoneGuitarTab.Tablature.GuitarPro.Slide.LegatoSlide }, 1);
+        marker.SetArcWidth(0.2f);
+
+        // Half a unit up over 0.2 across: the arc rises at atan(0.5 / 0.2).
+        Assert.Equal(68.2f, marker.arcRenderer.transform.localEulerAngles.z, 1);
+    }
+
+    [Fact]
     public void TheBackKeyPausesAndResumesAndQuitReturnsToTheSongsWhereAnotherSongLoads()
     {
         Engine.StartGame();
