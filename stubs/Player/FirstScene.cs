@@ -324,6 +324,8 @@ namespace Player
             lyrics.lyricsLoader = lyrics.gameObject.AddComponent<LyricsLoader>();
             lyrics.labelGrid = Child(root, "Lyrics/Grid").AddComponent<TextTimeGrid>();
             lyrics.labelGrid.textPrototype = Child(root, "Lyrics/Grid/Syllable");
+            lyrics.upcomingTextColor = Color.white;
+            lyrics.passedTextColor = Color.gray;
             lyrics.labelGrid.textPrototype.AddComponent<TextMesh>();
             lyrics.labelGrid.textPrototype.SetActive(false);
 

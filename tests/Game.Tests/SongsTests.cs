@@ -213,6 +213,8 @@ public class SongsTests : IDisposable
         Assert.True(ScoringHandler.Instance.scoreCalculator.Lives >= ScoreCalculator.MaxLives - 1);
         var timingTexts = GameObject.Find("YsMainGamePlay(Clone)/TimingTexts").GetComponentsInChildren<TextMesh>().Select(t => t.text);
         Assert.Contains("Perfect!", timingTexts);
+        // The lyrics sung by then are greyed out.
+        Assert.All(GameObject.Find("YsMainGamePlay(Clone)/Lyrics/Grid").GetComponentsInChildren<TextMesh>(), word => Assert.Equal(Color.gray, word.color));
 
         // At the end the exercise rewinds and stops, after the end screen took the scores.
         Engine.RunUntil(() => MainGameplayController.Instance.InSongEndScreen, 12);
