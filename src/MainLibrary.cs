@@ -76,6 +76,7 @@ public class MainLibrary : SingletonBehaviour<MainLibrary>
 		// Requires a scene object named "Synthesizer" that carries a GuitarSynthesizer, or this
 		// throws.
 		synth = GameObject.Find ("Synthesizer").GetComponent<GuitarSynthesizer> ();
+		currentInstrument = SingletonBehaviour<GuitarTunaSettings>.Instance.libraryInstrument;
 		synth.ChangeInstrument (SingletonBehaviour<GuitarTunaSettings>.Instance.libraryInstrument);
 	}
 

@@ -577,9 +577,7 @@ public class TuningWindowScript : MonoBehaviour
 
 				if (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.violin1Open || SaveShop.Instance.proVersion)
 				{
-					// Here the header and the row condition include proVersion, but the flag
-					// passed to the rows does not.
-					AddToTuningList(violin1TuningsSetName, violin1TuningsSet, violin1TuningsItems, (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.violin1Open) ,4, "j2");
+					AddToTuningList(violin1TuningsSetName, violin1TuningsSet, violin1TuningsItems, (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.violin1Open || SaveShop.Instance.proVersion) ,4, "j2");
 					HideItems(VIOLIN_SUBSET_1);
 				}
 				#endregion
@@ -625,7 +623,7 @@ public class TuningWindowScript : MonoBehaviour
 
 				// Building the rows needs one of these three flags. guitars1Open alone does not
 				// build them.
-				if (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.guitar71Open || SaveShop.Instance.proVersion)
+				if (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.guitar71Open || SaveShop.Instance.proVersion || SaveShop.Instance.guitars1Open)
 				{
 					AddToTuningList(guitar71TuningsSetName, guitar71TuningsSet, guitar71TuningItems, (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.guitar71Open || SaveShop.Instance.proVersion || SaveShop.Instance.guitars1Open), 7, "h2");
 					HideItems(GUITAR7_SUBSET_1);
@@ -640,7 +638,7 @@ public class TuningWindowScript : MonoBehaviour
                     guitar121TuningItems[0] = t;
                 }
 
-                if (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.guitar121Open || SaveShop.Instance.proVersion)
+                if (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.guitar121Open || SaveShop.Instance.proVersion || SaveShop.Instance.guitars1Open)
 				{
 					AddToTuningList(guitar121TuningsSetName, guitar121TuningsSet, guitar121TuningItems, (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.guitar121Open || SaveShop.Instance.proVersion || SaveShop.Instance.guitars1Open), 12, "i2");
 					HideItems(GUITAR12_SUBSET_1);
@@ -702,7 +700,7 @@ public class TuningWindowScript : MonoBehaviour
 					t.SetHeader(MANDOLIN_SUBSET_1, SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.mandolin1Open || SaveShop.Instance.proVersion || SaveShop.Instance.otherInstr1Open);
 					mandolin1TuningItems[0] = t;
 				}
-				if (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.mandolin1Open || SaveShop.Instance.proVersion)
+				if (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.mandolin1Open || SaveShop.Instance.proVersion || SaveShop.Instance.otherInstr1Open)
 				{
 					AddToTuningList(mandolin1TuningsSetName, mandolin1TuningsSet, mandolin1TuningItems, (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.mandolin1Open || SaveShop.Instance.proVersion || SaveShop.Instance.otherInstr1Open) ,8, "p2");
 					HideItems(MANDOLIN_SUBSET_1);
@@ -716,7 +714,7 @@ public class TuningWindowScript : MonoBehaviour
 					t.SetHeader(BALALAIKA_SUBSET_1, SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.balalaika1Open || SaveShop.Instance.proVersion || SaveShop.Instance.otherInstr1Open);
 					balalaika1TuningItems[0] = t;
 				}
-				if (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.balalaika1Open || SaveShop.Instance.proVersion)
+				if (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.balalaika1Open || SaveShop.Instance.proVersion || SaveShop.Instance.otherInstr1Open)
 				{
 					AddToTuningList(balalaika1TuningsSetName, balalaika1TuningsSet, balalaika1TuningItems, (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.balalaika1Open || SaveShop.Instance.proVersion || SaveShop.Instance.otherInstr1Open),3 , "o2");
 					HideItems(BALALAIKA_SUBSET_1);
@@ -730,7 +728,7 @@ public class TuningWindowScript : MonoBehaviour
 					t.SetHeader(BANJO4_SUBSET_1, SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.banjo41Open || SaveShop.Instance.proVersion || SaveShop.Instance.otherInstr1Open);
 					banjo41TuningItems[0] = t;
 				}
-				if (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.banjo41Open || SaveShop.Instance.proVersion)
+				if (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.banjo41Open || SaveShop.Instance.proVersion || SaveShop.Instance.otherInstr1Open)
 				{
 					AddToTuningList(banjo41TuningsSetName, banjo41TuningsSet, banjo41TuningItems, (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.banjo41Open || SaveShop.Instance.proVersion || SaveShop.Instance.otherInstr1Open),4, "m2");
 					HideItems(BANJO4_SUBSET_1);
@@ -744,7 +742,7 @@ public class TuningWindowScript : MonoBehaviour
 					t.SetHeader(BANJO5_SUBSET_1, SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.banjo51Open || SaveShop.Instance.proVersion || SaveShop.Instance.otherInstr1Open);
 					banjo51TuningItems[0] = t;
 				}
-				if (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.banjo51Open || SaveShop.Instance.proVersion)
+				if (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.banjo51Open || SaveShop.Instance.proVersion || SaveShop.Instance.otherInstr1Open)
 				{
 					AddToTuningList(banjo51TuningsSetName, banjo51TuningsSet, banjo51TuningItems, (SaveShop.Instance.guitarCustomOpen || SaveShop.Instance.banjo51Open || SaveShop.Instance.proVersion || SaveShop.Instance.otherInstr1Open),5, "n2");
 					HideItems(BANJO5_SUBSET_1);

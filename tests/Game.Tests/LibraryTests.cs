@@ -37,6 +37,24 @@ public class LibraryTests
     }
 
     [Fact]
+    public void WithAUkuleleTunedTheLibraryShowsUkuleleChordsUntilGuitarIsPicked()
+    {
+        Engine.StartGame();
+        Engine.Run("call AndroidTopBarManager SettingsPressed");
+        EngineLoop.RunSeconds(1f);
+        Engine.Run("call ShortTuningList PressedTab 2");
+        Engine.Run("call Canvas/Fullscreen/TunerSettings(Clone)/Lists/Root/TuningGrid/d2a_ukul_ Pressed");
+        EngineLoop.RunSeconds(2f);
+        OpenLibrary();
+        Assert.StartsWith(" ooo", Labels(0));   // C on a ukulele: 0003, highest string first
+
+        Engine.Run("call AndroidTopBarManager SettingsPressed");
+        EngineLoop.RunSeconds(1f);
+        Engine.Run("call LibrarySettings PressedGuitar");
+        Assert.Equal("o o  x", Labels(0));   // x32010
+    }
+
+    [Fact]
     public void PlayingTheChordStrumsEachStringAtItsNote()
     {
         Engine.StartGame();
