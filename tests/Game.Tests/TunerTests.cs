@@ -23,13 +23,21 @@ public class TunerTests
     [Fact]
     public void AStringTunedSharpIsShownAboveTheNote()
     {
-        Engine.StartGame(Engine.Tone(45, 30f));
+        Engine.StartGame(Engine.Tone(45, 5f, 12f));
 
         EngineLoop.RunSeconds(4f);
 
         var history = Engine.Find<TunerHistory>();
         Assert.Equal("A", history.letterDisplay.text);
-        Assert.StartsWith("+", history.needleCents.text);
+        Assert.Equal("+1", history.needleCents.text);   // beginner accuracy shows tenths, rounded away from 0
+        Engine.Run("call AndroidTopBarManager SettingsPressed");
+        EngineLoop.RunSeconds(1f);
+        Engine.Run("call TunerSettings PressedAccuracy");
+        Engine.Run("call TunerSettings ChangedAccuracy");   // pro accuracy: whole cents
+        Engine.Run("key Escape");   // its notice
+        Engine.Run("key Escape");   // the settings
+        EngineLoop.RunSeconds(2f);
+        Assert.InRange(int.Parse(history.needleCents.text), 4, 6);
     }
 
     /// <summary>The six strings of the guitar played in turn, four seconds each, then silence.</summary>
