@@ -632,8 +632,8 @@ public class Diagram3rd : MonoBehaviour
 		for(int i = 0; i < 4; i ++)
 		{
 			// Labels the four visible frets starting at the chord's base fret. For example, fret 5
-			// gives the labels 5, 6, 7 and 8.
-			fretNumber[i].text = (fretStarting + i).ToString();
+			// gives the labels 5, 6, 7 and 8; an open chord (fret 0) starts at 1, as on ChordBoard.
+			fretNumber[i].text = (fretStarting + i + (fretStarting == 0 ? 1 : 0)).ToString();
 		}
 		
 		isActive = true;

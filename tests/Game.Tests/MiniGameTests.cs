@@ -79,6 +79,8 @@ public class MiniGameTests
         Engine.StartGame();
         EngineSettings.ThrowExceptions = false;
         PlayLevel(3, 0);   // the first chord is D: xx0232
+        var frets = Engine.Find<Diagram3rd>().fretNumber.Take(4).Select(label => label.text);
+        Assert.Equal(new[] { "1", "2", "3", "4" }, frets);   // an open chord's frets
 
         // A strum of the open strings is wrong.
         foreach (var stringNumber in new[] { 1, 2, 3, 4 }) Touch(stringNumber, 1);
