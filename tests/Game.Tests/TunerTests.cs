@@ -187,8 +187,10 @@ public class TuningListTests
         Engine.Run("call " + custom + "/Grid/af Clicked");   // D2
         Assert.Equal("D", GameObject.Find(custom + "/Instrument/AcousticGuitar/Buttons/5/letter").GetComponent<Text>().text);
 
-        // The save popup of an empty custom row, with a name typed in.
-        PopupsWindow.ShowWindow(true);
+        // The custom list's new-tuning row opens the save popup; a name is typed in.
+        Engine.Run("call ShortTuningList PressedTab 1");
+        Engine.Run("call " + Settings + "/Lists/Root/CustomSavedGrid/CustomNewRow(Clone) Pressed");
+        EngineLoop.RunSeconds(1f);
         GameObject.Find("Canvas/Popup/SavePopup(Clone)/InputField/Text").GetComponent<Text>().text = "Drop D";
         Engine.Run("call Canvas/Popup/SavePopup(Clone) OkInputPressed");
 
@@ -198,7 +200,9 @@ public class TuningListTests
 
         // The custom list has its row, kept hidden under the header while the custom tunings are
         // not bought: the header opens the shop.
+        Engine.Run("call ShortTuningList PressedTab 0");
         Engine.Run("call ShortTuningList PressedTab 1");
+        EngineLoop.Step();
         var row = GameObject.Find(Settings + "/Lists/Root/CustomSavedGrid").transform.Find("d0b_Drop D").GetComponent<TuningListItem>();
         Assert.Equal(("Drop D", "D₂"), (row.title.text, row.notesLetter[1].text));
         Assert.False(row.gameObject.activeSelf);
