@@ -107,8 +107,9 @@ public class AudioPlaybackTests
         track.Play();
         EngineLoop.RunSeconds(1f);
         float heard = track.GetPlaybackPositionSeconds();
+        var wall = System.Diagnostics.Stopwatch.StartNew();   // the transport follows the wall clock
         EngineLoop.RunSeconds(1f);
-        Assert.InRange(track.GetPlaybackPositionSeconds() - heard, 0.95f, 1.05f);
+        Assert.InRange(track.GetPlaybackPositionSeconds() - heard, wall.Elapsed.TotalSeconds - 0.05, wall.Elapsed.TotalSeconds + 0.05);
         track.PausePlayback();
         float paused = track.GetPlaybackPositionSeconds();
         EngineLoop.RunSeconds(0.5f);
@@ -119,8 +120,9 @@ public class AudioPlaybackTests
         track.Play();
         EngineLoop.RunSeconds(1f);
         heard = track.GetPlaybackPositionSeconds();
+        wall.Restart();
         EngineLoop.RunSeconds(1f);
-        Assert.InRange(track.GetPlaybackPositionSeconds() - heard, 0.45f, 0.55f);   // at half speed
+        Assert.InRange(track.GetPlaybackPositionSeconds() - heard, wall.Elapsed.TotalSeconds / 2 - 0.05, wall.Elapsed.TotalSeconds / 2 + 0.05);   // at half speed
         Assert.InRange(heard, 4.5f, 5.5f);
         track.StopPlayback();
         Assert.Equal(ExerciseAudioTrack.PlaybackStatus.Stopped, track.GetPlaybackStatus());
