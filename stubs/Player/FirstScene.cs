@@ -444,6 +444,8 @@ namespace Player
                 button.AddComponent<AudioSource>();
                 button.AddComponent<StringButton>().id = i;
             }
+            Child(root, "AutoButton").AddComponent<UGUI_ButtonScript>().buttonType = UGUI_ButtonScript.Button.AutoButton;
+            Child(root, "TuningName").AddComponent<UGUI_ButtonScript>().buttonType = UGUI_ButtonScript.Button.TuningName;
         }
 
         /// <summary>The bottom tabs, one per main screen that has one.</summary>

@@ -231,7 +231,7 @@ public class TuningListTests
 public class ManualStringTests
 {
     [Fact]
-    public void TappingAStringListensToThatStringOnly()
+    public void TappingAStringListensToThatStringOnlyUntilAutoIsPressed()
     {
         Engine.StartGame(Engine.Tone(45));
 
@@ -243,5 +243,9 @@ public class ManualStringTests
         // The first tap explains the auto mode, once.
         Assert.Equal(Localization.G("autoTutorial"), GameObject.Find("Canvas/Popup/Warning(Clone)/Text").GetComponent<Text>().text);
         Assert.Equal(1, PlayerPrefs.GetInt("autoFirstTime"));
+
+        Engine.Run("call Canvas/Fullscreen/TunerMain(Clone)/AutoButton Pressed");   // back to auto
+        Assert.True(GuitarTunaSettings.Instance.autoMode);
+        Assert.Equal(-1, LanleTor.ExerciseAudioHost.GetExerciseSong().GetEvaluatorHost().GetTargetString());
     }
 }
