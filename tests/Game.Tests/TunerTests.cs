@@ -141,8 +141,9 @@ public class TuningListTests
     public void ChoosingATuningFromTheListRetunesTheTunerAndIsRemembered()
     {
         Engine.StartGame(Engine.Tone(69));
-        Engine.Run("call AndroidTopBarManager SettingsPressed");
+        Engine.Run("call Canvas/Fullscreen/TunerMain(Clone)/TuningName Pressed");   // opens on the tunings page
         EngineLoop.RunSeconds(1f);
+        Assert.True(Engine.Find<TunerSettings>().tuningCanvas.activeSelf);
         Engine.Run("call ShortTuningList PressedTab 2");
 
         Engine.Run("call " + Settings + "/Lists/Root/TuningGrid/d2a_ukul_ Pressed");
