@@ -775,7 +775,7 @@ public class TuningWindowScript : MonoBehaviour
             GameObject row = Instantiate(tuningCustomPref);
             row.transform.SetParent(customSavedGrid);
             row.name = name == "empty" ? "d0" + alphabet[slot + 1] + "_empty" : name;
-            int[] notes = System.Array.FindAll(System.Array.ConvertAll(PlayerPrefs.GetString("CT_" + slot + "_Midi", "0").Split(','), int.Parse), note => note > 0);
+            int[] notes = TuningsAndInstruments.ParseNotes(PlayerPrefs.GetString("CT_" + slot + "_Midi", string.Empty));
             customTuningItems[slot + 1] = row.GetComponent<TuningListItem>();
             customTuningItems[slot + 1].SetSubCustom(name, isOpen, notes, notes.Length);
         }

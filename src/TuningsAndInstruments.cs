@@ -275,7 +275,10 @@ public class TuningsAndInstruments : SingletonBehaviour<TuningsAndInstruments>
 		PlayerPrefs.Save();
 	}
 
-	static int[] ParseNotes(string text)
+	/// <summary>
+	/// The notes of a saved list ("40,45,..."), without its empty (0) slots.
+	/// </summary>
+	public static int[] ParseNotes(string text)
 	{
 		List<int> notes = new List<int>();
 		foreach (string part in text.Split(','))

@@ -466,15 +466,27 @@ namespace Player
             }
         }
 
-        /// <summary>A fret of the tap-and-strum diagram: a 90-unit square, strings 100 apart across,
-        /// frets 100 apart down, below the answer buttons.</summary>
-        static void NoteCollider(GameObject diagram, int stringNumber, int fret)
+        /// <summary>The tap-and-strum diagram, below the answer buttons: per string a column of four
+        /// 90-unit fret squares (strings 100 apart across, frets 100 apart down), a finger dot that
+        /// grows and fades in over the frets without catching touches, and a string that shakes.</summary>
+        static void TapAndStrumDiagram(GameObject diagram)
         {
             Child(diagram, "Root").transform.localPosition = new Vector3(0f, -600f, 0f);
-            Child(diagram, "Root/Notes/" + stringNumber).transform.localPosition = new Vector3(stringNumber * 100f - 350f, 0f, 0f);
-            var note = (RectTransform)Child(diagram, "Root/Notes/" + stringNumber + "/" + fret + ":Image").transform;
-            note.localPosition = new Vector3(0f, -100f * fret, 0f);
-            note.sizeDelta = new Vector2(90f, 90f);
+            for (int s = 1; s <= 6; s++)
+            {
+                Child(diagram, "Root/Notes/" + s).transform.localPosition = new Vector3(s * 100f - 350f, 0f, 0f);
+                for (int fret = 1; fret <= 4; fret++)
+                {
+                    var note = (RectTransform)Child(diagram, "Root/Notes/" + s + "/" + fret + ":Image").transform;
+                    note.localPosition = new Vector3(0f, -100f * fret, 0f);
+                    note.sizeDelta = new Vector2(90f, 90f);
+                }
+                var dot = Child(diagram, "dotsGO" + (s - 1) + ":Image");
+                dot.GetComponent<Image>().raycastTarget = false;
+                dot.AddComponent<ThingsResizer>();
+                dot.AddComponent<ThingsTransChanger>();
+                Child(diagram, "strings" + (s - 1) + ":Image").AddComponent<ThingsShake>();
+            }
         }
 
         /// <summary>The mini-game screen: the present, countdown, ready, pause, time-up and end
@@ -525,18 +537,7 @@ namespace Player
                 var diagram = Child(root, "GameScreen/" + types[i].Name);
                 diagram.SetActive(false);
                 diagram.AddComponent<Animation>();
-                if (types[i] == typeof(Diagram3rd))
-                    for (int s = 1; s <= 6; s++)
-                    {
-                        for (int f = 1; f <= 4; f++) NoteCollider(diagram, s, f);
-                        // The finger dots grow and fade in over the frets (not catching touches),
-                        // the strings shake.
-                        var dot = Child(diagram, "dotsGO" + (s - 1) + ":Image");
-                        dot.GetComponent<Image>().raycastTarget = false;
-                        dot.AddComponent<ThingsResizer>();
-                        dot.AddComponent<ThingsTransChanger>();
-                        Child(diagram, "strings" + (s - 1) + ":Image").AddComponent<ThingsShake>();
-                    }
+                if (types[i] == typeof(Diagram3rd)) TapAndStrumDiagram(diagram);
                 if (types[i] == typeof(Diagram4th) || types[i] == typeof(Diagram5th)) Child(diagram, "Board").AddComponent<ChordBoard>();
                 diagram.AddComponent(types[i]);
                 diagrams.diagramObjects[i] = diagram;

@@ -69,7 +69,7 @@ public class SongsTests : IDisposable
     /// <summary>Opens a song (the first unless told) from the songs screen and waits for its files;
     /// the loading screen stays up here, as the install-source check holds it on a build not from
     /// the store.</summary>
-    static void LoadFirstSong(int index = 0)
+    static void LoadSong(int index = 0)
     {
         OpenSongs();
         Engine.Run("call MainSongs SongPressed " + index);   // the first press shows the how-to video
@@ -83,7 +83,7 @@ public class SongsTests : IDisposable
     public void ASongLoadsItsTabIntoTheExerciseAndTheHighway()
     {
         Engine.StartGame();
-        LoadFirstSong();
+        LoadSong();
         EngineLoop.RunSeconds(0.5f);
 
         Assert.Same(SongDataManager.Instance.SyllabusSongs[0], MainGameplayController.Instance.LoadedSongData);
@@ -120,7 +120,7 @@ public class SongsTests : IDisposable
     public void TheBackKeyPausesAndResumesAndQuitReturnsToTheSongsWhereAnotherSongLoads()
     {
         Engine.StartGame();
-        LoadFirstSong();
+        LoadSong();
         var track = LanleTor.ExerciseAudioHost.GetExerciseAudioTrack();
         GUIStarterAndLoader.currentSecondaryMenu = AppConstants.SecondaryScreens.None;   // as the loading screen would close
 
@@ -148,7 +148,7 @@ public class SongsTests : IDisposable
     public void TheSongsAudioIsClearWhileTheMultiplierIsHighAndMuffledOnceItFalls()
     {
         Engine.StartGame();
-        LoadFirstSong(2);   // the song with audio
+        LoadSong(2);   // the song with audio
         EngineSettings.RealTime = true;
         var track = LanleTor.ExerciseAudioHost.GetExerciseAudioTrack();
         var filter = track.GetComponent<AudioLowPassFilter>();
@@ -164,7 +164,7 @@ public class SongsTests : IDisposable
     public void InPracticeTheSongStartsAgainWhenItEnds()
     {
         Engine.StartGame();
-        LoadFirstSong();
+        LoadSong();
         EngineSettings.RealTime = true;
         MainGameplayController.Instance.pauseMenuController.EnablePracticeMode();   // the pause menu's entry
         var track = LanleTor.ExerciseAudioHost.GetExerciseAudioTrack();
@@ -180,7 +180,7 @@ public class SongsTests : IDisposable
     public void WithNothingPlayedTheLivesRunOutAndTheSongEndsOnTheEndScreen()
     {
         Engine.StartGame();
-        LoadFirstSong();
+        LoadSong();
         EngineSettings.RealTime = true;
 
         Engine.RunUntil(() => ScoringHandler.Instance.SongStoppedDueToUserFailing, 20);
@@ -203,7 +203,7 @@ public class SongsTests : IDisposable
         var notes = riff.Select((midi, i) => (midi, 12.1f + 0.6f * i)).Concat(new[] { 48, 52, 55, 60, 64 }.Select(midi => (midi, 12.1f + 7.2f)));
         Engine.StartGame(Engine.Melody("riff", 30f, notes.ToArray()));
         EngineSettings.RealTime = true;
-        LoadFirstSong();
+        LoadSong();
         EngineLoop.RunSeconds(8f - Time.time);
         Engine.Run("call MainGameplayController Restart");
 
@@ -230,7 +230,7 @@ public class SongsTests : IDisposable
     public void ATrackBecomesExerciseEventsWithItsTiesRepeatsAndBends()
     {
         Engine.StartGame();
-        LoadFirstSong();   // the highway the builder sizes its strings on
+        LoadSong();   // the highway the builder sizes its strings on
         var song = SongDefinition.ParseGuitarProBytes(System.IO.File.ReadAllBytes(GuitarProReaderTests.SongFile("effects.gp4")));
         var grid = new GuitarProTimeGrid();
         grid.LoadSong(song);
