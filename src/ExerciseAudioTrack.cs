@@ -95,6 +95,13 @@ private set;
     public float GetPlaybackPositionSeconds() {
         return (float)playbackPosition.TotalSeconds;
     }
+    /// <summary>
+    /// The source's own position, where a seek puts it: what is heard lags it by the pitch
+    /// filter's delay.
+    /// </summary>
+    public float GetSourcePositionSeconds() {
+        return (float)trackProxy.PlaybackPosition.TotalSeconds;
+    }
     public float GetSpeed() {
         return trackProxy.Speed;
     }

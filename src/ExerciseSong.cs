@@ -1259,8 +1259,8 @@ public class ExerciseSong : MonoBehaviour
 		if(autoStopSong)
 		{
 			// Any position outside the range jumps to just after the range start. The start is checked
-			// on the position the seek sets, not the latency-compensated one, which stays behind it.
-			if(exerciseAudioTrack.GetPlaybackPositionSeconds() < playbackStartTimeSec || curTimestamp > playbackEndTimeSec)
+			// on the position the seek sets, not the heard or latency-compensated ones, which stay behind it.
+			if(exerciseAudioTrack.GetSourcePositionSeconds() < playbackStartTimeSec || curTimestamp > playbackEndTimeSec)
 			{
 				exerciseAudioTrack.SeekToSeconds(playbackStartTimeSec+0.01f);
 			}

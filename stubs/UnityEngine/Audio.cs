@@ -104,14 +104,16 @@ namespace UnityEngine
         public float time
         {
             get { return clip == null ? 0f : (float)(position / clip.frequency); }
-            set { position = clip == null ? 0 : value * clip.frequency; }
+            set { timeSamples = clip == null ? 0 : (int)(value * clip.frequency); }
         }
 
         public int timeSamples
         {
             get { return (int)position; }
-            set { position = value; }
+            set { position = value; timeSet = true; }
         }
+
+        bool timeSet;
 
         public void Play() { PlayAt(AudioRenderer.renderedFrames); }
 
@@ -119,9 +121,12 @@ namespace UnityEngine
 
         public void PlayScheduled(double time) { PlayAt((long)Math.Round(time * AudioSettings.outputSampleRate)); }
 
+        /// <summary>Plays from the time set last (Stop and a clip's end rewind it); a playing
+        /// source starts again from the beginning unless a time was set since.</summary>
         void PlayAt(long frame)
         {
-            if (!paused) position = 0;
+            if (playing && !paused && !timeSet) position = 0;
+            timeSet = false;
             playing = true;
             paused = false;
             startFrame = frame;
@@ -167,6 +172,8 @@ namespace UnityEngine
                     if (now >= endFrame) { playing = false; position = 0; break; }
                     any = true;
                     if (clip == null) continue;
+                    // Before the clip's start (a time set below 0) is silence.
+                    if (position < 0) { position += pitch; continue; }
                     if (position >= clip.samples)
                     {
                         if (loop && clip.samples > 0) position %= clip.samples;

@@ -177,6 +177,28 @@ public class SongsTests : IDisposable
     }
 
     [Fact]
+    public void ASongWithAudioPlaysFromItsLeadInRestartsAndLoopsInPractice()
+    {
+        Engine.StartGame();
+        EngineSettings.RealTime = true;
+        LoadSong(2);
+        var track = LanleTor.ExerciseAudioHost.GetExerciseAudioTrack();
+        var source = track.GetComponent<AudioSource>();
+        Assert.InRange(track.GetPlaybackPositionSeconds(), -4f, -1f);   // the lead-in, on the clip's clock
+
+        Engine.Run("call YSMainScreen PausePressed");
+        Engine.Run("call YSPauseMenu RestartPressed");
+        Assert.InRange(source.time, -4f, -3.5f);
+        Engine.RunUntil(() => source.time > 0.5f, 6);   // into the audio
+
+        MainGameplayController.Instance.pauseMenuController.EnablePracticeMode();
+        track.SeekToSeconds(LanleTor.ExerciseAudioHost.GetExerciseSong().GetRangeEnd() - 1f);
+        Engine.RunUntil(() => source.time < 0f, 5);   // back in the lead-in
+        EngineLoop.RunSeconds(0.5f);
+        Assert.True(source.isPlaying);
+    }
+
+    [Fact]
     public void WithNothingPlayedTheLivesRunOutAndTheSongEndsOnTheEndScreen()
     {
         Engine.StartGame();
@@ -215,6 +237,7 @@ public class SongsTests : IDisposable
         Assert.Contains("Perfect!", timingTexts);
         // The lyrics sung by then are greyed out.
         Assert.All(GameObject.Find("YsMainGamePlay(Clone)/Lyrics/Grid").GetComponentsInChildren<TextMesh>(), word => Assert.Equal(Color.gray, word.color));
+        Engine.RunUntil(() => song.IsCorrect(12), 4);   // the last chord
 
         // At the end the exercise rewinds and stops, after the end screen took the scores.
         Engine.RunUntil(() => MainGameplayController.Instance.InSongEndScreen, 12);

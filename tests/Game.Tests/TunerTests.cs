@@ -213,6 +213,22 @@ public class TuningListTests
     }
 
     [Fact]
+    public void TheTuningListsAndSettingsShowTuningAndInstrumentNames()
+    {
+        Engine.StartGame();
+        Engine.Run("call AndroidTopBarManager SettingsPressed");
+        EngineLoop.RunSeconds(1f);
+        Assert.Equal("Tuning: Standard", Engine.Find<TunerSettings>().nameTuning.text);
+
+        for (int tab = 0; tab <= 6; tab++)
+        {
+            Engine.Run("call ShortTuningList PressedTab " + tab);
+            foreach (var row in Object.FindObjectsOfType<TuningListItem>())
+                Assert.DoesNotContain(row.name.Substring(4), new[] { row.title.text, row.headerTitle.text });
+        }
+    }
+
+    [Fact]
     public void ALockedTuningPackOpensTheShop()
     {
         Engine.StartGame();

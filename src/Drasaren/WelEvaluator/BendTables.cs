@@ -68,17 +68,19 @@ namespace Drasaren.WelEvaluator
 		public static readonly int[] T = new int[RankCount + StringCount];
 
 		/// <summary>
-		/// Per rank: score, punch and crosstalk thresholds; -1 uses the defaults Z.
+		/// Per rank: score, punch and crosstalk thresholds; -1 uses the defaults Z. A clean strum's
+		/// punch (the mean salience rise of its strings) is about 0.3, so its threshold is 0.15.
 		/// </summary>
 		public static readonly float[] a = Fill(3 * RankCount, -1f);
-		public static readonly float[] Z = { 50f, 0.5f, 0.5f };
+		public static readonly float[] Z = { 50f, 0.15f, 0.5f };
 
 		/// <summary>
-		/// Chord string weights (1/6 each), mute weights (0) and bias (0), 13 per rank; P for
-		/// derived ranks.
+		/// Chord string weights (shared equally by the strings the rank's chord plays, so a chord
+		/// played clean scores 100), mute weights (0) and bias (0), 13 per rank; P for derived
+		/// ranks, which play the strings of the known rank of the same magnitude.
 		/// </summary>
-		public static readonly float[,] Q = Row(Blocks(13, RankCount, new[] { 1f / StringCount, 0f }));
-		public static readonly float[,] P = Row(Blocks(13, RankCount + StringCount, new[] { 1f / StringCount, 0f }));
+		public static readonly float[,] Q = Row(ChordWeights(RankCount));
+		public static readonly float[,] P = Row(ChordWeights(RankCount + StringCount));
 
 		/// <summary>
 		/// Positive string score weights: salience 100, mean, bias and neighbour 0; 24 per rank.
@@ -132,6 +134,24 @@ namespace Drasaren.WelEvaluator
 				}
 			}
 			return best;
+		}
+
+		static float[] ChordWeights(int ranks)
+		{
+			float[] table = new float[13 * ranks];
+			for (int rank = 0; rank < ranks; rank++)
+			{
+				string key = rank > 0 && rank <= chordKeys.Length ? chordKeys[rank - 1] : "000000";
+				int muted = key.Length - key.Replace("x", "").Length;
+				for (int s = 0; s < StringCount; s++)
+				{
+					if (key[StringCount - 1 - s] != 'x')
+					{
+						table[s + 13 * rank] = 1f / (StringCount - muted);
+					}
+				}
+			}
+			return table;
 		}
 
 		static int[] BuildFingerings()
