@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
 
-public class Diagram6th : MonoBehaviour
+public class Diagram6th : MonoBehaviour, Diagrams.IGuitarSignal
 {
 	public Diagrams diagrams;
 	public Text[] chordName;
@@ -41,7 +41,7 @@ public class Diagram6th : MonoBehaviour
 		chordList.RemoveAt (0);
 	}
 
-	private void Correct()
+	public void Correct()
 	{
 		step ++;
 
@@ -67,8 +67,14 @@ public class Diagram6th : MonoBehaviour
 		}
 	}
 
+	public void Wrong()
+	{
+		diagrams.WrongAnswer();
+	}
+
 	public void Reset()
 	{
+		step = -1;
 		// Fills the labels in list order. The list must not hold more entries than there are
 		// chordName texts.
 		if(chordList != null && chordList.Count > 0)
@@ -87,20 +93,21 @@ public class Diagram6th : MonoBehaviour
 	
 	public void ChangeDiagram()
 	{
-		// The slot just before step has scrolled off. It is refilled with chordList[4], so the
-		// list must hold at least five chords.
-		int wrongNumber = step - 1;
+		// The slot at step has scrolled off. It is refilled with chordList[4], so the list must
+		// hold at least five chords; the chord to play is the first.
+		int wrongNumber = step;
 
 		if(wrongNumber < 0)
 			wrongNumber = 4;
 
 		chordName [wrongNumber].text = chordList [4].name;
 
-		ListenChord(chordList[wrongNumber]);
+		ListenChord(chordList[0]);
 	}
 
 	private void ListenChord(AppConstants.Chords _Chord)
 	{
-
+		diagrams.guitarSignalProcessor.ListenChord();
+		diagrams.guitarSignalProcessor.correctChordNumber = diagrams.RoundChords.IndexOf(_Chord);
 	}
 }

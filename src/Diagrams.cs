@@ -67,8 +67,15 @@ public class Diagrams : MonoBehaviour
 
 	public List<AppConstants.Chords> RoundChords { get; private set; }
 
+	const int SequenceLength = 5;
+
 	int currentChord = -1;
 	bool running;
+
+	/// <summary>
+	/// The chords dealt to the sequence diagram (type 6).
+	/// </summary>
+	int sequenceDealt;
 
 	void Awake()
 	{
@@ -107,9 +114,15 @@ public class Diagrams : MonoBehaviour
 		Diagram6th sequence = ActiveDiagram<Diagram6th>();
 		if (sequence != null)
 		{
-			for (int i = 0; i < 5; i++)
+			// The sequence holds the five chords on show: a round deals five new ones in place of
+			// the last round's.
+			for (; sequenceDealt > 0; sequenceDealt--)
 			{
-				sequence.AddChord(RoundChords[Random.Range(0, RoundChords.Count)]);
+				sequence.RemoveChord();
+			}
+			for (; sequenceDealt < SequenceLength; sequenceDealt++)
+			{
+				sequence.AddChord(RandomChord());
 			}
 			sequence.Reset();
 		}
@@ -117,7 +130,8 @@ public class Diagrams : MonoBehaviour
 		{
 			OnButtonReset();
 		}
-		ChangeChord();
+		// The first chord is dealt in the next frame, once the diagram switched on has started.
+		StartCoroutine(NextChord(0f));
 	}
 
 	/// <summary>
@@ -155,6 +169,13 @@ public class Diagrams : MonoBehaviour
 		{
 			OnPlayChord(RoundChords[currentChord]);
 		}
+		// The sequence moves on: the chord played leaves it and a new one joins at its end.
+		Diagram6th sequence = ActiveDiagram<Diagram6th>();
+		if (sequence != null)
+		{
+			sequence.RemoveChord();
+			sequence.AddChord(RandomChord());
+		}
 		StartCoroutine(NextChord(1f));
 	}
 
@@ -181,12 +202,20 @@ public class Diagrams : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Deals a chord other than the current one; the quiz types get four answers, one right.
+	/// Deals a chord other than the current one; the quiz types get four answers, one right. The
+	/// sequence diagram shows and listens for the first chord of its own.
 	/// </summary>
 	public void ChangeChord()
 	{
 		if (!running || RoundChords.Count == 0)
 		{
+			return;
+		}
+		Diagram6th sequence = ActiveDiagram<Diagram6th>();
+		if (sequence != null)
+		{
+			sequence.Present();
+			currentChord = guitarSignalProcessor.correctChordNumber;
 			return;
 		}
 		int next = Random.Range(0, RoundChords.Count);
@@ -213,13 +242,6 @@ public class Diagrams : MonoBehaviour
 		if (OnPresentNewChord != null)
 		{
 			OnPresentNewChord(RoundChords[currentChord], currentChord);
-		}
-		Diagram6th sequence = ActiveDiagram<Diagram6th>();
-		if (sequence != null)
-		{
-			sequence.Present();
-			guitarSignalProcessor.ListenChord();
-			guitarSignalProcessor.correctChordNumber = currentChord;
 		}
 	}
 
@@ -250,6 +272,11 @@ public class Diagrams : MonoBehaviour
 			return null;
 		}
 		return diagramObjects[index].GetComponent<T>();
+	}
+
+	AppConstants.Chords RandomChord()
+	{
+		return RoundChords[Random.Range(0, RoundChords.Count)];
 	}
 
 	IEnumerator NextChord(float delay)

@@ -98,6 +98,18 @@ public class Games : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// The present screen's board subscribes after this screen's first OnEnable: the first chord
+	/// is shown again once every part has woken.
+	/// </summary>
+	void Start()
+	{
+		if (activePresent && presentScreen != null)
+		{
+			presentScreen.Show(roundChords);
+		}
+	}
+
 	void OnDisable()
 	{
 		StopAllCoroutines();

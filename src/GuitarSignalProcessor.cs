@@ -6,13 +6,17 @@ using UnityEngine;
 /// Hears whether the chord the microphone games ask for is played. While listening, the microphone
 /// audio is gathered in windows and folded into a pitch-class chroma by the project's
 /// ChromaExtractor: a loud window whose strongest pitch classes (as many as the chord has, up to
-/// three) all belong to the chord is a correct answer, a run of loud windows that are not is a
-/// wrong one. The answer goes to the game's
+/// three) all belong to the chord is a correct answer, a run of loud windows that are not, once a
+/// strum was heard since listening began, is a wrong one (the chord answered before, still
+/// ringing, is not). The answer goes to the game's
 /// diagram through IGuitarSignal, or to Diagrams where the diagram has none.
 /// </summary>
 public class GuitarSignalProcessor
 {
-	const int WindowSize = 4096;
+	/// <summary>
+	/// The analysis window in samples: at 4096 the low strings (E2, G2) spill into the next semitone.
+	/// </summary>
+	const int WindowSize = 8192;
 
 	/// <summary>
 	/// RMS below which a window counts as silence.
@@ -22,7 +26,12 @@ public class GuitarSignalProcessor
 	/// <summary>
 	/// Loud windows not matching the chord, in a row, that make a wrong answer.
 	/// </summary>
-	const int WrongWindows = 8;
+	const int WrongWindows = 4;
+
+	/// <summary>
+	/// How many times louder than the window before a window with a strum is.
+	/// </summary>
+	const float StrumRise = 1.5f;
 
 	static readonly int[] OpenStrings = { 64, 59, 55, 50, 45, 40 };
 
@@ -38,6 +47,8 @@ public class GuitarSignalProcessor
 	ChromaExtractor chroma;
 	int chromaRate;
 	int wrongInARow;
+	float lastRms;
+	bool strummed;
 
 	public GuitarSignalProcessor(Diagrams diagrams)
 	{
@@ -49,6 +60,8 @@ public class GuitarSignalProcessor
 		listen = true;
 		window.Clear();
 		wrongInARow = 0;
+		strummed = false;
+		lastRms = float.MaxValue;
 	}
 
 	public void AnalyzeMicInputAudio(float[] samples, int count, int channels, double timestamp)
@@ -76,7 +89,10 @@ public class GuitarSignalProcessor
 		{
 			energy += sample * sample;
 		}
-		if (Mathf.Sqrt((float)(energy / frame.Length)) < SilenceRms)
+		float rms = Mathf.Sqrt((float)(energy / frame.Length));
+		strummed |= rms > StrumRise * lastRms;
+		lastRms = rms;
+		if (rms < SilenceRms)
 		{
 			return;
 		}
@@ -113,7 +129,7 @@ public class GuitarSignalProcessor
 			listen = false;
 			Answer(true);
 		}
-		else if (++wrongInARow >= WrongWindows)
+		else if (strummed && ++wrongInARow >= WrongWindows)
 		{
 			listen = false;
 			Answer(false);

@@ -194,7 +194,7 @@ namespace Player
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/TunerMain", Of(typeof(TunerHistory), typeof(AudioSource)), null, Headstock);
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/GamesMain", Of(typeof(GamesMenu)));
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/LevelsMain", Of(typeof(LevelsMenu)), null, Closes(AppConstants.SecondaryScreens.Games_Levels));
-            Prefab("PrefabsUGUI/Main/2Parts_Bottom/GamesCustomMain", Of(typeof(CustomPackMenu)));
+            Prefab("PrefabsUGUI/Main/2Parts_Bottom/GamesCustomMain", Of(typeof(CustomPackMenu)), null, CustomPackScreen);
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/MetronomeMain", Of(typeof(MainMetronome), typeof(AudioSourceMetronome), typeof(AudioBeatTimer)), null, MetronomeDial);
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/SongsMain", Of(typeof(MainSongs)), null, root =>
             {
@@ -433,6 +433,30 @@ namespace Player
             custom.prefab.GetComponent<CustomTuningListItem>().letter = Child(root, "Templates/NoteItem/Text").AddComponent<Text>();
         }
 
+        /// <summary>The custom pack screen: per pack of the levels a row of its chords, each a
+        /// button labelled with the chord's name, its mark hidden until it is picked.</summary>
+        static void CustomPackScreen(GameObject root)
+        {
+            var menu = root.GetComponent<CustomPackMenu>();
+            int level = Games.levelNumber;
+            for (int pack = 0; pack < 12; pack++)
+            {
+                Games.levelNumber = pack;
+                foreach (var (chord, index) in ChordLibrary.GetLevelChords().Select((chord, index) => (chord, index)))
+                {
+                    var label = Child(root, "Packs/Pack" + pack + "/" + chord.name + ":Text");
+                    label.GetComponent<Text>().text = chord.name;
+                    var button = label.AddComponent<CustomPackChordButton>();
+                    button.packIndex = pack;
+                    button.chordIndex = index;
+                    button.menu = menu;
+                    button.selectedMark = Child(label, "Picked");
+                    button.selectedMark.SetActive(false);
+                }
+            }
+            Games.levelNumber = level;
+        }
+
         /// <summary>The tuner's headstock: a string button with its reference sound per string.</summary>
         static void Headstock(GameObject root)
         {
@@ -538,7 +562,7 @@ namespace Player
                 diagram.SetActive(false);
                 diagram.AddComponent<Animation>();
                 if (types[i] == typeof(Diagram3rd)) TapAndStrumDiagram(diagram);
-                if (types[i] == typeof(Diagram4th) || types[i] == typeof(Diagram5th)) Child(diagram, "Board").AddComponent<ChordBoard>();
+                if (types[i] == typeof(Diagram1st) || types[i] == typeof(Diagram4th) || types[i] == typeof(Diagram5th)) Child(diagram, "Board").AddComponent<ChordBoard>();
                 diagram.AddComponent(types[i]);
                 diagrams.diagramObjects[i] = diagram;
             }

@@ -130,10 +130,22 @@ public static class Engine
         return path;
     }
 
+    /// <summary>The samples of a chord strummed every two seconds, as Strum writes them.</summary>
+    public static float[] StrumSamples(float seconds, params int[] notes)
+    {
+        return Samples(seconds, 0.08, 0.6, 4, 1.5, notes.Select(n => (float)n).ToArray());
+    }
+
     static string Wav(string name, float seconds, double gain, double rolloff, int harmonics, double decay, params float[] notes)
     {
         var path = Path.Combine(Path.GetTempPath(), name + ".wav");
         if (File.Exists(path)) return path;
+        WavFile.Write(path, Samples(seconds, gain, rolloff, harmonics, decay, notes), 1, 44100);
+        return path;
+    }
+
+    static float[] Samples(float seconds, double gain, double rolloff, int harmonics, double decay, float[] notes)
+    {
         int rate = 44100;
         var samples = new float[(int)(rate * seconds)];
         for (int i = 0; i < samples.Length; i++)
@@ -142,8 +154,7 @@ public static class Engine
             foreach (var note in notes) v += Partials(note, (double)i / rate, harmonics, rolloff);
             samples[i] = (float)(gain * Math.Exp(-t * decay) * v);
         }
-        WavFile.Write(path, samples, 1, rate);
-        return path;
+        return samples;
     }
 
     /// <summary>A note's partials at a time: each harmonic `rolloff` times the one below.</summary>

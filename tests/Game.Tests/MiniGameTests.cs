@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -20,7 +21,7 @@ public class MiniGameTests
         Engine.Run("call GamesMenu PressedGame " + gameType);
         Engine.Run("call LevelsMenu PressedLevel " + level);
         Engine.Run("call Games Play");
-        EngineLoop.RunSeconds(1.5f);
+        EngineLoop.RunSeconds(gameType >= 4 ? 5f : 1.5f);   // the microphone games count down
     }
 
     /// <summary>Makes a custom pack of the same chord four times and starts it as a game type.</summary>
@@ -52,6 +53,10 @@ public class MiniGameTests
             EngineSettings.ThrowExceptions = false;
             PlayLevel(gameType, 0);
             float start = Clock;
+            if (gameType == 1)   // the shown chord's diagram is drawn
+                Assert.Contains("o", GameObject.Find(Screen + "/GameScreen/Diagram1st/Board").GetComponent<ChordBoard>().topLabels.Select(label => label.text));
+            else   // the first chord is played
+                Assert.Contains(GuitarSynthesizer.Instance.GetComponentsInChildren<AudioSource>(), source => source.isPlaying);
 
             int right = CorrectButton();
             string rightName = GameObject.Find(Screen + "/GameScreen/Buttons/Button" + right + "/Image/Text").GetComponent<Text>().text;
@@ -127,14 +132,26 @@ public class MiniGameTests
     }
 
     [Fact]
+    public void TheLevelsFirstChordIsDrawnOnThePresentScreen()
+    {
+        Engine.StartGame();
+        Engine.Run("call Canvas/BottomMenuCanvas/Android_BottomMainMenu/BottomMainMenu_Android(Clone)/Games Pressed");
+        Engine.Run("call GamesMenu PressedGame 1");
+        Engine.Run("call LevelsMenu PressedLevel 0");
+
+        var board = GameObject.Find(Screen + "/PresentScreen/Board").GetComponent<ChordBoard>();
+        Assert.Equal(new[] { " ", "o", "o", "o", " ", " " }, board.topLabels.Take(6).Select(label => label.text));   // G, 320003
+    }
+
+    [Fact]
     public void PlayingTheAskedChordIntoTheMicrophoneIsRight()
     {
-        // C major strummed: C3 E3 G3 C4 E4; the pack is four times the C of pack 0, asked by the
+        // G major strummed: G2 B2 D3 G3 B3 G4; the pack is four times the G of pack 0, asked by the
         // chord game (4) and the sequence game (6).
         foreach (var gameType in new[] { 4, 6 })
         {
-            Engine.StartGame(Engine.Strum(48, 52, 55, 60, 64));
-            PlayCustomPack(gameType, 0, 3);
+            Engine.StartGame(Engine.Strum(43, 47, 50, 55, 59, 67));
+            PlayCustomPack(gameType, 0, 0);
 
             EngineLoop.RunSeconds(6f);
 
@@ -156,16 +173,121 @@ public class MiniGameTests
         Assert.True(Round.WrongCount >= 1);
     }
 
+    /// <summary>The MIDI notes a chord of the packs sounds in standard tuning.</summary>
+    static int[] Notes(AppConstants.Chords chord)
+    {
+        int[] open = { 64, 59, 55, 50, 45, 40 };
+        return Enumerable.Range(0, 6).Where(s => chord.strings[s] >= 0)
+            .Select(s => open[s] + chord.strings[s] + (chord.fret == 0 ? 0 : chord.fret - 1)).ToArray();
+    }
+
+    static List<AppConstants.Chords> LevelChords()
+    {
+        var chords = Enumerable.Range(0, 12).SelectMany(pack => { Games.levelNumber = pack; return ChordLibrary.GetLevelChords(); }).ToList();
+        Games.levelNumber = 0;
+        return chords;
+    }
+
+    /// <summary>A chord of the levels sharing no pitch class with the given one.</summary>
+    static AppConstants.Chords Unlike(AppConstants.Chords chord)
+    {
+        return LevelChords().First(other => !Notes(other).Select(n => n % 12).Intersect(Notes(chord).Select(n => n % 12)).Any());
+    }
+
+    /// <summary>A strum of the chord after a moment's silence into the round's signal processor,
+    /// or the rest of one struck that many seconds before.</summary>
+    static void Hear(Diagrams round, AppConstants.Chords chord, float struckBefore = 0f)
+    {
+        var strum = Engine.StrumSamples(2f, Notes(chord));   // one strum
+        var samples = struckBefore > 0f ? strum.Skip((int)(struckBefore * 44100)).ToArray() : new float[8192].Concat(strum).ToArray();
+        for (int i = 0; i < samples.Length && round.guitarSignalProcessor.listen; i += 1024)
+            round.guitarSignalProcessor.AnalyzeMicInputAudio(samples.Skip(i).Take(1024).ToArray(), 1024, 1, 0);
+    }
+
+    /// <summary>What the processor tells the diagram that asked.</summary>
+    class HeardAnswer : MonoBehaviour, Diagrams.IGuitarSignal
+    {
+        public string answer;
+        public void Correct() { answer = "right"; }
+        public void Wrong() { answer = "wrong"; }
+    }
+
     [Fact]
-    public void ACustomPackIsSavedToAFreeSlotAndLoadsBackIntoItNextTime()
+    public void EveryChordOfTheLevelsStrummedIsHeardAsItselfAndAnUnlikeChordAsWrong()
+    {
+        Engine.Reset();
+        Games.gameType = 4;
+        var round = new GameObject("GameScreen").AddComponent<Diagrams>();
+        round.diagramObjects = Enumerable.Range(1, 6).Select(type => new GameObject("Diagram" + type, typeof(HeardAnswer))).ToArray();
+        var heard = round.diagramObjects[3].GetComponent<HeardAnswer>();
+        foreach (var chord in LevelChords())
+        {
+            foreach (var (played, expected) in new[] { (chord, "right"), (Unlike(chord), "wrong") })
+            {
+                round.StartRound(new List<AppConstants.Chords> { chord });
+                round.guitarSignalProcessor.ListenChord();
+                round.guitarSignalProcessor.correctChordNumber = 0;
+                heard.answer = null;
+                Hear(round, played);
+                Assert.True(expected == heard.answer, played.name + " played, " + chord.name + " asked: " + heard.answer);
+            }
+        }
+    }
+
+    [Fact]
+    public void TheSequenceGameAsksForTheFirstChordShownMovesOnWhenItIsPlayedAndDealsAgainNextRound()
     {
         Engine.StartGame();
+        PlayLevel(6, 0);
+        var sequence = Engine.Find<Diagram6th>();
+        System.Func<int, string> shown = slot => sequence.chordName[slot].text;
+        System.Func<AppConstants.Chords> asked = () => Round.RoundChords[Round.guitarSignalProcessor.correctChordNumber];
+        Assert.Equal(shown(0), asked().name);
+
+        Hear(Round, asked());
+        Engine.RunUntil(() => Round.guitarSignalProcessor.listen);
+        Hear(Round, Unlike(asked()), 1f);   // a chord still ringing is not a strum
+        Assert.Equal((1, 0), (Round.CorrectCount, Round.WrongCount));
+        Assert.Equal(shown(1), asked().name);   // the sequence moved on
+        Assert.Contains("ZeroToMinusOne", sequence.chordName[0].transform.parent.GetComponent<Animation>().played);
+
+        var awaited = asked();
+        Hear(Round, Unlike(awaited));
+        EngineLoop.RunSeconds(1.5f);
+        Assert.Equal((1, 1), (Round.CorrectCount, Round.WrongCount));
+        Assert.Equal(awaited, asked());
+
+        EngineLoop.RunSeconds(70f);   // the round runs out; another starts
+        Engine.Run("call Games Replay");
+        Engine.Run("call Games Play");
+        EngineLoop.RunSeconds(5f);
+        Assert.Equal(shown(0), asked().name);
+        Assert.Equal((0, 0), (Round.CorrectCount, Round.WrongCount));
+    }
+
+    [Fact]
+    public void ACustomPackIsPickedSavedToAFreeSlotPlayedAndLoadsBackIntoItNextTime()
+    {
+        Engine.StartGame();
+        EngineSettings.ThrowExceptions = false;   // as in the quiz test
         Engine.Run("call Canvas/BottomMenuCanvas/Android_BottomMainMenu/BottomMainMenu_Android(Clone)/Games Pressed");
         Engine.Run("call GamesMenu PressedCustom");
-        foreach (var chord in new[] { 0, 1, 2, 3 }) Engine.Run("call CustomPackMenu ChordPressed true " + chord + " 0");
+        const string packs = "Canvas/Fullscreen/GamesCustomMain(Clone)/Packs/";
+        Engine.Run("call " + packs + "Pack3/G7 Pressed");   // the seventh chords are not bought
+        Assert.Equal(Localization.G("LockedTitle"), GameObject.Find("Canvas/Popup/Warning(Clone)/Text").GetComponent<Text>().text);
+        Engine.Run("call Canvas/Popup/Warning(Clone) ClosePopup");
+        foreach (var chord in new[] { "Pack0/G", "Pack0/D", "Pack0/Em", "Pack0/C", "Pack0/Em", "Pack1/A" })
+            Engine.Run("call " + packs + chord + " Pressed");   // Em picked, then put back
+        Assert.True(GameObject.Find(packs + "Pack0/G/Picked").activeSelf);
+        Assert.False(GameObject.Find(packs + "Pack0/Em/Picked").activeSelf);
         Engine.Run("call CustomPackMenu ShowGamesButton");
         var saved = PlayerPrefs.GetString("CMG_0_UserName");
-        Assert.Equal(4, saved.Split(' ', System.StringSplitOptions.RemoveEmptyEntries).Length);
+        Assert.Equal("G D C A ", saved);
+
+        Engine.Run("call GamesCustomWindow PressedGame 1");
+        Engine.Run("call Games Play");
+        EngineLoop.RunSeconds(1.5f);
+        Assert.Equal(new[] { "G", "D", "C", "A" }, Round.RoundChords.Select(chord => chord.name));
 
         Engine.Restart();
         Engine.Run("call Canvas/BottomMenuCanvas/Android_BottomMainMenu/BottomMainMenu_Android(Clone)/Games Pressed");
