@@ -1,11 +1,18 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 /// <summary>
 /// Centres a scroll list on one of its items: the item's position is moved to the list's centre,
-/// and closestItem (1-based) and closestTransform name the item at the centre.
+/// and closestItem (1-based) and closestTransform name the item at the centre. A swipe to the left
+/// centres the next item, to the right the one before.
 /// </summary>
-public class UGUICenterOnChild : MonoBehaviour
+public class UGUICenterOnChild : MonoBehaviour, IEndDragHandler
 {
+	/// <summary>
+	/// How far a drag goes before it moves to another item.
+	/// </summary>
+	const float SwipeDistance = 50f;
+
 	/// <summary>
 	/// The scrolled content whose children are the items; this object's transform when unset.
 	/// </summary>
@@ -18,6 +25,15 @@ public class UGUICenterOnChild : MonoBehaviour
 	Transform Content
 	{
 		get { return content != null ? content : transform; }
+	}
+
+	public void OnEndDrag(PointerEventData eventData)
+	{
+		float dragged = eventData.position.x - eventData.pressPosition.x;
+		if (Mathf.Abs(dragged) >= SwipeDistance)
+		{
+			CenterOnElement(closestItem - 1 + (dragged < 0f ? 1 : -1));
+		}
 	}
 
 	public void CenterOnFirstElement()

@@ -21,6 +21,8 @@ namespace Player
             ("EmptyAndroidMenu_Show", 0.4f, "MakeItTransparent"),
             ("EmptyAndroidMenu_MakeNonTransparent", 0.4f, "StartScaleDownSettings"),
             ("EmptyAndroidMenu_Hide", 0.4f, "ReadyForDisabling"),
+            ("AndroidMainMenuBackShow", 0.1f, "DisableSettingsButton"),
+            ("AndroidMainMenuLogoShow", 0.4f, "EnableSettingsButton"),
         };
 
         public static GameObject Canvas { get; private set; }
@@ -181,20 +183,35 @@ namespace Player
             AutoFill.ArrayLengths["MainSongs.levelIcon"] = 3;
             AutoFill.ArrayLengths["MainSongs.songsLoadingIcon"] = 4;
             AutoFill.ArrayLengths["TuningListItem.notesObj"] = 9;
+            AutoFill.ArrayLengths["TunerSettings.conventions"] = 9;
+            AutoFill.ArrayLengths["MainMetronome.lightSmall"] = 4;
+            AutoFill.ArrayLengths["MainMetronome.smallLights"] = 12;
+            AutoFill.ArrayLengths["YSMainScreen.hearts"] = 10;
+            AutoFill.ArrayLengths["YSEndScreen.timingSongs"] = 5;
+            AutoFill.ArrayLengths["YSEndScreen.timingSkillText"] = 5;
+            AutoFill.ArrayLengths["YSEndScreen.starsSongs"] = 3;
+            AutoFill.ArrayLengths["IntroMain.pages"] = 4;
+            AutoFill.ArrayLengths["IntroMain.layoutElements"] = 4;
+            AutoFill.ArrayLengths["MainPrivaren.layoutElements"] = 3;
 
             Prefab("GameAnalytics", Of());
             Prefab("Prefabs/ShopChecker", Of(typeof(ShopWindow)));
             Prefab("PrefabsUGUI/MaterialDesingEffect1", Of(typeof(Image)));
             Prefab("PrefabsUGUI/Background/DefaultBackground", Of());
             Prefab("PrefabsUGUI/Background/YSBackground", Of());
-            Prefab("PrefabsUGUI/Main/Fullscreen/IntroScreen", Of(typeof(IntroMain)));
-            Prefab("PrefabsUGUI/Main/Fullscreen/PrivarenScreen", Of(typeof(MainPrivaren)));
-            Prefab("PrefabsUGUI/Main/Fullscreen/PrivarenScreenCarousel", Of(typeof(MainPrivaren)));
+            Prefab("PrefabsUGUI/Main/Fullscreen/IntroScreen", Of(typeof(IntroMain)), null, root => Carousel(root, 4));
+            Prefab("PrefabsUGUI/Main/Fullscreen/PrivarenScreen", Of(typeof(MainPrivaren)), null, LessonsAppLabels);
+            Prefab("PrefabsUGUI/Main/Fullscreen/PrivarenScreenCarousel", Of(typeof(MainPrivaren)), null, root => Carousel(root, 3));
             Prefab("PrefabsUGUI/Main/Fullscreen/InMiniGameScreen", Of(typeof(Games)), null, MiniGameScreen);
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/TunerMain", Of(typeof(TunerHistory), typeof(AudioSource)), null, Headstock);
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/GamesMain", Of(typeof(GamesMenu)));
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/LevelsMain", Of(typeof(LevelsMenu)), null, Closes(AppConstants.SecondaryScreens.Games_Levels));
-            Prefab("PrefabsUGUI/Main/2Parts_Bottom/GamesCustomMain", Of(typeof(CustomPackMenu)), null, CustomPackScreen);
+            Prefab("PrefabsUGUI/Main/2Parts_Bottom/GamesCustomMain", Of(typeof(CustomPackMenu)), null, root =>
+            {
+                CustomPackScreen(root);
+                // It stays under the game type and load screens it opens, and closes with the rest.
+                Closes(AppConstants.SecondaryScreens.None)(root);
+            });
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/MetronomeMain", Of(typeof(MainMetronome), typeof(AudioSourceMetronome), typeof(AudioBeatTimer)), null, MetronomeDial);
             Prefab("PrefabsUGUI/Main/2Parts_Bottom/SongsMain", Of(typeof(MainSongs)), null, root =>
             {
@@ -239,7 +256,8 @@ namespace Player
                             heart.AddComponent<LoseHeartAnimation>();
                         }
             });
-            Prefab("PrefabsUGUI/MainMenu/TopMainMenu_Android", Of(typeof(AndroidTopBarManager)));
+            // Its animation calls the bar's settings-button events, so it is on the bar's object.
+            Prefab("PrefabsUGUI/MainMenu/TopMainMenu_Android", Of(typeof(AndroidTopBarManager), typeof(Animation)));
             Prefab("PrefabsUGUI/MainMenu/BottomMainMenu_Android", Of(), null, BottomMenu);
             Prefab("PrefabsUGUI/MainMenu/BottomMainMenu_iOS", Of());
             Prefab("PrefabsUGUI/MainMenu/TopMainMenu_iOS", Of());
@@ -248,12 +266,45 @@ namespace Player
             Prefab("PrefabsUGUI/Popup/PromodeTutorial", Of(typeof(PromodePopup)), new[] { "Title:Text", "Text:Text" });
             Prefab("PrefabsUGUI/Popup/SavePopup", Of(typeof(PopupsWindow)), new[] { "Title:Text", "Text:Text", "InputField/Text:Text" });
             Prefab("PrefabsUGUI/Popup/RateGate", Of(typeof(RateWindow)));
-            Prefab("PrefabsUGUI/Popup/YSTuned", Of(typeof(YSTuned)));
+            Prefab("PrefabsUGUI/Popup/YSTuned", Of(typeof(YSTuned)), null, root =>
+            {
+                AutoFill.FillComponent(root.GetComponent<YSTuned>(), 3);
+                root.GetComponent<YSTuned>().text.gameObject.AddComponent<LocalizeUGUI>();
+            });
             Prefab("PrefabsUGUI/Popup/FirstTutorial", Of());
             Prefab("PrefabsUGUI/Popup/InstrumentTutorial", Of());
             Prefab("VoiceStuff", Of(typeof(AudioSource), typeof(VoicePlayer)));
             Prefab("BackgroundTrackSynthesizer", Of(typeof(BackgroundTrackSynthesizer)), new[] { "Instruments", "Drums" }, BackingSamples);
             Prefab("YsMainGamePlay", Of(typeof(YSMainGamePlay), typeof(MainGameplayController), typeof(ScoringHandler)), null, GameplayScene);
+        }
+
+        /// <summary>The keyboard synth's scene: the listener, and the synth with the keyboard that
+        /// plays it and the source its sound goes out through. The synth has no excitation clip, so
+        /// it plucks with noise.</summary>
+        public static void KeyboardSynth(Type synth)
+        {
+            new GameObject("Main Camera", typeof(Camera), typeof(AudioListener));
+            new GameObject("Synth", synth, typeof(KeyboardController), typeof(AudioSource)).GetComponent<AudioSource>().Play();
+        }
+
+        /// <summary>A paged carousel: the scroll view with its page count, on a strip below the
+        /// page dots that catches the swipes.</summary>
+        static void Carousel(GameObject root, int pages)
+        {
+            var view = Child(root, "snappingScrollView:SnappingScrollView");
+            view.GetComponent<SnappingScrollView>().pageCount = pages;
+            view.transform.localPosition = new Vector3(0f, -600f, 0f);
+            ((RectTransform)view.AddComponent<Image>().transform).sizeDelta = new Vector2(1080f, 600f);
+        }
+
+        /// <summary>The lessons app's labels take their texts from the language file, unless the
+        /// served copy replaces them.</summary>
+        static void LessonsAppLabels(GameObject root)
+        {
+            var screen = root.GetComponent<MainPrivaren>();
+            AutoFill.FillComponent(screen, 3);
+            foreach (var label in new[] { screen.firstButtonLabel, screen.secondButtonLabel, screen.headline, screen.item1, screen.item2, screen.item3, screen.persuasive })
+                label.gameObject.AddComponent<LocalizeUGUI>();
         }
 
         /// <summary>A secondary screen hides itself when it is left (MenuDisabler).</summary>
@@ -266,6 +317,12 @@ namespace Player
         static void DefaultClip(Animation animation, string clip)
         {
             animation.clip = animation[clip].clip;
+        }
+
+        /// <summary>Children named after a field, one a component of the type.</summary>
+        static T[] Children<T>(GameObject parent, string field, int count) where T : Component
+        {
+            return Enumerable.Range(0, count).Select(i => Child(parent, field + i).AddComponent<T>()).ToArray();
         }
 
         /// <summary>A template row the code clones: under an inactive holder, active itself.</summary>
@@ -408,6 +465,13 @@ namespace Player
             library.chordListButton = button;
             library.chordGuitarBoard = Template(root, "GuitarBoard", typeof(ChordBoard));
             library.chordUkuleleBoard = Template(root, "UkuleleBoard", typeof(ChordBoard));
+            var ukulele = library.chordUkuleleBoard.GetComponent<ChordBoard>();
+            ukulele.topLabels = Children<Text>(ukulele.gameObject, "topLabels", 4);   // four strings
+            ukulele.verticals = Children<Image>(ukulele.gameObject, "verticals", 4);
+            ukulele.dotsSprite = Children<Image>(ukulele.gameObject, "dotsSprite", 4);
+            // The voicings: a swipe across them centres the next one.
+            library.centerOnChild.transform.localPosition = new Vector3(0f, -500f, 0f);
+            ((RectTransform)library.centerOnChild.gameObject.AddComponent<Image>().transform).sizeDelta = new Vector2(1000f, 700f);
             AutoFill.ArrayLengths["MainLibrary.page"] = 10;
         }
 

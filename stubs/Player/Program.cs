@@ -2,11 +2,13 @@
 // first scene. It builds the scene (FirstScene), runs the frame loop and takes commands, one a line,
 // from --script FILE or standard input:
 //   frames N | wait SECONDS | call TARGET METHOD [ARGS...] | set TARGET MEMBER VALUE | key NAME |
-//   screen | prefs | quit
-// TARGET is a hierarchy path or a component type name (its first active instance). Options:
+//   tap TARGET [X Y] | swipe TARGET X1 Y1 X2 Y2 | screen | prefs | quit
+// TARGET is a hierarchy path or a component type name (its first active instance); a touch is at
+// the target's position plus X Y. Options:
 //   --prefs FILE  --mic FILE.wav  --audio-out FILE.wav  --hosts host=127.0.0.1:PORT,...  --script FILE
 //   --serve PORT (starts the stand-in of the game's servers on this machine and maps its hosts)
 //   --permission granted|ask|refused (the microphone permission: held, granted when asked, refused)
+//   --synth KarplusStrong|PluckedStringSynthesizer (starts the keyboard synth scene instead)
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -23,7 +25,7 @@ namespace Player
     {
         public static int Main(string[] args)
         {
-            string script = null;
+            string script = null, synth = null;
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
@@ -33,6 +35,7 @@ namespace Player
                     case "--audio-out": AudioRenderer.WriteMixTo(args[i + 1]); break;
                     case "--hosts": Session.MapHosts(args[i + 1]); break;
                     case "--script": script = args[i + 1]; break;
+                    case "--synth": synth = args[i + 1]; break;
                     case "--permission":
                         NoodlePermissionGranter.Granted = args[i + 1] == "granted";
                         NoodlePermissionGranter.AnswerGrant = args[i + 1] != "refused";
@@ -46,7 +49,7 @@ namespace Player
             }
             // A player's frames keep pace with the wall clock, which the song transport reads.
             EngineSettings.RealTime = true;
-            Session.Start();
+            Session.Start(synth);
             var input = script != null ? new StreamReader(script) : Console.In;
             string line;
             while ((line = input.ReadLine()) != null)
@@ -65,8 +68,7 @@ namespace Player
                 }
                 if (Application.quitRequested) break;
             }
-            AudioRenderer.CloseMix();
-            PlayerPrefs.Save();
+            Session.Quit();
             return 0;
         }
     }
@@ -83,11 +85,21 @@ namespace Player
             }
         }
 
-        /// <summary>Loads the first scene and runs its first frame.</summary>
-        public static void Start()
+        /// <summary>Loads the first scene, or the keyboard scene of a synth, and runs its first frame.</summary>
+        public static void Start(string synth = null)
         {
-            FirstScene.Build();
+            if (synth == null) FirstScene.Build();
+            else FirstScene.KeyboardSynth(FindType(synth) ?? throw new ArgumentException("no synth " + synth));
             EngineLoop.Step();
+        }
+
+        /// <summary>Quits as the engine does: the mix is closed, the scene torn down (OnDisable,
+        /// OnDestroy), then the prefs are saved.</summary>
+        public static void Quit()
+        {
+            AudioRenderer.CloseMix();
+            EngineLoop.Reset();
+            PlayerPrefs.Save();
         }
 
         /// <summary>Runs one command; returns what it prints, or null for quit.</summary>
@@ -116,11 +128,45 @@ namespace Player
                     Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1]));
                     EngineLoop.Step();
                     return "";
+                case "tap":
+                    Input.SetTouch(Position(words[1]) + Offset(words, 2));
+                    EngineLoop.Run(2);   // the touch, then its release
+                    return "";
+                case "swipe":
+                    {
+                        Vector2 from = Position(words[1]) + Offset(words, 2), to = Position(words[1]) + Offset(words, 4);
+                        for (int frame = 0; frame <= SwipeFrames; frame++)
+                        {
+                            var phase = frame == 0 ? TouchPhase.Began : frame == SwipeFrames ? TouchPhase.Ended : TouchPhase.Moved;
+                            Input.SetTouch(Vector2.Lerp(from, to, frame / (float)SwipeFrames), phase);
+                            EngineLoop.Step();
+                        }
+                        EngineLoop.Step();
+                        return "";
+                    }
                 case "screen": return Screen();
                 case "prefs": return string.Concat(PlayerPrefs.All.Select(p => p.Key + " = " + p.Value + "\n"));
                 case "quit": return null;
                 default: throw new ArgumentException("unknown command " + words[0]);
             }
+        }
+
+        /// <summary>Frames a swipe takes.</summary>
+        const int SwipeFrames = 10;
+
+        /// <summary>Where a target is on the screen: a hierarchy path or a component type's first
+        /// active instance.</summary>
+        static Vector2 Position(string target)
+        {
+            var go = GameObject.Find(target);
+            if (go == null && FindType(target) is Type type)
+                go = UnityEngine.Object.FindObjectsOfType<Component>().FirstOrDefault(type.IsInstanceOfType)?.gameObject;
+            return (go ?? throw new ArgumentException("no object " + target)).transform.position;
+        }
+
+        static Vector2 Offset(List<string> words, int at)
+        {
+            return words.Count > at + 1 ? new Vector2(float.Parse(words[at], CultureInfo.InvariantCulture), float.Parse(words[at + 1], CultureInfo.InvariantCulture)) : Vector2.zero;
         }
 
         static List<string> Split(string line)

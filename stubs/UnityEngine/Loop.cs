@@ -74,6 +74,7 @@ namespace UnityEngine
                 fixedAccumulator -= Time.fixedDeltaTime;
                 foreach (var mb in Live()) if (mb.started && mb.isActiveAndEnabled) Messages.Send(mb, "FixedUpdate");
             }
+            UnityEngine.EventSystems.EventSystem.ProcessTouches();
             foreach (var mb in Live()) if (mb.started && mb.isActiveAndEnabled) Messages.Send(mb, "Update");
             Animation.TickAll();
             foreach (var mb in Live())

@@ -100,7 +100,8 @@ namespace UnityEngine
         /// <summary>A click at a screen position during the next frame.</summary>
         public static void Click(Vector2 position) { mousePosition = position; mouseDown = mouseHeld = true; }
 
-        public static void SetTouch(Vector2 position) { touches.Clear(); touches.Add(new Touch { position = position, phase = TouchPhase.Began }); }
+        /// <summary>A touch at a screen position during the next frame.</summary>
+        public static void SetTouch(Vector2 position, TouchPhase phase = TouchPhase.Began) { touches.Clear(); touches.Add(new Touch { position = position, phase = phase }); }
 
         internal static void EndFrame()
         {

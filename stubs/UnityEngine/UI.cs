@@ -22,7 +22,15 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public Vector2 position;
+        public Vector2 pressPosition;
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+    }
+
+    public interface IEventSystemHandler { }
+
+    public interface IEndDragHandler : IEventSystemHandler
+    {
+        void OnEndDrag(PointerEventData eventData);
     }
 
     public struct RaycastResult
@@ -32,7 +40,41 @@ namespace UnityEngine.EventSystems
         public int depth;
     }
 
-    public class EventSystem : UIBehaviour { }
+    /// <summary>The stand-in's input module: a touch that began over a UI part and ends there or
+    /// elsewhere is the end of a drag, sent to the first IEndDragHandler in that part's parents
+    /// (the topmost part the raycast hits, as Unity's).</summary>
+    public class EventSystem : UIBehaviour
+    {
+        static IEndDragHandler dragged;
+        static Vector2 pressPosition;
+
+        internal static void ProcessTouches()
+        {
+            if (Input.touchCount == 0) return;
+            var touch = Input.GetTouch(0);
+            if (touch.phase == TouchPhase.Began)
+            {
+                pressPosition = touch.position;
+                dragged = HandlerAt(touch.position);
+            }
+            else if (touch.phase == TouchPhase.Ended && dragged != null)
+            {
+                var handler = dragged;
+                dragged = null;
+                handler.OnEndDrag(new PointerEventData(null) { position = touch.position, pressPosition = pressPosition });
+            }
+        }
+
+        static IEndDragHandler HandlerAt(Vector2 position)
+        {
+            var hits = new List<RaycastResult>();
+            foreach (var raycaster in FindObjectsOfType<UnityEngine.UI.GraphicRaycaster>())
+                raycaster.Raycast(new PointerEventData(null) { position = position }, hits);
+            for (var t = hits.Count > 0 ? hits[0].gameObject.transform : null; t != null; t = t.parent)
+                foreach (var handler in t.GetComponents<MonoBehaviour>().OfType<IEndDragHandler>()) return handler;
+            return null;
+        }
+    }
 }
 
 namespace UnityEngine.UI

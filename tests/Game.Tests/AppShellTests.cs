@@ -53,6 +53,36 @@ public class AppShellTests
     }
 
     [Fact]
+    public void TheIntrosPagesTurnWithASwipeAndPlayTheirSlidesOnce()
+    {
+        Engine.Reset();
+        Player.Session.Start();
+        EngineLoop.RunSeconds(1f);
+        const string pages = "Canvas/Background/IntroScreen(Clone)/snappingScrollView";
+        var carousel = GameObject.Find(pages).GetComponent<SnappingScrollView>();
+        var slides = Engine.Find<IntroMain>().slideAnimation;
+
+        Engine.Run("swipe " + pages + " 300 0 -300 0");
+        Assert.Equal(1, carousel.CurrentPage);
+        Assert.Equal(new[] { "Slide1", "Slide2" }, slides.played);
+        Engine.Run("swipe " + pages + " -300 0 300 0");   // back
+        Assert.Equal(0, carousel.CurrentPage);
+        for (int i = 0; i < 4; i++) Engine.Run("swipe " + pages + " 300 0 -300 0");
+        Assert.Equal(3, carousel.CurrentPage);   // the last of four
+        Assert.Equal(new[] { "Slide1", "Slide2", "Slide3", "Slide4" }, slides.played);
+    }
+
+    [Fact]
+    public void TheBadgesMoveOnFromOneStartToTheNext()
+    {
+        Engine.StartGame();
+        Assert.False(Shown(Bottom + "/Tools/RedDot"));   // the first session shows none
+
+        Engine.Restart();   // quitting saved where the rotation is: the tools' turn
+        Assert.True(Shown(Bottom + "/Tools/RedDot"));
+    }
+
+    [Fact]
     public void ARefusedMicrophoneWarnsUntilTheWarningsRequestIsGranted()
     {
         Engine.Reset();
@@ -155,6 +185,7 @@ public class AppShellTests
         EngineLoop.RunSeconds(2f);
         Assert.False(Shown("Canvas/Fullscreen/TunerSettings(Clone)"));
         Assert.True(Shown(Tuner));
+        Assert.True(Engine.Find<AndroidTopBarManager>().settingsGO.activeSelf);   // the top bar's button is back
         Assert.False(Application.quitRequested);
         Engine.Run("call AndroidTopBarManager SettingsPressed");   // and they open again
         EngineLoop.RunSeconds(2f);
@@ -167,22 +198,29 @@ public class AppShellTests
     }
 
     [Fact]
-    public void APrivarenClickIsPostedWithItsCopyVariantThenTheLinkOpens()
+    public void TheServedCopyReplacesTheLessonsAppsAndTheTunedPopupsTextsAndAClickIsPostedWithItsVariant()
     {
         using var server = new GameServer.LoopbackServer();
         WWW.HostMap.Clear();
         Player.Session.MapHosts(server.HostMap);
         try
         {
-            Engine.StartGame();
+            Engine.Reset();
+            PlayerPrefs.SetInt("showCarosel", 1);
+            PlayerPrefs.SetInt("ABT1", 1);   // the copy-test group, which sees the classic screen
+            Player.Session.Start();
+            EngineLoop.RunSeconds(1f);
             Engine.RunUntil(() => ABTests.listABText[ABText.PRIVAREN_TAB] == "tab-b");
             Engine.Run("call " + Bottom + "/Privaren Pressed");
             EngineLoop.RunSeconds(1f);
-            Application.openedUrls.Clear();
+            Assert.Equal("Start a lesson", Engine.Find<MainPrivaren>().firstButtonLabel.text);
+            var tuned = (GameObject)Object.Instantiate(Resources.Load("PrefabsUGUI/Popup/YSTuned"));
+            EngineLoop.Step();
+            Assert.Equal("All strings in tune!", tuned.GetComponent<YSTuned>().text.text);
 
+            Application.openedUrls.Clear();
             Engine.Run("call MainPrivaren ButtonTwoPressed");
             Engine.RunUntil(() => Application.openedUrls.Count > 0);
-
             lock (server.Posts) Assert.Contains(server.Posts, p => p.Key == "/click" && p.Value.Contains("\"id\":\"tab-b\""));
             Assert.Equal("http://www.lessonsapp.example", Application.openedUrls[0]);
         }

@@ -129,25 +129,23 @@ public class AudioPlaybackTests
     }
 
     [Fact]
-    public void AKeyPlaysAStringToneAtItsNoteThatTheGameOutputCaptureRecords()
+    public void AKeyPlayedIntoTheKeyboardSynthsSceneSoundsAtItsNote()
     {
-        foreach (var synthType in new[] { typeof(KarplusStrong), typeof(PluckedStringSynthesizer) })
+        foreach (var synth in new[] { "KarplusStrong", "PluckedStringSynthesizer" })
         {
-            Engine.StartGame();
-            var synth = new GameObject("Synth");
-            synth.AddComponent(synthType);
-            synth.AddComponent<KeyboardController>();
-            synth.AddComponent<AudioSource>().Play();
-            EngineLoop.Step();
+            Engine.Reset();
+            var mix = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "keyboard_" + synth + ".wav");
+            AudioRenderer.WriteMixTo(mix);
+            Player.Session.Start(synth);   // the Player's --synth start
 
             Engine.Run("key Period");   // one octave up: N is A2
             Engine.Run("key N");
-            EngineLoop.RunSeconds(0.15f);
+            EngineLoop.RunSeconds(0.3f);
+            AudioRenderer.CloseMix();
 
-            var recorder = Engine.Find<GameAudioRecorder>();
-            var samples = new float[4096];
-            recorder.ReadSamples(samples, samples.Length);
-            Assert.InRange(recorder.outputSampleRate / (double)Period(samples, 0), KeyboardController.Midi2Hz(45) * 0.97, KeyboardController.Midi2Hz(45) * 1.03);
+            var samples = WavFile.Read(mix, out int rate);
+            int note = System.Array.FindIndex(samples, s => System.Math.Abs(s) > 0.01f);
+            Assert.InRange(rate / (double)Period(samples, note + 1000), KeyboardController.Midi2Hz(45) * 0.97, KeyboardController.Midi2Hz(45) * 1.03);
         }
     }
 

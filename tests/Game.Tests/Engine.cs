@@ -66,6 +66,7 @@ public static class Engine
     /// device's connection.</summary>
     public static void Restart(string micWav = null)
     {
+        Player.Session.Quit();   // what the scene saves as it is torn down is kept too
         var saved = PlayerPrefs.All.ToList();
         var reachability = Application.internetReachability;
         Reset();

@@ -16,9 +16,9 @@ public class LibraryTests
         EngineLoop.RunSeconds(0.5f);
     }
 
-    static string Labels(int board)
+    static string Labels(int board, int strings = 6)
     {
-        return string.Concat(Enumerable.Range(0, 6).Select(i => GameObject.Find(Library + "/Boards/Grid/" + board + "/topLabels" + i).GetComponent<Text>().text));
+        return string.Concat(Enumerable.Range(0, strings).Select(i => GameObject.Find(Library + "/Boards/Grid/" + board + "/topLabels" + i).GetComponent<Text>().text));
     }
 
     [Fact]
@@ -46,7 +46,7 @@ public class LibraryTests
         Engine.Run("call Canvas/Fullscreen/TunerSettings(Clone)/Lists/Root/TuningGrid/d2a_ukul_ Pressed");
         EngineLoop.RunSeconds(2f);
         OpenLibrary();
-        Assert.StartsWith(" ooo", Labels(0));   // C on a ukulele: 0003, highest string first
+        Assert.Equal(" ooo", Labels(0, 4));   // C on a ukulele: 0003, highest string first
 
         Engine.Run("call AndroidTopBarManager SettingsPressed");
         EngineLoop.RunSeconds(1f);
@@ -66,6 +66,24 @@ public class LibraryTests
         var notes = sources.Select(s => (int)Math.Round(52 + 12 * Math.Log(s.pitch, 2))).OrderBy(n => n).ToArray();
         // Open C major, x32010: C3 E3 G3 C4 E4.
         Assert.Equal(new[] { 48, 52, 55, 60, 64 }, notes);
+    }
+
+    [Fact]
+    public void ASwipeAcrossTheVoicingsCentresTheNextOneWhichThePlayButtonPlays()
+    {
+        Engine.StartGame();
+        OpenLibrary();
+
+        Engine.Run("swipe " + Library + "/Boards 300 0 -300 0");
+        EngineLoop.RunSeconds(0.5f);
+        Engine.Run("call MainLibrary PlayChord");
+
+        var library = Engine.Find<MainLibrary>();
+        Assert.Equal("1", library.centerOnChild.closestTransform.name);
+        Assert.Equal(Color.white, library.page[1].color);   // its page dot
+        var sources = GameObject.Find("Synthesizer").GetComponentsInChildren<AudioSource>().Where(s => s.isPlaying).ToList();
+        var notes = sources.Select(s => (int)Math.Round(52 + 12 * Math.Log(s.pitch, 2))).OrderBy(n => n).ToArray();
+        Assert.Equal(new[] { 48, 55, 60, 64, 67 }, notes);   // C major barred at the third fret, x35553
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -86,16 +87,17 @@ public class MetronomeTests
     {
         Engine.StartGame();
         var metronome = OpenMetronome();
-        Vector2 centre = metronome.transform.Find("Dial/Center").position;
+        const string centre = "Canvas/Fullscreen/MetronomeMain(Clone)/Dial/Center";
 
         // Counterclockwise from the right: 240 BPM just past the bottom gap, 30 just before it.
         foreach (var (degrees, bpm) in new[] { (30.5, 174), (150.5, 95), (-80.5, 240), (-100.5, 30), (-120.5, 36) })
         {
             double radians = degrees * System.Math.PI / 180;
-            Input.Click(centre + 200f * new Vector2((float)System.Math.Cos(radians), (float)System.Math.Sin(radians)));
-            EngineLoop.Step();
+            Engine.Run(FormattableString.Invariant($"tap {centre} {200 * Math.Cos(radians)} {200 * Math.Sin(radians)}"));
             Assert.Equal(bpm.ToString(), metronome.displayBpm.text);
         }
+        Engine.Run("swipe " + centre + " 200 0 0 200");   // dragged round to the top
+        Assert.Equal("134", metronome.displayBpm.text);
     }
 
     [Fact]
@@ -119,14 +121,17 @@ public class MetronomeTests
     {
         Engine.StartGame();
         var metronome = OpenMetronome();
-        Engine.Run("call MainMetronome ChangeKey 7");
-        Assert.Equal("6/8", metronome.metronomeKey.text);
+        Engine.Run("call MainMetronome ChangeKey 10");
+        Assert.Equal("12/8", metronome.metronomeKey.text);
 
         Engine.Restart();
         metronome = OpenMetronome();
 
-        Assert.Equal("6/8", metronome.metronomeKey.text);
-        Assert.Equal(6, metronome.audioSourceMetronome.timeSignatureNumerator);
+        Assert.Equal("12/8", metronome.metronomeKey.text);
+        Assert.Equal(12, metronome.audioSourceMetronome.timeSignatureNumerator);
         Assert.Equal(8, metronome.audioSourceMetronome.timeSignatureDenominator);
+        Engine.Run("call MainMetronome PlaySound");
+        EngineLoop.RunSeconds(8f);   // a light a beat, over more than a bar
+        Assert.Equal(12, metronome.smallLights.Count(light => light.gameObject.activeSelf));
     }
 }

@@ -71,12 +71,7 @@ public class MiniGameTests
         }
     }
 
-    /// <summary>A touch on a fret of the tap-and-strum diagram, for one frame.</summary>
-    static void Touch(int stringNumber, int fret)
-    {
-        Input.Click(GameObject.Find(Screen + "/GameScreen/Diagram3rd/Root/Notes/" + stringNumber + "/" + fret).transform.position);
-        EngineLoop.Step();
-    }
+    const string Frets = Screen + "/GameScreen/Diagram3rd/Root/Notes/";
 
     [Fact]
     public void TappingTheShownChordsFretsThenStrummingItsStringsIsRight()
@@ -88,19 +83,15 @@ public class MiniGameTests
         Assert.Equal(new[] { "1", "2", "3", "4" }, frets);   // an open chord's frets
 
         // A strum of the open strings is wrong.
-        foreach (var stringNumber in new[] { 1, 2, 3, 4 }) Touch(stringNumber, 1);
+        Engine.Run("swipe " + Frets + "1/1 0 0 300 0");
         EngineLoop.RunSeconds(2.5f);
         Assert.Equal((0, 1), (Round.CorrectCount, Round.WrongCount));
 
         var chord = (AppConstants.Chords)typeof(Diagram3rd).GetField("rightChord", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Engine.Find<Diagram3rd>());
         for (int s = 0; s < 6; s++)
-        {
-            if (chord.strings[s] <= 0) continue;
-            Touch(s + 1, chord.strings[s]);   // a tap puts a dot on the fret
-            EngineLoop.Step();
-        }
+            if (chord.strings[s] > 0) Engine.Run("tap " + Frets + (s + 1) + "/" + chord.strings[s]);   // a tap puts a dot on the fret
         int first = System.Array.FindIndex(chord.strings, f => f >= 0), last = System.Array.FindLastIndex(chord.strings, f => f >= 0);
-        for (int s = first; s <= last; s++) Touch(s + 1, 1);   // one swipe across the played strings
+        Engine.Run("swipe " + Frets + (first + 1) + "/1 0 0 " + 100 * (last - first) + " 0");   // across the played strings
         EngineLoop.RunSeconds(1f);
         Assert.Equal((1, 1), (Round.CorrectCount, Round.WrongCount));
     }
@@ -288,6 +279,9 @@ public class MiniGameTests
         Engine.Run("call Games Play");
         EngineLoop.RunSeconds(1.5f);
         Assert.Equal(new[] { "G", "D", "C", "A" }, Round.RoundChords.Select(chord => chord.name));
+        Engine.Run("call Games Close");
+        Engine.Run("call Canvas/BottomMenuCanvas/Android_BottomMainMenu/BottomMainMenu_Android(Clone)/Tuner Pressed");
+        Assert.False(GameObject.Find("Canvas/Fullscreen/GamesCustomMain(Clone)").activeSelf);   // it closes with the rest
 
         Engine.Restart();
         Engine.Run("call Canvas/BottomMenuCanvas/Android_BottomMainMenu/BottomMainMenu_Android(Clone)/Games Pressed");

@@ -100,7 +100,7 @@ public class TunerTests
             Engine.Run("call TunerSettings Changed" + toggle);   // the slider's change
         }
         Engine.Run("call TunerSettings ElectricPressed");
-        Engine.Run("call TunerSettings ConventionPressed 2");   // Do, Re, Mi
+        Engine.Run("call TunerSettings ConventionPressed 8");   // Korean, in Latin letters: To, Re, Mi
         EngineLoop.RunSeconds(2f);
 
         Engine.Restart(Engine.Tone(45));
@@ -111,7 +111,7 @@ public class TunerTests
         Assert.Equal(442, GuitarTunaSettings.Instance.calibrateHz);
         var settings = GuitarTunaSettings.Instance;
         Assert.Equal((false, true, false, false), (settings.rightHand, settings.muteSound, settings.notification, settings.acousticHeadstock));
-        Assert.Equal("La", history.letterDisplay.text);
+        Assert.Equal("Ra", history.letterDisplay.text);
         Assert.StartsWith("-", history.needleCents.text);
     }
 
