@@ -158,10 +158,7 @@ namespace Player
         /// active instance.</summary>
         static Vector2 Position(string target)
         {
-            var go = GameObject.Find(target);
-            if (go == null && FindType(target) is Type type)
-                go = UnityEngine.Object.FindObjectsOfType<Component>().FirstOrDefault(type.IsInstanceOfType)?.gameObject;
-            return (go ?? throw new ArgumentException("no object " + target)).transform.position;
+            return ((Component)Target(target, "transform")).transform.position;
         }
 
         static Vector2 Offset(List<string> words, int at)
