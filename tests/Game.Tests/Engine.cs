@@ -111,20 +111,20 @@ public static class Engine
         return Wav("strum_" + string.Join("_", notes), 60f, 0.08, 0.6, 4, 1.5, notes.Select(n => (float)n).ToArray());
     }
 
-    /// <summary>A WAV of plucked notes (MIDI note, start second), each ringing until the next.</summary>
-    public static string Melody(string name, float seconds, params (int midi, float start)[] notes)
+    /// <summary>A WAV of plucked notes (MIDI note, start second, level), each ringing until a note
+    /// starts more than 0.1 s after it, so a strum's strings ring together.</summary>
+    public static string Melody(string name, float seconds, params (int midi, float start, float level)[] notes)
     {
         var path = Path.Combine(Path.GetTempPath(), name + ".wav");
         int rate = 44100;
         var samples = new float[(int)(rate * seconds)];
-        foreach (var group in notes.GroupBy(n => n.start).OrderBy(g => g.Key))
+        foreach (var note in notes)
         {
-            var next = notes.Where(n => n.start > group.Key).Select(n => n.start).DefaultIfEmpty(seconds).Min();
-            for (int i = (int)(group.Key * rate); i < (int)(next * rate) && i < samples.Length; i++)
+            var next = notes.Where(n => n.start > note.start + 0.1f).Select(n => n.start).DefaultIfEmpty(seconds).Min();
+            for (int i = (int)(note.start * rate); i < (int)(next * rate) && i < samples.Length; i++)
             {
-                double t = i / (double)rate - group.Key, v = 0;
-                foreach (var note in group) v += Partials(note.midi, t, 5, 0.7);
-                samples[i] = (float)(0.15 * Math.Exp(-t * 1.5) * v);
+                double t = i / (double)rate - note.start;
+                samples[i] += (float)(0.15 * note.level * Math.Exp(-t * 1.5) * Partials(note.midi, t, 5, 0.7));
             }
         }
         WavFile.Write(path, samples, 1, rate);

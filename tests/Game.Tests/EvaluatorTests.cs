@@ -132,6 +132,29 @@ public class EvaluatorTests
     }
 
     [Fact]
+    public void AChordStrummedApartAndSoftCountsButAnotherChordOrNoStrumDoesNot()
+    {
+        foreach (var (shift, strummed, expected) in new[] { (0, true, true), (-1, true, false), (0, false, false) })
+        {
+            var evaluator = Listening();
+            var strings = new[] { ActionType.strumDown, ActionType.strumDown, ActionType.strumDown, ActionType.strumDown, ActionType.strumDown, ActionType.none };
+            evaluator.AddEvent(1f, 1f, new sbyte[] { 0, 1, 0, 2, 3, -1 }, strings);   // C major, x32010
+            // After a note, as in a song (a strum is weighed by the level heard before it), its
+            // strings 15 ms apart from the lowest, at a third of the note's level each.
+            var heard = Pluck(3, 0.4, t => 47);
+            int[] chord = { 48, 52, 55, 60, 64 };
+            for (int j = 0; strummed && j < chord.Length; j++)
+            {
+                var pluck = Pluck(3, 1 + HeardLate + 0.015 * j, t => chord[j] + shift);
+                for (int i = 0; i < heard.Length; i++) heard[i] += 0.3f * pluck[i];
+            }
+            Hear(evaluator, heard);
+            Assert.True(evaluator.Events[0].isResolved);
+            Assert.True(expected == evaluator.Events[0].bendScore >= ExerciseEvaluator.ScorePass, (shift, strummed).ToString());
+        }
+    }
+
+    [Fact]
     public void ADelayedCopyOfThePlaybackInTheMicGivesTheRoundTripLatency()
     {
         // Noise whose loudness changes every 5000 samples, heard by the mic 0.3 s after it is played.

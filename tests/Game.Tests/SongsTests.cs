@@ -219,10 +219,11 @@ public class SongsTests : IDisposable
     [Fact]
     public void PlayingTheSongAlongScoresItsNotesAndEndsWithTheStarsSaved()
     {
-        // The riff of the stand-in song (100 BPM quarter notes, then a C major chord), heard from
-        // 4 s after a restart at 8 s: song time 0 comes after the 4 s lead-in.
+        // The riff of the stand-in song (100 BPM quarter notes, then a C major chord strummed as a
+        // hand does, its strings 15 ms apart and softer than the notes), heard from 4 s after a
+        // restart at 8 s: song time 0 comes after the 4 s lead-in.
         int[] riff = { 40, 43, 45, 47, 40, 43, 45, 47, 50, 52, 48, 47 };
-        var notes = riff.Select((midi, i) => (midi, 12.1f + 0.6f * i)).Concat(new[] { 48, 52, 55, 60, 64 }.Select(midi => (midi, 12.1f + 7.2f)));
+        var notes = riff.Select((midi, i) => (midi, 12.1f + 0.6f * i, 1f)).Concat(new[] { 48, 52, 55, 60, 64 }.Select((midi, j) => (midi, 12.1f + 7.2f + 0.015f * j, 0.3f)));
         Engine.StartGame(Engine.Melody("riff", 30f, notes.ToArray()));
         EngineSettings.RealTime = true;
         LoadSong();

@@ -47,7 +47,7 @@ public class TunerTests
         Engine.Reset();
         PlayerPrefs.SetInt("showCarosel", 1);
         foreach (var pref in prefs) PlayerPrefs.SetInt(pref.key, pref.value);
-        Microphone.WavFile = Engine.Melody("six_strings", 26f, strings.Select((midi, i) => (midi, 1f + 4f * i)).ToArray());
+        Microphone.WavFile = Engine.Melody("six_strings", 26f, strings.Select((midi, i) => (midi, 1f + 4f * i, 1f)).ToArray());
         Player.Session.Start();
         int tuned = 0;
         TunerHistory.TunerHistory_Callback count = () => tuned++;

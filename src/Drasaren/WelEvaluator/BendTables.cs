@@ -68,11 +68,13 @@ namespace Drasaren.WelEvaluator
 		public static readonly int[] T = new int[RankCount + StringCount];
 
 		/// <summary>
-		/// Per rank: score, punch and crosstalk thresholds; -1 uses the defaults Z. A clean strum's
-		/// punch (the mean salience rise of its strings) is about 0.3, so its threshold is 0.15.
+		/// Per rank: score, punch and crosstalk thresholds; -1 uses the defaults Z. A strum's punch (the
+		/// mean of its strings' largest one-frame salience rise) is about 0.18 when the strings start
+		/// together, but falls when they start apart or softer: strings 30 ms apart at half the level
+		/// give about 0.04, so the threshold is 0.02. The score threshold keeps a wrong chord out.
 		/// </summary>
 		public static readonly float[] a = Fill(3 * RankCount, -1f);
-		public static readonly float[] Z = { 50f, 0.15f, 0.5f };
+		public static readonly float[] Z = { 50f, 0.02f, 0.5f };
 
 		/// <summary>
 		/// Chord string weights (shared equally by the strings the rank's chord plays, so a chord
