@@ -418,8 +418,6 @@ namespace Player
             return pool;
         }
 
-        /// <summary>The shop: two tabs, each a scrolled grid of product cards cloned from a template
-        /// whose price, buy button and full price sit in holders of their own.</summary>
         /// <summary>The tempo dial: a round "Collider" image 600 units across, turned around its
         /// centre, below the row of beat lights.</summary>
         static void MetronomeDial(GameObject root)
@@ -431,6 +429,8 @@ namespace Player
             ((RectTransform)Child(root, "Dial/Collider:Image").transform).sizeDelta = new Vector2(600f, 600f);
         }
 
+        /// <summary>The shop: two tabs, each a scrolled grid of product cards cloned from a template
+        /// whose price, buy button and full price sit in holders of their own.</summary>
         static void ShopScreen(GameObject root)
         {
             var ui = root.GetComponent<ShopWindowUI>();
