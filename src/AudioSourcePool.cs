@@ -6,6 +6,8 @@ public class AudioSourcePool : MonoBehaviour
     private int lastScheduledSourceId;
 
     private double[] scheduledEndTimes;
+    private double[] scheduledStartTimes;
+    private float[] scheduledGains;
     private double fadeOutTimeInSampleEnd = 0.05;
 
     public void SetMaxPolyphony(int maxPolyphony)
@@ -18,12 +20,16 @@ public class AudioSourcePool : MonoBehaviour
 
         audioSources = new AudioSource[maxPolyphony];
         scheduledEndTimes = new double[maxPolyphony];
+        scheduledStartTimes = new double[maxPolyphony];
+        scheduledGains = new float[maxPolyphony];
 
         for(int i = 0; i != maxPolyphony; ++i)
         {
             audioSources[i] = this.gameObject.AddComponent<AudioSource>();
             audioSources[i].playOnAwake = false;
             scheduledEndTimes[i] = 0;
+            scheduledStartTimes[i] = 0;
+            scheduledGains[i] = 0f;
         }
 
         lastScheduledSourceId = -1;
@@ -53,11 +59,12 @@ public class AudioSourcePool : MonoBehaviour
 
             // Also true for sources that have already ended, or were never used, because their end
             // time is in the past.
-            if (secondsUntilEnd < fadeOutTimeInSampleEnd)
+            if (dspTime >= scheduledStartTimes[i] && secondsUntilEnd < fadeOutTimeInSampleEnd)
             {
-                // Takes the volume down by half on each frame inside the window, so it reaches
-                // zero after two frames.
-                audioSources[i].volume -= 0.5f;
+                // Sets the volume from the time left inside the window, so it reaches zero at the end time.
+                double fadeLength = System.Math.Min(fadeOutTimeInSampleEnd, scheduledEndTimes[i] - scheduledStartTimes[i]);
+                float fade = fadeLength > 0 ? Mathf.Clamp01((float)(secondsUntilEnd / fadeLength)) : 0f;
+                audioSources[i].volume = scheduledGains[i] * fade;
             }
         }
     }
@@ -83,6 +90,8 @@ public class AudioSourcePool : MonoBehaviour
         audioSource.SetScheduledEndTime(endTime);
         // Stored so that Update can fade this source as its end time approaches.
         scheduledEndTimes[nextAudioSourceId] = endTime;
+        scheduledStartTimes[nextAudioSourceId] = startTime;
+        scheduledGains[nextAudioSourceId] = amplitudeGain;
 
         return true;
     }
