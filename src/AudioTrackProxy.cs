@@ -21,7 +21,7 @@ internal class AudioTrackProxy : IAudioTrackSource {
 
 	//Interface
 
-	public void Play() { inner.Play(); }
+	public void Play() { if (inner != null) inner.Play(); }
 	public void Pause() { if (inner != null) inner.Pause(); }
 	public void Stop() { if (inner != null) inner.Stop(); }
 
@@ -29,7 +29,7 @@ internal class AudioTrackProxy : IAudioTrackSource {
 		get { return Get(i => i.PlaybackPosition, System.TimeSpan.Zero); }
 	}
 
-	public void SeekTo(System.TimeSpan position) { inner.SeekTo(position); }
+	public void SeekTo(System.TimeSpan position) { if (inner != null) inner.SeekTo(position); }
 
 	public System.TimeSpan Length {
 		get { return Get(i => i.Length, System.TimeSpan.Zero); }
