@@ -45,6 +45,11 @@ public class BallPositionInterpolator
             return Vector3.zero;
         }
 
+        if (rightIndex >= Keyframes.Count)
+        {
+            return Keyframes[leftIndex].position;
+        }
+
         float newTimeInAreaZeroToOne = InverseLerp(time, Keyframes[leftIndex].time, Keyframes[rightIndex].time);
         Vector3 result = Interpolate(Keyframes[leftIndex].position, Keyframes[rightIndex].position, newTimeInAreaZeroToOne);
 
