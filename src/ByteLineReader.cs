@@ -59,8 +59,9 @@ public class ByteLineReader
 	}
 
 	/// <summary>
-	/// Returns null once the buffer is exhausted. With skipEmptyLines, every leading byte below 32
-	/// is dropped, including blank lines, tabs and the '\n' left over from a "\r\n" pair.
+	/// Returns null once the buffer is exhausted. The '\n' of a "\r\n" pair is taken with its
+	/// line. With skipEmptyLines, every leading byte below 32 is dropped, including blank lines
+	/// and tabs.
 	/// </summary>
 	public string ReadLineCore (bool skipEmptyLines)
 	{
@@ -95,6 +96,10 @@ public class ByteLineReader
 
 			string line = DecodeUtf8 (buffer, offset, end - offset - 1);
 			offset = end;
+
+			if (lineEnded && buffer [end - 1] == '\r' && end < length && buffer [end] == '\n') {
+				offset++;
+			}
 			return line;
 
 		}
