@@ -21,9 +21,8 @@ public class CarouselItem : MonoBehaviour
 		{
 			return;
 		}
-		// The left clip's current time sets the delay for the static clip. This is read before
-		// Play restarts it.
-		float time = base.GetComponent<Animation>()[this.leftName].time;
+		// The left clip's length sets the delay for the static clip.
+		float time = base.GetComponent<Animation>()[this.leftName].length;
 		// StartCoroutine cannot run on an inactive object, so the static follow-up is skipped
 		// then.
 		if (base.gameObject.activeSelf)
