@@ -327,11 +327,13 @@ public class ChordBoard : MonoBehaviour
 
         int max = dotsSprite.Length;
 
-        // Restores the normal dot size before positions are swapped, so the previous barre stretch
-        // does not carry over.
+        // Restores the normal dot size, centre pivot and place before positions are swapped, so
+        // the previous barre stretch does not carry over to the dot it swaps with.
         if (barre != 0)
         {
             dotsSprite[barre].rectTransform.sizeDelta = new Vector2(defaultSize, defaultSize);
+            dotsSprite[barre].rectTransform.pivot = new Vector2(0.5f, 0.5f);
+            dotsSprite[barre].rectTransform.anchoredPosition3D = new Vector3(verticals[barre].rectTransform.anchoredPosition3D.x, dotsSprite[barre].rectTransform.anchoredPosition3D.y, dotsSprite[barre].rectTransform.anchoredPosition3D.z);
         }
 
         if (tuningsFromLowToHigh)
