@@ -368,8 +368,14 @@ public class ChordSequencer
       }
 
       // Each next id is chosen uniformly among the observed successors, ignoring the counts. An id
-      // seen only as the last entry has no successors, and the lookup throws.
-      Dictionary<int, float> ts = transitions[itsFirstPhrase];
+      // seen only as the last entry has no successors, and the walk ends there.
+      Dictionary<int, float> ts;
+
+      if (!transitions.TryGetValue(itsFirstPhrase, out ts))
+      {
+        break;
+      }
+
       int randomStep = Random.Range(0, ts.Count);
       int[] keys = new int[ts.Count];
       ts.Keys.CopyTo(keys, 0);
