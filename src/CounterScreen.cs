@@ -37,9 +37,9 @@ public class CounterScreen : MonoBehaviour {
         yield return new WaitForSeconds(1f);
         if(secondsLeft == 0) {
             if(OnCloseCounterScreen != null) OnCloseCounterScreen();
-            // Set to 4 rather than 3 before the object is hidden. The next OnEnable therefore
-            // starts from 4.
-            secondsLeft = 4;
+            // Reset to 3 before the object is hidden. The next OnEnable therefore
+            // starts from 3.
+            secondsLeft = 3;
             gameObject.SetActive(false);
         } else {
             secondsLeft--;

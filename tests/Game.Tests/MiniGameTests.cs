@@ -251,6 +251,7 @@ public class MiniGameTests
         EngineLoop.RunSeconds(70f);   // the round runs out; another starts
         Engine.Run("call Games Replay");
         Engine.Run("call Games Play");
+        Assert.Equal("3", Engine.Find<CounterScreen>().secondsText.text);   // the countdown starts at 3 again
         EngineLoop.RunSeconds(5f);
         Assert.Equal(shown(0), asked().name);
         Assert.Equal((0, 0), (Round.CorrectCount, Round.WrongCount));
