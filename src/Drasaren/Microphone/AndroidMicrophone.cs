@@ -62,9 +62,9 @@ namespace Drasaren.Microphone
                 return 0; //NOTE: At the moment this behavior does not match iPhone-version
             }
 
-            // Converts milliseconds to samples using the integer samples per ms (16 at 16000 Hz),
-            // then wraps into the buffer. At 44100 Hz this truncates to 44.
-            return (getRecPosition()*(sampleRateUsed / 1000)) % GetBufferLength();
+            // Converts milliseconds to samples using the full sample rate,
+            // then wraps into the buffer.
+            return (int)(((long)getRecPosition() * sampleRateUsed / 1000) % GetBufferLength());
         }
 
         /// <summary>
