@@ -34,6 +34,9 @@ namespace Drasaren.Microphone {
 			// Refreshes the device list first, so a device unplugged since the last call is
 			// replaced by the first available one, or null if there is none.
 			SanitizePlatformDependentState();
+			if ((recordingDeviceName != null) && (audioChunk == null)) {
+				SetRecordingSamplingRate();
+			}
 			// A new recording starts at clip position zero, so the read cursor and counters are
 			// reset to match.
 			audioReadPosition = 0;
@@ -197,6 +200,7 @@ namespace Drasaren.Microphone {
 		// Called when:
 		// 1) at Awake()
 		// 2) at recording device change
+		// 3) at StartRecording, when a device came after an Awake that found none
 		private void SetRecordingSamplingRate() {
 			Debug.Log("Available microphone devices: " + string.Join(", ", GetDeviceNames()) + ", count = " + GetDeviceNames().Length);
 
