@@ -42,9 +42,9 @@ namespace Drasaren.MicrophoneOld
 			if ( !IsCapturing() )
 				return 0;
 
-			// getRecPosition is scaled by sampleRate / 1000, an integer division: 16000 gives 16
-			// per unit and 44100 gives 44. The result wraps into the ring length.
-			return getRecPosition() * (sampleRate / 1000) % GetBufferLength();
+			// getRecPosition is multiplied by sampleRate before dividing by 1000, so 44100 gives
+			// 44.1 per unit. The result wraps into the ring length.
+			return (int)((long)getRecPosition() * sampleRate / 1000 % GetBufferLength());
 		}
 
 		public static void Start( bool stereoRecording, int recordingLengthSeconds, int sampleRateHz )
