@@ -759,7 +759,7 @@ namespace Drasaren.WelEvaluator
                     // bins per semitone on base note 40 gives 41.6.
                     measuredPitchCurveMIDI[curveFrame] = (peak - referenceBin) / binResolution + baseNote;
                 }
-                events[eventIndex].expressions[expressionIndex].maxBend = measuredPitchCurveMIDI[this.lastFrame];
+                events[eventIndex].expressions[expressionIndex].maxBend = measuredPitchCurveMIDI[curveEnd];
                 float smoothing = 0.7f;
                 float smoothedSum = 0f;
                 float weightSum = 0f;
