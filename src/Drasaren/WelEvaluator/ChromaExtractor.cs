@@ -83,21 +83,20 @@ namespace Drasaren.WelEvaluator
         /// <returns>A matrix of 2d bar heights.</returns>        
         public float[,] ComputeChroma(float[] data, float sampleRate, int window, int hop)
         {
-            // Analyzer is rebuilt when the rate or window changes, but frameBuffer keeps its
-            // constructor length, so a larger window overflows it.
+            // Analyzer and frameBuffer are rebuilt when the rate or window changes.
             if (sampleRate != this.sampleRate || window != this.windowSize)
             {
                 this.sampleRate = sampleRate;
                 this.windowSize = window;
+                this.frameBuffer = new float[this.windowSize];
                 this.analyzer = new SalienceAnalyzer(this.sampleRate, this.windowSize);
                 this.analyzer.SetCrosstalkCancelFactor(0.0f);
             }
 
             int numBars = 12;
-            // Number of whole windows that fit; data shorter than the window gives no frames or a
-            // negative size.
-            int numFrames = 1 +
-                            UnityEngine.Mathf.FloorToInt((data.Length - this.windowSize) / (float)hop);
+            // Number of whole windows that fit; data shorter than the window gives no frames.
+            int numFrames = UnityEngine.Mathf.Max(0, 1 +
+                            UnityEngine.Mathf.FloorToInt((data.Length - this.windowSize) / (float)hop));
             float[,] bars = new float[numBars, numFrames];
 
             for (int frame = 0; frame < numFrames; frame++)
