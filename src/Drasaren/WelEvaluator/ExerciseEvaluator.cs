@@ -564,9 +564,9 @@ namespace Drasaren.WelEvaluator
 
 		public bool IsLastEventEvaluated()
 		{
-			// Reads only Events[0], the earliest event in time order.
+			// Reads only the last event in time order.
 			if (EventCount > 0)
-				return Events[0].isResolved;
+				return Events[EventCount - 1].isResolved;
 
 			return false;
 		}
@@ -1877,11 +1877,12 @@ namespace Drasaren.WelEvaluator
 			// StoreSaliences compares against PreviousSaliences, so it must run before they are
 			// overwritten below.
 			StoreSaliences(NoteSaliences, salienceWidening);
-			if (compressionMode > 0)
-				ApplyLowFrequencyGain(NoteSaliences, TargetFrequencies);
 
 			for (int i = 0; i < NoteSaliences.Length; i++)
 				PreviousSaliences[i] = NoteSaliences[i];
+
+			if (compressionMode > 0)
+				ApplyLowFrequencyGain(NoteSaliences, TargetFrequencies);
 
 			ComputeNoteSaliences(NoteSaliences, salienceWidening);
 
