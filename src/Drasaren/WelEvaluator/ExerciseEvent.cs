@@ -315,9 +315,9 @@ namespace Drasaren.WelEvaluator
                 UnityEngine.Debug.LogWarning("getSingleNoteMIDIValue called for non-single-note.");
             }
             sbyte ret = -1;
-            // Returns the first fretted string, even when more are active.
+            // Returns the first fretted string that is not muted or dead, even when more are active.
             for (int sIdx=0;sIdx < guitarStringCount;sIdx++) { 
-                    if (this.frets[sIdx] != -1) {
+                    if (this.frets[sIdx] != -1 && actions[sIdx] != ActionType.muted && actions[sIdx] != ActionType.deadNote) {
                         ret = (sbyte)(tuning[sIdx] + this.frets[sIdx]);
                         return ret;
                     }
@@ -333,7 +333,7 @@ namespace Drasaren.WelEvaluator
             int guitarStringCount = this.frets.Length;
             int ret = -1;
             for (int sIdx=0;sIdx < guitarStringCount;sIdx++) { 
-                if (this.frets[sIdx] != -1) {
+                if (this.frets[sIdx] != -1 && actions[sIdx] != ActionType.muted && actions[sIdx] != ActionType.deadNote) {
                     ret = sIdx;
                     break;
                 }
