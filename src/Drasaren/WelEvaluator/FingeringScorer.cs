@@ -113,7 +113,7 @@ public class FingeringScorer {
 			while (cStart < chordIndex - 1 && events[cStart].time < startAt.Value - 0.005f) {
 				cStart++;
 			}
-			while (cEnd > 0 && events[cEnd].time > endAt.Value - 0.005f) {
+			while (cEnd > 0 && events[cEnd].time > endAt.Value + 0.005f) {
 				cEnd--;
 			}
 			if (cStart > cEnd) {
@@ -272,7 +272,10 @@ public class FingeringScorer {
 			nnLS += vecProd*vecProd;
 		}		
 		n = cEnd - cStart + 1;
-		// Mean divided by RMS. An empty range or all-zero products give 0/0 and NaN.
+		// Mean divided by RMS. An empty range or all-zero products would give 0/0, so they score 0.
+		if (n <= 0 || nnLS == 0f) {
+			return 0;
+		}
 		onePerLengthFactor = nnSum/n/Mathf.Sqrt(nnLS/n);
 		// Simplifies to the RMS of the per-event products, multiplied by their sign; capped at
 		// maxScore.
