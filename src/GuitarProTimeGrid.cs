@@ -118,15 +118,15 @@ public class GuitarProTimeGrid
 	public static int MeasureIndexAtBeat(float beat, GuitarProTimeSyncPoint syncPoint)
 	{
 		// The cast truncates toward zero, so the beat is expected at or after syncPoint.beat.
-		int measureId = syncPoint.rolledOutMeasureIndex + (int)((beat - syncPoint.beat) / syncPoint.beatsPerMeasure);
+		int measureId = syncPoint.rolledOutMeasureIndex + (int)(beat / syncPoint.beatsPerMeasure);
 		return measureId;
 	}
 
 	public static float BeatWithinMeasure(float 	beat, GuitarProTimeSyncPoint syncPoint)
 	{
-		float fBeatValue = (beat - syncPoint.beat) / syncPoint.beatsPerMeasure;
-		// Floor keeps the fraction in [0,1). For example, 5 beats past the point at 4 per measure
-		// gives beat 1.
+		float fBeatValue = beat / syncPoint.beatsPerMeasure;
+		// Floor keeps the fraction in [0,1). For example, beat 5 from the point's measure start at
+		// 4 per measure gives beat 1.
 		float fractionalPart = fBeatValue - Mathf.Floor(fBeatValue);
 		float retBeatValue = fractionalPart * syncPoint.beatsPerMeasure;
 		return retBeatValue;
