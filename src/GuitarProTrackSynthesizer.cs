@@ -243,7 +243,7 @@ public class GuitarProTrackSynthesizer : MonoBehaviour,INotesTrackSynthesizer
 			// Position is scaled against 60 over the note duration; position 30 lands at the
 			// halfway point.
 			float timePosition = (((float)bend.Points [i].Position) / 60.0f) * duration + startTime;
-			float bendStrength = 1.0f;
+			float bendStrength = Mathf.Pow(2.0f, (midiNote - sampleMidiNote + ConvertGPBendValueToSemitones((int)bend.Points [i].Value)) / 12.0f);
 			animationCurve.Add(new BallPositionInterpolator.TimeAndPosition(timePosition
 			                                                               , new Vector3(bendStrength, 0f))
 			                           );
