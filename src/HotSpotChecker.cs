@@ -38,6 +38,16 @@ public class HotSpotChecker : MonoBehaviour
     /// </summary>
     private static string nextDotToShow = "Empty";
 
+    /// <summary>
+    /// Session count whose starting rotation step is held in sessionStartDot.
+    /// </summary>
+    private static int loadedSession = -10;
+
+    /// <summary>
+    /// Rotation step read from prefs at the start of loadedSession.
+    /// </summary>
+    private static string sessionStartDot = "Empty";
+
     private void OnEnable()
     {
         hotSpotsRecalculate += ChangeNumber;
@@ -171,7 +181,12 @@ public class HotSpotChecker : MonoBehaviour
             return;
         }
         this.currentSession = sessionCount + 1;
-        HotSpotChecker.nextDotToShow = PlayerPrefs.GetString("nextDotToShow", "Empty");
+        if (HotSpotChecker.loadedSession != sessionCount)
+        {
+            HotSpotChecker.loadedSession = sessionCount;
+            HotSpotChecker.sessionStartDot = PlayerPrefs.GetString("nextDotToShow", "Empty");
+        }
+        HotSpotChecker.nextDotToShow = HotSpotChecker.sessionStartDot;
         // On the very first rotation step every badge is hidden and the next step is queued, so
         // nothing shows on that session.
         if (HotSpotChecker.nextDotToShow == "Empty")

@@ -34,6 +34,8 @@ public static class Engine
         PromodePopup.popupActive = false;
         TutorialScript.tutorialState = TutorialScript.Tutorial.None;
         ResetLatencyEstimates();
+        // The badge rotation step is read once per session and kept for the process.
+        typeof(HotSpotChecker).GetField("loadedSession", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, -10);
         EngineSettings.ThrowExceptions = true;
         EngineSettings.RealTime = false;
         Debug.quiet = true;
