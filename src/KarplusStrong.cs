@@ -132,10 +132,10 @@ public class KarplusStrong : MonoBehaviour {
 
 	public void PlayNote(float f0) {
 		CurrentlyPlaying = false;
-		// With a clip, the loop is cleared and the clip is fed in sample by sample from the audio
-		// callback; delayLength keeps its previous value, so pitch comes from the earlier
-		// RandomExcitation call, if any.
+		// With a clip, delayLength and decay are set from f0, then the loop is cleared and the clip
+		// is fed in sample by sample from the audio callback.
 		if (excitation != null) { // play note from audio clip
+			RandomExcitation(f0);
 			excitationReadPos = 0; // start rading excitation signal from the beginning 
 			SampleCopier.Fill(delayLine, 1, 0.0f, 0, delayLength);
 		}
