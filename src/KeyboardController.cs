@@ -40,6 +40,7 @@ public class KeyboardController : MonoBehaviour {
 		KeyCode.I
 	};
 	public static string[] NoteNames = new string[] {"C","C#/Db", "D","D#/Eb", "E", "F","F#/Gb", "G","G#/Ab", "A","A#/Bb", "B"};
+	int[] heldNotes;
 
 	public static event Action<int> NoteOn;
 	public static event Action<int> NoteOff;
@@ -50,15 +51,22 @@ public class KeyboardController : MonoBehaviour {
 		return (Mathf.Pow(2.0f,((note - 69.0f) / 12.0f))) * 440.0f;
 	}
 
+	void Awake() {
+		heldNotes = new int[keys.Length];
+	}
+
 	void Update() {
 		for (int i = 0; i < keys.Length; i++) {
-			if (Input.GetKeyDown(keys[i]) && NoteOn != null) {
-				// Note numbers use the current offset, so an octave change while a key is held
-				// sends NoteOff for a different note than its NoteOn.
-				NoteOn(i + octaveOffset);
+			if (Input.GetKeyDown(keys[i])) {
+				// Each held key keeps the note number it started with, so an octave change while
+				// it is held does not change the note of its NoteOff.
+				heldNotes[i] = i + octaveOffset;
+				if (NoteOn != null) {
+					NoteOn(heldNotes[i]);
+				}
 			}
 			if (Input.GetKeyUp(keys[i]) && NoteOff != null) {
-				NoteOff(i + octaveOffset);
+				NoteOff(heldNotes[i]);
 			}
 		}
 
