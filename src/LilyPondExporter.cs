@@ -7,7 +7,7 @@ private static sbyte[] openStringNotes;
 private static System.Collections.Generic.List<LilyPondExporter.Duration> durations;
 /// <summary>
 /// Holds the tuplet size of a "\tuplet" group that is still open, or -1 when none is open. It
-/// persists across AppendNotes calls and exports.
+/// persists across AppendNotes calls, and an export closes it at its end.
 /// </summary>
 private static int openTuplet = -1;
 private static string[] sharpNames = new string[]{ "c", "cis", "d", "dis", "e", "f", "fis", "g", "gis", "a", "ais", "b"};
@@ -69,6 +69,10 @@ private static string[] pitchNames = sharpNames;
                 // back.
                 position += chord.duration;
             }
+        }
+        if (openTuplet > 0) {
+            output.Append('}');
+            openTuplet = -1;
         }
         output.Append("\n}\n");
         output.Append("\\version \"2.18.2\"\n");
@@ -243,6 +247,9 @@ private static string[] pitchNames = sharpNames;
                 segmentEnd = nextBarStart;
             }
             int remaining = segmentEnd - position;
+            if (remaining < durations[durations.Count - 1].ticks) {
+                break;
+            }
             LilyPondExporter.Duration duration = GetDurationForTicks(remaining);
             result.Add(duration);
             position += duration.ticks;
