@@ -53,6 +53,7 @@ public class MGP3DCameraRotator : SingletonBehaviour<MGP3DCameraRotator>
 
         Vector3 currentPosition = cameraTransform.localPosition;
 
+        currentPosition.x = 0.0f;
         currentPosition.y = y;
         currentPosition.z = -z;
         
