@@ -267,8 +267,9 @@ public class MainMetronome : SingletonBehaviour<MainMetronome>
 			audioSourceMetronome.tempoBPM = bpm;
 			ChangeRotationOfButton(BPM2Angle());
 			// The tapped tempo is computed with the old denominator before the key is reset to row
-			// 0. Row 0 keeps the tap history, because ChangeKey only clears it for other rows.
-			// Unlike SetBPM, this path does not save the tempo.
+			// 0. Row 0 keeps the tap history, because ChangeKey only clears it for other rows. The
+			// tempo is saved, as SetBPM saves it.
+			GuitarTunaSettings.SaveInt("BPM", bpm);
 			ChangeKey(0);
 		}
 	}

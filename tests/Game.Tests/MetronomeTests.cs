@@ -114,6 +114,9 @@ public class MetronomeTests
 
         Assert.Equal("100", metronome.displayBpm.text);
         Assert.Equal(100f, metronome.audioSourceMetronome.tempoBPM);
+
+        Engine.Restart();   // the tapped tempo is kept
+        Assert.Equal("100", OpenMetronome().displayBpm.text);
     }
 
     [Fact]
