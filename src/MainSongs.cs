@@ -20,6 +20,7 @@ public class MainSongs : MonoBehaviour {
 	private SongDataManager songDataManager;
 	private bool showVideo;
 	private int pressedSong;
+	private bool checkingSongs;
 	
 	/// <summary>
 	/// A non-empty A/B text replaces the localized "more songs" label; the localizer is disabled
@@ -51,6 +52,7 @@ public class MainSongs : MonoBehaviour {
 	/// to 3.
 	/// </summary>
 	private void OnEnable() {
+		if(checkingSongs) StartCoroutine(CheckSongs());
 		if(songDataManager == null || songDataManager.SyllabusSongs == null) return;
 		if(songDataManager.SyllabusSongs.Count < 4) return;
 		if(songDataManager.SyllabusSongs[0] == null) return;
@@ -124,6 +126,7 @@ public class MainSongs : MonoBehaviour {
 			songDataManager.RefreshSongListFromServer();
 		}
 		
+		checkingSongs = true;
 		if(gameObject.activeSelf){
 			StartCoroutine(CheckSongs());
 		}
@@ -131,7 +134,7 @@ public class MainSongs : MonoBehaviour {
 	
 	/// <summary>
 	/// Polls every quarter second until the server refresh finishes; polling stops if the object is
-	/// deactivated.
+	/// deactivated and restarts when it is enabled again.
 	/// </summary>
 	private IEnumerator CheckSongs() {
 		yield return new WaitForSeconds(0.25f);
@@ -147,6 +150,7 @@ public class MainSongs : MonoBehaviour {
 	
 	private void SetSongs() {
 		if(songDataManager == null) return;
+		checkingSongs = false;
 		List<SongDefinition> syllabusSongs = songDataManager.SyllabusSongs;
 		
 		// The first three entries are regular songs; the fourth is the skill test and only has its

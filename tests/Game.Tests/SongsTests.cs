@@ -36,6 +36,9 @@ public class SongsTests : IDisposable
     {
         Engine.StartGame();
         PlayerPrefs.SetInt("song_riff2", 2);
+        Engine.Run("call GUIStarterAndLoader ProcessMenu Songs");
+        EngineLoop.RunSeconds(0.1f);
+        Engine.Run("call GUIStarterAndLoader ProcessMenu Tuner");   // left while the list downloads
 
         OpenSongs();
 
