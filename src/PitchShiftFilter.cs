@@ -157,7 +157,9 @@ public class PitchShiftFilter : MonoBehaviour
 		}
 		
 		// Leaves the block unmodified and returns when the input wrapper still has unread samples.
-		if (readWrapper.ReadCapacity > 0)
+		if (AudioSourceOverride != null
+			? (leftCustomReadWrapper.ReadCapacity > 0 || rightCustomReadWrapper.ReadCapacity > 0)
+			: readWrapper.ReadCapacity > 0)
 		{
 			return;
 		}
