@@ -166,12 +166,19 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour
             }
         }
 
+        if (newSpeedBorders.Count == 0)
+        {
+            CreateDefaultLinearMapping(fastestSpeed);
+            return;
+        }
+
         // The first kept border is pushed to -100 s so the map covers all earlier times.
         newSpeedBorders[0] = -100.0f;
 
         playbackTimes = newSpeedBorders.ToArray();
         speeds = newSpeedSpaces.ToArray();
         positions = new float[speeds.Length];
+        positions[0] = playbackTimes[0] * speeds[0];
 
         RecalculatePositions();
     }
