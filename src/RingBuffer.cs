@@ -29,6 +29,7 @@ public class RingBuffer : RingBufferBase, IReadableBuffer, IReReadableBuffer, IW
     protected int readIndex;
     protected int writeIndex;
     protected int samplesReady;
+    private readonly object readLock = new object();
 
     public RingBuffer(int size) : base(size)
     {
@@ -69,9 +70,12 @@ public class RingBuffer : RingBufferBase, IReadableBuffer, IReReadableBuffer, IW
 
         // When overlapping is requested, the oldest unread samples are dropped so the new block
         // fits, and the newest audio wins.
-        if (overlapToAssureReadThrough && outSamples > WriteCapacity)
+        lock (readLock)
         {
-            BufferExtensions.SkipRead(this, outSamples - WriteCapacity);
+            if (overlapToAssureReadThrough && outSamples > WriteCapacity)
+            {
+                BufferExtensions.SkipRead(this, outSamples - WriteCapacity);
+            }
         }
 
         return BufferExtensions.WriteDownmixedFrom(this, inSamples, inOffset, inSampleCount);
@@ -90,8 +94,8 @@ public class RingBuffer : RingBufferBase, IReadableBuffer, IReReadableBuffer, IW
     public void CommitWrite(int samplesWritten)
     {
         AdvanceIndex(ref writeIndex, samplesWritten);
-        // Only the counter is interlocked. Each index is advanced by just one side, the writer or
-        // the reader.
+        // The counter is interlocked. The write index is advanced only by the writer; read index
+        // updates are taken under a lock, since an overlapping write may also skip reads.
         Interlocked.Add(ref samplesReady, samplesWritten);
     }
 
@@ -109,14 +113,20 @@ public class RingBuffer : RingBufferBase, IReadableBuffer, IReReadableBuffer, IW
 
     public void CommitRead(int samplesRead)
     {
-        AdvanceIndex(ref readIndex, samplesRead);
-        Interlocked.Add(ref samplesReady, -samplesRead);
+        lock (readLock)
+        {
+            AdvanceIndex(ref readIndex, samplesRead);
+            Interlocked.Add(ref samplesReady, -samplesRead);
+        }
     }
 
     public void RewindRead(int samplesRewinded)
     {
-        AdvanceIndex(ref readIndex, -samplesRewinded);
-        Interlocked.Add(ref samplesReady, samplesRewinded);
+        lock (readLock)
+        {
+            AdvanceIndex(ref readIndex, -samplesRewinded);
+            Interlocked.Add(ref samplesReady, samplesRewinded);
+        }
     }
 
     #endregion Implement Writable and Readable
