@@ -26,9 +26,10 @@ public class SingletonBehaviour<T> : MonoBehaviour where T : MonoBehaviour
     {
         if (instance != null)
         {
-            // Clears the slot whichever instance calls it, including a duplicate that was
-            // destroyed during registration.
-            instance = null;
+            // Clears the slot only when the caller is the registered instance; a duplicate
+            // destroyed during registration leaves it in place.
+            if (instance == this)
+                instance = null;
         }
         else
         {
