@@ -73,9 +73,11 @@ public class SongDataManager : SingletonBehaviour<SongDataManager>
                 var parsed = Json.Deserialize(www.text);
                 var songsList = parsed as List<object>;
 
-                // Throws inside the coroutine if the JSON root is not an array, because songsList
-                // is then null. In that case RefreshingSongsFromServer is never set back to false.
-                ParseSongs(songsList, sillabusSongs, skilltestSongs);
+                // If the JSON root is not an array, songsList is null and nothing is parsed.
+                if (songsList != null)
+                    ParseSongs(songsList, sillabusSongs, skilltestSongs);
+                else
+                    Debug.LogWarning("Song list from server is not an array");
             }
             else
             {
