@@ -1409,6 +1409,6 @@ public class TextEvent : TrackEvent
 
 	public override bool DoesHaveSameData(TrackEvent other)
 	{
-		return base.DoesHaveSameData(other) && ((TextEvent)other).text == this.text;
+		return base.DoesHaveSameData(other) && ((TextEvent)other).text == this.text && ((TextEvent)other).type == this.type;
 	}
 }
