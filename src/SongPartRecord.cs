@@ -112,13 +112,14 @@ public class SongPartRecord
 
     public override string ToString()
     {
+        int[] timing = CorrectlyPlayedEventsByTiming ?? new int[5];
         return string.Format("SongId = {0}, SongPartIndex = {1}, Score = {2}, EventsInPart = {3}, "
             +"StarCount = {4}, TotalCorrectlyPlayedEvents = {5}, early = {6}, a bit early = {7}, perfect = {8}, "
             +"a bit late = {9}, late = {10}"
             , SongId, SongPartIndex, Score, EventsInPart, StarCount, TotalCorrectlyPlayedEvents, 
-            CorrectlyPlayedEventsByTiming[0], CorrectlyPlayedEventsByTiming[1], 
-            CorrectlyPlayedEventsByTiming[2], CorrectlyPlayedEventsByTiming[3], 
-            CorrectlyPlayedEventsByTiming[4]
+            timing[0], timing[1], 
+            timing[2], timing[3], 
+            timing[4]
             );
     }
 }
