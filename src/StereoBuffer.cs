@@ -143,7 +143,29 @@ public class StereoBuffer
 
             // Counts interleaved values, which is twice the frames that fit contiguously in the
             // left region.
-            int minSizeToCopy = Math.Min(readRegion.Count, leftRegion.Count + rightRegion.Count);
+            int minSizeToCopy = Math.Min(readRegion.Count, leftRegion.Count + rightRegion.Count) & ~1;
+
+            if (minSizeToCopy == 0)
+            {
+                // A frame split across the end of the source ring is copied one value at a time.
+                float leftValue = readRegion.Data[readRegion.Offset];
+                source.CommitRead(1);
+                ArraySlice nextRegion = source.GetReadRegion(1);
+                float rightValue = nextRegion.Data[nextRegion.Offset];
+                source.CommitRead(1);
+                leftRegion.Data[leftRegion.Offset] = leftValue;
+                rightRegion.Data[rightRegion.Offset] = rightValue;
+                left.CommitWrite(1);
+                right.CommitWrite(1);
+                if (mono != null)
+                {
+                    ArraySlice monoSlot = mono.GetWriteRegion(1);
+                    monoSlot.Data[monoSlot.Offset] = 0.5f * (leftValue + rightValue);
+                    mono.CommitWrite(1);
+                }
+                samplesProcessed += 2;
+                continue;
+            }
 
             if (this.mono != null)
             {
@@ -281,7 +303,21 @@ public class StereoBuffer
             ArraySlice leftRegion = left.GetReadRegion(samplesLeft / 2);
             ArraySlice rightRegion = right.GetReadRegion(samplesLeft / 2);
 
-            int minSizeToCopy = Math.Min(writeRegion.Count, leftRegion.Count + rightRegion.Count);
+            int minSizeToCopy = Math.Min(writeRegion.Count, leftRegion.Count + rightRegion.Count) & ~1;
+
+            if (minSizeToCopy == 0)
+            {
+                // A frame split across the end of the destination ring is written one value at a time.
+                writeRegion.Data[writeRegion.Offset] = leftRegion.Data[leftRegion.Offset];
+                dest.CommitWrite(1);
+                ArraySlice nextRegion = dest.GetWriteRegion(1);
+                nextRegion.Data[nextRegion.Offset] = rightRegion.Data[rightRegion.Offset];
+                dest.CommitWrite(1);
+                left.CommitRead(1);
+                right.CommitRead(1);
+                samplesProcessed += 2;
+                continue;
+            }
 
             int destIndex = writeRegion.Offset;
             for (int srcIndex = leftRegion.Offset;
@@ -312,19 +348,20 @@ public class StereoBuffer
     public int CopyTo(StereoBuffer destination)
     {
         int maxSamplesToRead = ReserveForRead(destination.WriteCapacity);
-        // The read reservation is cut down to what the destination can take. The shortfall is not
+        int samplesReserved = maxSamplesToRead;
+        // The read reservation is cut down to what the destination can take. The shortfall is
         // handed back to samplesReady.
         maxSamplesToRead = destination.ReserveForWrite(maxSamplesToRead);
+        Interlocked.Add(ref samplesReady, samplesReserved - maxSamplesToRead);
 
-        // These transfers use int.MaxValue rather than the reserved count, so they move whatever
-        // the rings allow.
-        BufferExtensions.TransferTo(left, destination.left, int.MaxValue);
-        BufferExtensions.TransferTo(right, destination.right, int.MaxValue);
+        // These transfers move exactly the reserved count.
+        BufferExtensions.TransferTo(left, destination.left, maxSamplesToRead);
+        BufferExtensions.TransferTo(right, destination.right, maxSamplesToRead);
         if (mono != null)
         {
             if (destination.mono != null)
             {
-                BufferExtensions.TransferTo(mono, destination.mono, int.MaxValue);
+                BufferExtensions.TransferTo(mono, destination.mono, maxSamplesToRead);
             }
             else
             {
