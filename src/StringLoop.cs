@@ -18,7 +18,7 @@ public class StringLoop
     /// </summary>
     public float floatDelay;
     /// <summary>
-    /// Weight on the newer sample. floatDelay weights the sample just after it.
+    /// Weight on the newer sample. floatDelay weights the sample just before it.
     /// </summary>
     public float floatCounter;
     public int ptrCounter;
@@ -90,9 +90,9 @@ public class StringLoop
     public float Get()
     {
         int p1 = GetDelayed();
-        int p2 = p1 + 1;
-        if (p2 >= windowSize)
-            p2 = 0;
+        int p2 = p1 - 1;
+        if (p2 < 0)
+            p2 = windowSize - 1;
 
         return floatCounter * buffer[p1] + floatDelay * buffer[p2];
     }
