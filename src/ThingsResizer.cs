@@ -23,6 +23,7 @@ public class ThingsResizer : MonoBehaviour {
     private void Start() {
         // defaultValue and endValue are ints, so both ends of the scale are whole numbers.
         this.transform.localScale = new Vector3(this.defaultValue, this.defaultValue, 1);
+        this.resize = this.defaultValue;
     }
 
     private void FixedUpdate() {
