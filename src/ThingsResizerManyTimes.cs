@@ -12,13 +12,17 @@ public class ThingsResizerManyTimes : MonoBehaviour {
     private bool finished;
     private float resize;
     private float step;
-    private int side;
+    private int side = 2;
     private float endSize;
     private float defaultSize;
     private int hidenTimes;
 
+    private void Awake() {
+        this.defaultSize = this.transform.localScale.x;
+    }
+
     private void Start() {
-        this.finished = !this.animateOnStart;
+        this.finished = !this.animateOnStart && !this.animateOnEnable;
         // All targets are offsets from the x scale taken here.
         this.defaultSize = this.transform.localScale.x;
 
@@ -111,6 +115,9 @@ public class ThingsResizerManyTimes : MonoBehaviour {
         this.finished = false;
         this.transform.localScale = new Vector3(this.defaultSize, this.defaultSize, 1);
         this.step = 0;
+        if (this.side != 2) {
+            this.speedStep *= 2;
+        }
         this.speedStep /= 2;
         this.resize = this.defaultSize;
         this.side = 0;
