@@ -13,10 +13,11 @@ public class ThingsScaler : MonoBehaviour {
     public bool defaultVisible = false;
     public float speed = 0.0f;
     public float delay = 0.0f;
+    private bool scaleRequested = false;
 
     // Use this for initialization
     void Start() {
-        this.gameObject.SetActive( defaultVisible );
+        this.gameObject.SetActive( defaultVisible || scaleRequested );
         // Starts at zero scale so nothing shows before the clip plays.
         this.gameObject.transform.localScale = new Vector3( 0.0f, 0.0f, 1.0f );
     }
@@ -27,6 +28,7 @@ public class ThingsScaler : MonoBehaviour {
             // text.
             this.gameObject.transform.Find( "Text" ).GetComponent<Text>().text = A;
         }
+        scaleRequested = true;
         this.gameObject.SetActive( true );
         StartCoroutine( runAnimation() );
     }
