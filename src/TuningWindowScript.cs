@@ -297,7 +297,7 @@ public class TuningWindowScript : MonoBehaviour
             // GetComponentsInChildren also returns tuningGrid itself, which is why it is skipped
             // below. It returns deeper descendants too, and destroying those along with their
             // parents is harmless.
-            Transform[] allChildren = tuningGrid.GetComponentsInChildren<Transform>();
+            Transform[] allChildren = tuningGrid.GetComponentsInChildren<Transform>(true);
 
             foreach (var child in allChildren)
             {
