@@ -59,10 +59,12 @@ public class WarningPopUp : MonoBehaviour {
 		// once.
 		TutorialScript.tutorialState = TutorialScript.Tutorial.None;
 
-		if (WarningPopUp.OnOk != null)
-			WarningPopUp.OnOk (WarningPopUp.warningId);
+		int closedId = WarningPopUp.warningId;
 
 		WarningPopUp.ShowWarningWindow (false);
+
+		if (WarningPopUp.OnOk != null)
+			WarningPopUp.OnOk (closedId);
 	}
 
 	#region All Internal Communication done by Events
