@@ -91,12 +91,11 @@ public class iosAudioManager : PlatformAudioManager
             return;
         }
 
-        // Because || short-circuits, once one value changes the later ones are not stored or
-        // announced in this call.
+        // Because | does not short-circuit, every value is stored and announced in this call.
         var anyChanged =
             SetProperty(latencies[0], IOBufferDuration, y => IOBufferDuration = y, RaiseIOBufferDurationChanged)
-            || SetProperty(latencies[1], InputLatency, v => InputLatency = v, InputLatencyChanged)
-            || SetProperty(latencies[2], OutputLatency, v => OutputLatency = v, OutputLatencyChanged);
+            | SetProperty(latencies[1], InputLatency, v => InputLatency = v, InputLatencyChanged)
+            | SetProperty(latencies[2], OutputLatency, v => OutputLatency = v, OutputLatencyChanged);
 
         if (anyChanged)
         {
