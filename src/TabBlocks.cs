@@ -410,19 +410,18 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
     }
 
     /// <summary>
-    /// Points are fed in reversed order: the search's returned index is later than the out index.
-    /// InverseLerp therefore gives t from 0 to 1 going back in time, and the parabola is symmetric,
-    /// so the arc is unaffected.
+    /// The search returns the hit point at or before the time and gives the one after it, so
+    /// InverseLerp gives t from 0 to 1 across the hop.
     /// </summary>
     Vector3 GetBallTrajectoryPositionAtTime(float time)
     {
-        int leftHitpointIndex = 0;
-        int rightHitpointIndex = ballPositionInterpolator.FindSegment(time, out leftHitpointIndex);
+        int rightHitpointIndex = 0;
+        int leftHitpointIndex = ballPositionInterpolator.FindSegment(time, out rightHitpointIndex);
         int pointCount = ballPositionInterpolator.Keyframes.Count;
 
         // Past the last keyframe the right index equals the count, and the ball goes to the origin
         // instead of indexing out of range.
-        if(leftHitpointIndex >= pointCount || rightHitpointIndex >= pointCount)
+        if(rightHitpointIndex >= pointCount || leftHitpointIndex >= pointCount)
         {
             return Vector3.zero;
         }
@@ -430,18 +429,18 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
         List<BallPositionInterpolator.TimeAndPosition> pointList = ballPositionInterpolator.Keyframes;
 
         float timeBetweenLeftAndRight = BallPositionInterpolator.InverseLerp(time, 
-            pointList[rightHitpointIndex].time, 
-            pointList[leftHitpointIndex].time);
+            pointList[leftHitpointIndex].time, 
+            pointList[rightHitpointIndex].time);
 
-        Vector3 basePosition = BallPositionInterpolator.Interpolate(pointList[rightHitpointIndex].position, 
-            pointList[leftHitpointIndex].position, 
+        Vector3 basePosition = BallPositionInterpolator.Interpolate(pointList[leftHitpointIndex].position, 
+            pointList[rightHitpointIndex].position, 
             timeBetweenLeftAndRight);
 
         // Adjustment position for the ball trajectory
         float trajectoryHeight = GetTrajectoryHeight(timeBetweenLeftAndRight);
 
-        // Left minus right here is the positive duration of the hop.
-        float trajectoryTime = pointList[leftHitpointIndex].time - pointList[rightHitpointIndex].time;
+        // Right minus left is the positive duration of the hop.
+        float trajectoryTime = pointList[rightHitpointIndex].time - pointList[leftHitpointIndex].time;
 
         float heightMultiplier = GetBallHeightMultiplier(trajectoryTime);
         float ballYAdjusment = trajectoryHeight * heightMultiplier;
