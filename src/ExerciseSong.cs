@@ -716,25 +716,25 @@ public class ExerciseSong : MonoBehaviour
 	/// <summary>
 	/// Returns false, with all outputs cleared, when no onset is registered. scaledError is played
 	/// minus target in seconds, so a positive value means late. Chords use the chord thresholds and
-	/// single notes use the note thresholds. late is true only when the error is beyond the
+	/// single notes use the note thresholds. farOff is true only when the error is beyond the
 	/// bit-late threshold.
 	/// </summary>
-	public bool EvaluateOnset(int eventIndex, out bool good, out bool bad, out bool late, out float scaledError)
+	public bool EvaluateOnset(int eventIndex, out bool perfect, out bool withinABit, out bool farOff, out float scaledError)
 	{
 		if(!HasOnset(eventIndex))
 		{
-			good = false;
-			bad = false;
-			late = false;
+			perfect = false;
+			withinABit = false;
+			farOff = false;
 			scaledError = 0;
 			return false;
 		}
 		
 		if(GameSettings.asq)
 		{
-			good = true;
-			bad = false;
-			late = false;
+			perfect = true;
+			withinABit = false;
+			farOff = false;
 			scaledError = 0f;
 			return true;
 		}
@@ -742,22 +742,22 @@ public class ExerciseSong : MonoBehaviour
 		float playedOnset = GetPlayedOnset(eventIndex);
 		float targetTime = GetTargetTime(eventIndex);
 		scaledError = playedOnset - targetTime;
-		float absUparationtimeErr = Mathf.Abs(scaledError);
+		float absError = Mathf.Abs(scaledError);
 
 		bool isChord = GetNoteCount(eventIndex) > 1;
 		
 		if(isChord)
 		{
-			good = absUparationtimeErr < PerfectChordOnsetThreshold;
-			bad  = absUparationtimeErr < BitLateOrEarlyChordOnsetThreshold;
+			perfect = absError < PerfectChordOnsetThreshold;
+			withinABit  = absError < BitLateOrEarlyChordOnsetThreshold;
 		}
 		else
 		{
-			good = absUparationtimeErr < PerfectNoteOnsetThreshold;
-			bad  = absUparationtimeErr < BitLateOrEarlyNoteOnsetThreshold;
+			perfect = absError < PerfectNoteOnsetThreshold;
+			withinABit  = absError < BitLateOrEarlyNoteOnsetThreshold;
 		}
 			
-		late = !bad;
+		farOff = !withinABit;
 		return true;
 	}
 	

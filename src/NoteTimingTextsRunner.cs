@@ -44,10 +44,10 @@ public class NoteTimingTextsRunner : MonoBehaviour
             bool displayTimingAnimation = data.IsCorrect(eventId, true);
 
             bool isEventCorrect = false;
-            bool isEventPractisingChord = false;
-            bool isTextBrilliant = false;
+            bool isWithinABit = false;
+            bool isFarOff = false;
             float timingOffsetSeconds = 0.0f;
-            bool isEventStrumming = data.EvaluateOnset(eventId, out isEventCorrect, out isEventPractisingChord, out isTextBrilliant, out timingOffsetSeconds);
+            bool isEventStrumming = data.EvaluateOnset(eventId, out isEventCorrect, out isWithinABit, out isFarOff, out timingOffsetSeconds);
             if (displayTimingAnimation && isEventStrumming)
             {
                 // Correct onsets show the default text; incorrect ones show direction only when
@@ -59,7 +59,7 @@ public class NoteTimingTextsRunner : MonoBehaviour
                     if (MainGameplayController.GetInstance().IsTimingTextsEnabled())
                     {
                         bool isEarly = timingOffsetSeconds < 0.0f;
-                        if (isEventPractisingChord)
+                        if (isWithinABit)
                         {
                             displayText = isEarly ? "A bit early" : "A bit late";
                         }
@@ -70,7 +70,7 @@ public class NoteTimingTextsRunner : MonoBehaviour
                     }
                     else
                     {
-                        displayText = isTextBrilliant ? "Good" : "Great";
+                        displayText = isFarOff ? "Good" : "Great";
                     }
                 }
 

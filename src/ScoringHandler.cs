@@ -227,36 +227,36 @@ public class ScoringHandler : SingletonBehaviour<ScoringHandler>
 	}
 
     /// <summary>
-    /// Held notes count as PERFECT. Otherwise small takes precedence over muted, and the sign of
-    /// muteOffset picks the side: positive is late, zero or negative is early. A missing event, or
-    /// one neither small nor muted, gives NONE.
+    /// Perfect onsets count as PERFECT. Otherwise isWithinABit takes precedence over isFarOff, and
+    /// the sign of timingOffset picks the side: positive is late, zero or negative is early. A
+    /// missing event, or one neither within a bit nor far off, gives NONE.
     /// </summary>
     ScoreCalculator.TimingPerNote GetTimingForEventId(ExerciseSong exerciseSong, int iterationId)
     {
-        bool isAHeldNote = false;
-        bool small = false;
-        bool muted = false;
-        float muteOffset = 0.0f;
-        bool eventExists = exerciseSong.EvaluateOnset(iterationId, out isAHeldNote, out small, out muted, out muteOffset);
+        bool isPerfect = false;
+        bool isWithinABit = false;
+        bool isFarOff = false;
+        float timingOffset = 0.0f;
+        bool eventExists = exerciseSong.EvaluateOnset(iterationId, out isPerfect, out isWithinABit, out isFarOff, out timingOffset);
 
         if (!eventExists)
         {
             return ScoreCalculator.TimingPerNote.NONE;
         }
 
-        if (isAHeldNote)
+        if (isPerfect)
         {
             return ScoreCalculator.TimingPerNote.PERFECT;
         }
 
 
-        if (small)
+        if (isWithinABit)
         {
-            return muteOffset > 0.0f ? ScoreCalculator.TimingPerNote.A_BIT_LATE : ScoreCalculator.TimingPerNote.A_BIT_EARLY;
+            return timingOffset > 0.0f ? ScoreCalculator.TimingPerNote.A_BIT_LATE : ScoreCalculator.TimingPerNote.A_BIT_EARLY;
         }
-        else if (muted)
+        else if (isFarOff)
         {
-            return muteOffset > 0.0f ? ScoreCalculator.TimingPerNote.LATE : ScoreCalculator.TimingPerNote.EARLY;
+            return timingOffset > 0.0f ? ScoreCalculator.TimingPerNote.LATE : ScoreCalculator.TimingPerNote.EARLY;
         }
 
         return ScoreCalculator.TimingPerNote.NONE;
