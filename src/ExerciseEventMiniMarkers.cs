@@ -152,7 +152,7 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
 		
 		var tabColors = tabBlocks.tabColors;
 
-		if (exData.IsSounding(eventId))
+		if (exData.IsResolved(eventId))
 		{
 			bool evalPassed = exData.IsCorrect(eventId, true);
 			Color ec = evalPassed ? tabColors.successfullChordBlockColor : tabColors.failedChordBlockColor;

@@ -73,7 +73,7 @@ public class ExerciseSong : MonoBehaviour
 	string[] guitarStrings = {"E (hi)","B","G","D","A","E (low)"};
 	string[] guitarStringPositions = {"thinnest", "2nd-thinnest", "3rd-thinnest", "3rd-thickest", "2nd-thickest", "thickest"};
 	
-	bool[] exerciseNotesPlaying = null;
+	bool[] exerciseNotesResolved = null;
 	List<int> exerciseNotesChanged = null;
 	
 	int exerciseStepModeNoteToPlay = -1;
@@ -525,7 +525,7 @@ public class ExerciseSong : MonoBehaviour
 		noteToPlay = 0;
 		if(!IsValidIndex(eventIndex))
 			return false;
-		if(!IsSounding(eventIndex))
+		if(!IsResolved(eventIndex))
 			return false;
 		if(GetNoteCount(eventIndex) != 1)
 			return false;
@@ -548,7 +548,7 @@ public class ExerciseSong : MonoBehaviour
 		muted = 0;
 		if(!IsValidIndex(eventIndex))
 			return false;
-		if(!IsSounding(eventIndex))
+		if(!IsResolved(eventIndex))
 			return false;
 		if(GetNoteCount(eventIndex) != 1)
 			return false;
@@ -608,7 +608,7 @@ public class ExerciseSong : MonoBehaviour
 		return Y >= 0 && Y < GetTotalNotes();
 	}
 	
-	public bool IsSounding(int Y)
+	public bool IsResolved(int Y)
 	{
 		return wel2.Events[Y].isResolved;
 	}
@@ -885,12 +885,12 @@ public class ExerciseSong : MonoBehaviour
 	/// <summary>
 	/// Returns -1 when no started event has resolved.
 	/// </summary>
-	public int GetLastSoundingIndex()
+	public int GetLastResolvedIndex()
 	{
 		int F = currentDisplayPointer;
 		while(F >= 0)
 		{
-			if(IsSounding(F))
+			if(IsResolved(F))
 			{
 				return F;
 			}
@@ -1011,15 +1011,15 @@ public class ExerciseSong : MonoBehaviour
 		if(exerciseNotesChanged == null)
 			exerciseNotesChanged = new List<int>();
 		
-		if(exerciseNotesPlaying == null
-		|| exerciseNotesPlaying.Length != nofExerciseNotations)
+		if(exerciseNotesResolved == null
+		|| exerciseNotesResolved.Length != nofExerciseNotations)
 		{
 			exerciseNotesChanged.Clear();
 			exerciseNotesChanged.Capacity = nofExerciseNotations;
-			exerciseNotesPlaying = new bool[nofExerciseNotations];
+			exerciseNotesResolved = new bool[nofExerciseNotations];
 			for(int Y=0;Y != nofExerciseNotations;Y++)
 			{
-				exerciseNotesPlaying[Y] = false;
+				exerciseNotesResolved[Y] = false;
 			}
 		}
 		bool evaluationChanged = false;
@@ -1028,10 +1028,10 @@ public class ExerciseSong : MonoBehaviour
 		for(int Y=0;Y != nofExerciseNotations;Y++)
 		{
 			// Update evaluations list if toggled from false to true or vice versa 
-			var playbackPlayableNotePlaying = IsSounding(Y);
-			var nn = playbackPlayableNotePlaying != exerciseNotesPlaying[Y];
+			var isNoteResolved = IsResolved(Y);
+			var changed = isNoteResolved != exerciseNotesResolved[Y];
 			
-			if(nn)
+			if(changed)
 			{
 				// In exercise step mode, a note or chord that is not yet played correctly is skipped
 				if(exerciseStepMode && !IsCorrect(Y, true))
@@ -1046,7 +1046,7 @@ public class ExerciseSong : MonoBehaviour
 				
 				nextChangedPointer++;
 			}
-			exerciseNotesPlaying[Y] = playbackPlayableNotePlaying;
+			exerciseNotesResolved[Y] = isNoteResolved;
 		}
 		
 		if(evaluationChanged)
@@ -1486,7 +1486,7 @@ public class ExerciseSong : MonoBehaviour
 
 			// When the target has resolved but is not correct, the song pauses and only that note
 			// is evaluated until it is played correctly.
-			if(exerciseStepModeNoteToPlay >= 0 && IsSounding(exerciseStepModeNoteToPlay) && !IsCorrect(exerciseStepModeNoteToPlay, true))
+			if(exerciseStepModeNoteToPlay >= 0 && IsResolved(exerciseStepModeNoteToPlay) && !IsCorrect(exerciseStepModeNoteToPlay, true))
 			{
 				if(exerciseAudioTrack.GetPlaybackStatus() == ExerciseAudioTrack.PlaybackStatus.Playing)
 					exerciseAudioTrack.PausePlayback();
@@ -1498,7 +1498,7 @@ public class ExerciseSong : MonoBehaviour
 			}
 			else
 			{
-				if(exerciseStepModeNoteToPlay >= 0 && IsSounding(exerciseStepModeNoteToPlay) && IsCorrect(exerciseStepModeNoteToPlay, true))
+				if(exerciseStepModeNoteToPlay >= 0 && IsResolved(exerciseStepModeNoteToPlay) && IsCorrect(exerciseStepModeNoteToPlay, true))
 				{
 					// After a correct note, the target skips every following event with identical
 					// frets, so repeated strums of the same shape need only one correct play.

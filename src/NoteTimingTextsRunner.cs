@@ -34,7 +34,7 @@ public class NoteTimingTextsRunner : MonoBehaviour
         {
             int eventId = currentButtonPressedStateIds[i];
             // Notes whose evaluation has not finished are skipped until a later change message.
-            bool isEvalFinished = data.IsSounding(eventId);
+            bool isEvalFinished = data.IsResolved(eventId);
             // if the note have not been tested yet
             if (!isEvalFinished)
             {

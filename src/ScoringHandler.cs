@@ -9,7 +9,7 @@ using System.Collections.Generic;
 public class ScoringHandler : SingletonBehaviour<ScoringHandler>
 {
 	/// <summary>
-	/// Holds the last event that was actually sounding, so a record can still be built for the part
+	/// Holds the last event that was actually resolved, so a record can still be built for the part
 	/// the player was in when lives run out.
 	/// </summary>
 	int lastEvaluatedEventId;
@@ -72,9 +72,9 @@ public class ScoringHandler : SingletonBehaviour<ScoringHandler>
 		{
 			int ievi = iterationEList[i];
 
-			// Evaluation changes for events that are not sounding are skipped, so they neither
+			// Evaluation changes for events that are not resolved are skipped, so they neither
 			// score nor move lastEvaluatedEventId.
-			if (exerciseSong.IsSounding(ievi))
+			if (exerciseSong.IsResolved(ievi))
 			{
 				var wasIterationCorrect = exerciseSong.IsCorrect(ievi, true);
 				// A note count of zero or one counts as perfect; more than one does not.

@@ -336,9 +336,9 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
         for (int i = 0; i < finishedEvents.Count; i++)
         {
             int eventId = finishedEvents[i];
-            // Events that are no longer sounding go back to their original finger or chord-root
+            // Events that are not resolved go back to their original finger or chord-root
             // colour rather than keeping the verdict colour.
-            bool actuallyVerified = exerciseSong.IsSounding(eventId);
+            bool actuallyVerified = exerciseSong.IsResolved(eventId);
             if (actuallyVerified)
             {
                 bool isCorrect = exerciseSong.IsCorrect(eventId, true);
