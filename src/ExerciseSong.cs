@@ -672,7 +672,7 @@ public class ExerciseSong : MonoBehaviour
 		if(!wel2.Events[eventIndex].isResolved && onlyIfValid)
 			return false;
 		
-		if(GameSettings.asq)
+		if(GameSettings.AllNotesCorrect)
 			return true;
 		
 		return wel2.Events[eventIndex].bendScore >= FirstChordMinPct;
@@ -683,7 +683,7 @@ public class ExerciseSong : MonoBehaviour
 		if(!wel2.Events[eventIndex].isResolved && onlyIfValid)
 			return false;
 		
-		if(GameSettings.asq)
+		if(GameSettings.AllNotesCorrect)
 			return false;
 
 		return wel2.Events[eventIndex].holdScore >= FirstChordMinPct;
@@ -694,7 +694,7 @@ public class ExerciseSong : MonoBehaviour
 		if(!wel2.Events[eventIndex].isResolved && onlyIfValid)
 			return false;
 		
-		if(GameSettings.asq)
+		if(GameSettings.AllNotesCorrect)
 			return false;
 		
 		return wel2.Events[eventIndex].holdScore <= MinBarreNotPlayingPct;
@@ -707,7 +707,7 @@ public class ExerciseSong : MonoBehaviour
 	
 	public bool HasOnset(int eventIndex)
 	{
-		if(GameSettings.asq)
+		if(GameSettings.AllNotesCorrect)
 			return wel2.Events[eventIndex].isResolved;
 		
 		return wel2.Events[eventIndex].isResolved && GetPlayedOnset(eventIndex) > 0.1f;
@@ -730,7 +730,7 @@ public class ExerciseSong : MonoBehaviour
 			return false;
 		}
 		
-		if(GameSettings.asq)
+		if(GameSettings.AllNotesCorrect)
 		{
 			perfect = true;
 			withinABit = false;

@@ -6,12 +6,12 @@ public static class GameSettings
 	/// <summary>
 	/// Every resolved note counts as correct with perfect timing (a test setting; off).
 	/// </summary>
-	public static bool asq;
+	public static bool AllNotesCorrect;
 
 	/// <summary>
 	/// Timing texts show the signed offset in milliseconds (a test setting; off).
 	/// </summary>
-	public static bool aso;
+	public static bool TimingTextsInMilliseconds;
 
 	public static LyricsModeEnum LyricsMode = LyricsModeEnum.Scrolling;
 

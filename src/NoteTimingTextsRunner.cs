@@ -74,7 +74,7 @@ public class NoteTimingTextsRunner : MonoBehaviour
                     }
                 }
 
-                if(GameSettings.aso)
+                if(GameSettings.TimingTextsInMilliseconds)
                 {
                     // This setting replaces any text with the signed offset in whole milliseconds,
                     // e.g. -0.032 s gives "-32 ms".
