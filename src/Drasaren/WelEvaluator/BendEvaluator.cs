@@ -476,9 +476,9 @@ namespace Drasaren.WelEvaluator
             rmsRatio /= (float)count + epsilon;
             int chordRank = events[eventIndex].chordRank;
             int stringCount = ExerciseEvaluator.StringCount;
-            float salWeight = amplitudeBias + amplitudeWeight * BendTables.H[expressionIndex + 30 * chordRank];
-            float meanWeight = BendTables.H[expressionIndex + stringCount + 30 * chordRank];
-            float constantWeight = BendTables.H[expressionIndex + 2 * stringCount + 30 * chordRank];
+            float salWeight = amplitudeBias + amplitudeWeight * BendTables.BendOnsetWeights[expressionIndex + 30 * chordRank];
+            float meanWeight = BendTables.BendOnsetWeights[expressionIndex + stringCount + 30 * chordRank];
+            float constantWeight = BendTables.BendOnsetWeights[expressionIndex + 2 * stringCount + 30 * chordRank];
             // The weighted sum is clamped to 0..100.
             float amplitude = salWeight * salRatio + meanWeight * meanRatio + constantWeight * 1f;
             if (amplitude < 0f)
@@ -496,10 +496,10 @@ namespace Drasaren.WelEvaluator
             events[eventIndex].releaseScore = normalizedDiffSal;
             events[eventIndex].holdScores[expressionIndex] = relativeDiffSal;
             int row = 0;
-            float minAmplitude = amplitudeScale * BendTables.I[row, expressionIndex + stringCount * 0];
-            float minRmsRatio = BendTables.I[row, expressionIndex + stringCount * 3];
-            float minRelativeDiffSal = noiseScale * BendTables.I[row, expressionIndex + stringCount * 1];
-            float minNormalizedDiffSal = noiseScale * BendTables.I[row, expressionIndex + stringCount * 2];
+            float minAmplitude = amplitudeScale * BendTables.BendMinimums[row, expressionIndex + stringCount * 0];
+            float minRmsRatio = BendTables.BendMinimums[row, expressionIndex + stringCount * 3];
+            float minRelativeDiffSal = noiseScale * BendTables.BendMinimums[row, expressionIndex + stringCount * 1];
+            float minNormalizedDiffSal = noiseScale * BendTables.BendMinimums[row, expressionIndex + stringCount * 2];
             float minOnsetStrength = 0f;
             // Waiting for a note uses fixed diffSal and onset-strength thresholds in place of the
             // table ones.

@@ -28,7 +28,7 @@ namespace Drasaren.WelEvaluator
 		/// <summary>
 		/// Percussive note thresholds: onset strength, loudness ratio, peakiness, crosstalk ratio.
 		/// </summary>
-		public static readonly float[] J = { 0.5f, 0.5f, 0.5f, 0.5f };
+		public static readonly float[] PercussiveThresholds = { 0.5f, 0.5f, 0.5f, 0.5f };
 
 		/// <summary>
 		/// Per rank, five blocks of StringCount: note, mean, bias, neighbour weights and the
@@ -45,56 +45,56 @@ namespace Drasaren.WelEvaluator
 		/// <summary>
 		/// Per rank, three blocks of StringCount: bend onset salience, mean and constant weights.
 		/// </summary>
-		public static readonly float[] H = Blocks(30, RankCount, new[] { 100f, 0f, 0f });
+		public static readonly float[] BendOnsetWeights = Blocks(30, RankCount, new[] { 100f, 0f, 0f });
 
 		/// <summary>
 		/// Bend minimums: amplitude, relative diffSal, normalised diffSal, RMS ratio. The evaluator
 		/// scales the diffSal ones by 0.7; a clean pluck's relative diffSal is about 0.3, so 0.2
 		/// asks for half of it.
 		/// </summary>
-		public static readonly float[,] I = Row(Blocks(4 * StringCount, 1, new[] { 0.01f, 0.2f, 0.5f, 0.5f }));
+		public static readonly float[,] BendMinimums = Row(Blocks(4 * StringCount, 1, new[] { 0.01f, 0.2f, 0.5f, 0.5f }));
 
 		/// <summary>
 		/// Per known rank, five fingerings of StringCount frets in standard tuning, highest string
 		/// first; -100 for a string not played, so it stays below 0 in any tuning.
 		/// </summary>
-		public static readonly int[] V = BuildFingerings();
+		public static readonly int[] KnownFingerings = BuildFingerings();
 
 		/// <summary>
 		/// Scoring type of each known rank and of each derived rank (by its magnitude): 0, the
 		/// clamped weighted sum.
 		/// </summary>
-		public static readonly int[] U = new int[RankCount];
-		public static readonly int[] T = new int[RankCount + StringCount];
+		public static readonly int[] ChordScoringTypes = new int[RankCount];
+		public static readonly int[] DerivedChordScoringTypes = new int[RankCount + StringCount];
 
 		/// <summary>
-		/// Per rank: score, punch and crosstalk thresholds; -1 uses the defaults Z. A strum's punch (the
+		/// Per rank: score, punch and crosstalk thresholds; -1 uses the defaults. A strum's punch (the
 		/// mean of its strings' largest one-frame salience rise) is about 0.18 when the strings start
 		/// together, but falls when they start apart or softer: strings 30 ms apart at half the level
 		/// give about 0.04, so the threshold is 0.02. The score threshold keeps a wrong chord out.
 		/// </summary>
-		public static readonly float[] a = Fill(3 * RankCount, -1f);
-		public static readonly float[] Z = { 50f, 0.02f, 0.5f };
+		public static readonly float[] ChordThresholds = Fill(3 * RankCount, -1f);
+		public static readonly float[] DefaultChordThresholds = { 50f, 0.02f, 0.5f };
 
 		/// <summary>
 		/// Chord string weights (shared equally by the strings the rank's chord plays, so a chord
-		/// played clean scores 100), mute weights (0) and bias (0), 13 per rank; P for derived
-		/// ranks, which play the strings of the known rank of the same magnitude.
+		/// played clean scores 100), mute weights (0) and bias (0), 13 per rank; the derived table is
+		/// for derived ranks, which play the strings of the known rank of the same magnitude.
 		/// </summary>
-		public static readonly float[,] Q = Row(ChordWeights(RankCount));
-		public static readonly float[,] P = Row(ChordWeights(RankCount + StringCount));
+		public static readonly float[,] ChordStringWeights = Row(ChordWeights(RankCount));
+		public static readonly float[,] DerivedChordStringWeights = Row(ChordWeights(RankCount + StringCount));
 
 		/// <summary>
 		/// Positive string score weights: salience 100, mean, bias and neighbour 0; 24 per rank.
 		/// </summary>
-		public static readonly float[,] S = Row(Blocks(24, RankCount, new[] { 100f, 0f, 0f, 0f }));
-		public static readonly float[,] R = Row(Blocks(24, RankCount + StringCount, new[] { 100f, 0f, 0f, 0f }));
+		public static readonly float[,] PositiveStringWeights = Row(Blocks(24, RankCount, new[] { 100f, 0f, 0f, 0f }));
+		public static readonly float[,] DerivedPositiveStringWeights = Row(Blocks(24, RankCount + StringCount, new[] { 100f, 0f, 0f, 0f }));
 
 		/// <summary>
-		/// Mute score weights: all 0, so no string is judged muted by these tables.
+		/// Negative (mute) string score weights: all 0, so no string is judged muted by these tables.
 		/// </summary>
-		public static readonly float[,] Y = new float[1, 24 * RankCount];
-		public static readonly float[,] X = new float[1, 24 * (RankCount + StringCount)];
+		public static readonly float[,] NegativeStringWeights = new float[1, 24 * RankCount];
+		public static readonly float[,] DerivedNegativeStringWeights = new float[1, 24 * (RankCount + StringCount)];
 
 		/// <summary>
 		/// The rank of a known chord key, or -1.
@@ -118,7 +118,7 @@ namespace Drasaren.WelEvaluator
 				int distance = 0;
 				for (int s = 0; s < StringCount && distance != int.MaxValue; s++)
 				{
-					int known = V[s + 5 * StringCount * rank];
+					int known = KnownFingerings[s + 5 * StringCount * rank];
 					bool played = frets[s] != -1;
 					if (played != known >= 0)
 					{

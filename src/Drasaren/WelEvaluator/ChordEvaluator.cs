@@ -128,8 +128,9 @@ namespace Drasaren.WelEvaluator
                 {
                     if (chordIndex < 0 || alwaysComputeFingering)
                     {
-                        // A negative chordRank means the chord has no row in BendTables.V, so
-                        // fingerings computed by ChordFingering are used instead.
+                        // A negative chordRank means the chord has no row in
+                        // BendTables.KnownFingerings, so fingerings computed by ChordFingering are
+                        // used instead.
                         fingeringFrets[s + this.stringCount * f] = computedFrets[s + this.stringCount * f];
                     }
                     else
@@ -137,7 +138,7 @@ namespace Drasaren.WelEvaluator
                         // Table entries are absolute notes; subtracting the open-string note and
                         // adding ExerciseEvaluator.StandardTuning gives a fret, and any negative result
                         // becomes -1 (unused).
-                        fingeringFrets[s + this.stringCount * f] = (sbyte)(BendTables.V[s + f * this.stringCount + 5 * this.stringCount * chordIndex] - openStringNotes[s] + ExerciseEvaluator.StandardTuning[s]);
+                        fingeringFrets[s + this.stringCount * f] = (sbyte)(BendTables.KnownFingerings[s + f * this.stringCount + 5 * this.stringCount * chordIndex] - openStringNotes[s] + ExerciseEvaluator.StandardTuning[s]);
                         if (fingeringFrets[s + this.stringCount * f] < 0)
                         {
                             fingeringFrets[s + this.stringCount * f] = -1;
@@ -155,13 +156,13 @@ namespace Drasaren.WelEvaluator
             int scoringType = 0;
             // A non-negative rank indexes U and a negative rank indexes T by its magnitude;
             // out-of-range ranks keep scoringType 0.
-            if (chordIndex >= 0 && chordIndex < BendTables.U.Length)
+            if (chordIndex >= 0 && chordIndex < BendTables.ChordScoringTypes.Length)
             {
-                scoringType = BendTables.U[chordIndex];
+                scoringType = BendTables.ChordScoringTypes[chordIndex];
             }
-            if (chordIndex < 0 && -chordIndex < BendTables.T.Length)
+            if (chordIndex < 0 && -chordIndex < BendTables.DerivedChordScoringTypes.Length)
             {
-                scoringType = BendTables.T[-chordIndex];
+                scoringType = BendTables.DerivedChordScoringTypes[-chordIndex];
             }
             // Type 3 starts every mute score at 0 and lowers it per string through degreeIndices
             // further down, so the reset has to come before the string loop.
@@ -806,7 +807,7 @@ namespace Drasaren.WelEvaluator
                         {
                             if (chordTransitionAid >= 0 && !alwaysComputeFingering)
                             {
-                                fingeringFrets[li + this.stringCount * ofv] = (sbyte)(BendTables.V[li + ofv * this.stringCount + 5 * this.stringCount * chordTransitionAid]
+                                fingeringFrets[li + this.stringCount * ofv] = (sbyte)(BendTables.KnownFingerings[li + ofv * this.stringCount + 5 * this.stringCount * chordTransitionAid]
                                                              - neckOffset[li] + ExerciseEvaluator.StandardTuning[li]);
                                 if (fingeringFrets[li + this.stringCount * ofv] < 0)
                                 {
@@ -968,17 +969,17 @@ namespace Drasaren.WelEvaluator
         {
             // Three thresholds per chord in table a; a negative first entry, or a negative rank,
             // falls back to the defaults in Z.
-            if (chordAid < 0 || BendTables.a[3 * chordAid] < 0f)
+            if (chordAid < 0 || BendTables.ChordThresholds[3 * chordAid] < 0f)
             {
-                scoreThreshold = BendTables.Z[0];
-                punchThreshold = BendTables.Z[1];
-                crosstalkThreshold = BendTables.Z[2];
+                scoreThreshold = BendTables.DefaultChordThresholds[0];
+                punchThreshold = BendTables.DefaultChordThresholds[1];
+                crosstalkThreshold = BendTables.DefaultChordThresholds[2];
             }
             else
             {
-                scoreThreshold = BendTables.a[0 + 3 * chordAid];
-                punchThreshold = BendTables.a[1 + 3 * chordAid];
-                crosstalkThreshold = BendTables.a[2 + 3 * chordAid];
+                scoreThreshold = BendTables.ChordThresholds[0 + 3 * chordAid];
+                punchThreshold = BendTables.ChordThresholds[1 + 3 * chordAid];
+                crosstalkThreshold = BendTables.ChordThresholds[2 + 3 * chordAid];
             }
 
             // waitForNote mode and ranks -7 to -9 lower the punch threshold to 0.05; a set
@@ -1003,38 +1004,38 @@ namespace Drasaren.WelEvaluator
             {
                 // Q and P hold 13 entries per chord: string weights, then mute weights, then one
                 // bias at offset 2 * stringCount (this layout needs stringCount 6).
-                stringWeight = BendTables.Q[tableRow, stringIndex + 13 * chordAid];
-                muteWeight = BendTables.Q[tableRow, stringIndex + this.stringCount + 13 * chordAid];
-                bias = BendTables.Q[tableRow, 2 * this.stringCount + 13 * chordAid];
+                stringWeight = BendTables.ChordStringWeights[tableRow, stringIndex + 13 * chordAid];
+                muteWeight = BendTables.ChordStringWeights[tableRow, stringIndex + this.stringCount + 13 * chordAid];
+                bias = BendTables.ChordStringWeights[tableRow, 2 * this.stringCount + 13 * chordAid];
 
                 // S/R and Y/X hold 24 entries per chord: sal, mean, bias and neg weights, one
                 // group of stringCount each.
-                positiveSalWeight = this.chordPowNormalizer + this.chordPowStretcher * BendTables.S[tableRow, stringIndex + 24 * chordAid];
-                positiveMeanWeight = BendTables.S[tableRow, stringIndex + 1 * this.stringCount + 24 * chordAid];
-                positiveBias = BendTables.S[tableRow, stringIndex + 2 * this.stringCount + 24 * chordAid];
-                positiveNegWeight = BendTables.S[tableRow, stringIndex + 3 * this.stringCount + 24 * chordAid];
+                positiveSalWeight = this.chordPowNormalizer + this.chordPowStretcher * BendTables.PositiveStringWeights[tableRow, stringIndex + 24 * chordAid];
+                positiveMeanWeight = BendTables.PositiveStringWeights[tableRow, stringIndex + 1 * this.stringCount + 24 * chordAid];
+                positiveBias = BendTables.PositiveStringWeights[tableRow, stringIndex + 2 * this.stringCount + 24 * chordAid];
+                positiveNegWeight = BendTables.PositiveStringWeights[tableRow, stringIndex + 3 * this.stringCount + 24 * chordAid];
 
-                negativeSalWeight = BendTables.Y[tableRow, stringIndex + 24 * chordAid];
-                negativeMeanWeight = BendTables.Y[tableRow, stringIndex + 1 * this.stringCount + 24 * chordAid];
-                negativeBias = BendTables.Y[tableRow, stringIndex + 2 * this.stringCount + 24 * chordAid];
-                negativeNegWeight = BendTables.Y[tableRow, stringIndex + 3 * this.stringCount + 24 * chordAid];
+                negativeSalWeight = BendTables.NegativeStringWeights[tableRow, stringIndex + 24 * chordAid];
+                negativeMeanWeight = BendTables.NegativeStringWeights[tableRow, stringIndex + 1 * this.stringCount + 24 * chordAid];
+                negativeBias = BendTables.NegativeStringWeights[tableRow, stringIndex + 2 * this.stringCount + 24 * chordAid];
+                negativeNegWeight = BendTables.NegativeStringWeights[tableRow, stringIndex + 3 * this.stringCount + 24 * chordAid];
             }
             else
             {
                 int negIdx = -chordAid;
-                stringWeight = BendTables.P[tableRow, stringIndex + 13 * negIdx];
-                muteWeight = BendTables.P[tableRow, stringIndex + this.stringCount + 13 * negIdx];
-                bias = BendTables.P[tableRow, 2 * this.stringCount + 13 * negIdx];
+                stringWeight = BendTables.DerivedChordStringWeights[tableRow, stringIndex + 13 * negIdx];
+                muteWeight = BendTables.DerivedChordStringWeights[tableRow, stringIndex + this.stringCount + 13 * negIdx];
+                bias = BendTables.DerivedChordStringWeights[tableRow, 2 * this.stringCount + 13 * negIdx];
 
-                positiveSalWeight = this.chordPowNormalizer + this.chordPowStretcher * BendTables.R[tableRow, stringIndex + 24 * negIdx];
-                positiveMeanWeight = BendTables.R[tableRow, stringIndex + 1 * this.stringCount + 24 * negIdx];
-                positiveBias = BendTables.R[tableRow, stringIndex + 2 * this.stringCount + 24 * negIdx];
-                positiveNegWeight = BendTables.R[tableRow, stringIndex + 3 * this.stringCount + 24 * negIdx];
+                positiveSalWeight = this.chordPowNormalizer + this.chordPowStretcher * BendTables.DerivedPositiveStringWeights[tableRow, stringIndex + 24 * negIdx];
+                positiveMeanWeight = BendTables.DerivedPositiveStringWeights[tableRow, stringIndex + 1 * this.stringCount + 24 * negIdx];
+                positiveBias = BendTables.DerivedPositiveStringWeights[tableRow, stringIndex + 2 * this.stringCount + 24 * negIdx];
+                positiveNegWeight = BendTables.DerivedPositiveStringWeights[tableRow, stringIndex + 3 * this.stringCount + 24 * negIdx];
 
-                negativeSalWeight = BendTables.X[tableRow, stringIndex + 24 * negIdx];
-                negativeMeanWeight = BendTables.X[tableRow, stringIndex + 1 * this.stringCount + 24 * negIdx];
-                negativeBias = BendTables.X[tableRow, stringIndex + 2 * this.stringCount + 24 * negIdx];
-                negativeNegWeight = BendTables.X[tableRow, stringIndex + 3 * this.stringCount + 24 * negIdx];
+                negativeSalWeight = BendTables.DerivedNegativeStringWeights[tableRow, stringIndex + 24 * negIdx];
+                negativeMeanWeight = BendTables.DerivedNegativeStringWeights[tableRow, stringIndex + 1 * this.stringCount + 24 * negIdx];
+                negativeBias = BendTables.DerivedNegativeStringWeights[tableRow, stringIndex + 2 * this.stringCount + 24 * negIdx];
+                negativeNegWeight = BendTables.DerivedNegativeStringWeights[tableRow, stringIndex + 3 * this.stringCount + 24 * negIdx];
             }
         }
     }

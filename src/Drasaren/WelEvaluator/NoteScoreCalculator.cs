@@ -27,10 +27,10 @@ namespace Drasaren.WelEvaluator {
 
             bool forceAccept = false;
 
-            float onsetThreshold = BendTables.J[0];
-            float loudnessThreshold = BendTables.J[1];
-            float peakinessThreshold = BendTables.J[2];
-            float crosstalkThreshold = BendTables.J[3];
+            float onsetThreshold = BendTables.PercussiveThresholds[0];
+            float loudnessThreshold = BendTables.PercussiveThresholds[1];
+            float peakinessThreshold = BendTables.PercussiveThresholds[2];
+            float crosstalkThreshold = BendTables.PercussiveThresholds[3];
 
             events[eventIndex].vibratoScore = crosstalkRatio;
 
