@@ -63,9 +63,9 @@ public class ThingsResizerManyTimes : MonoBehaviour {
                     this.side = 1;
                 } else if (this.side == 1) {
                     this.step = 0;
-                    // The return phase runs at double speed. Line 624 halves it again before the
-                    // next cycle, and Animate halves it at the start, so a completed run ends with
-                    // speedStep at its set value.
+                    // The return phase runs at double speed. The side 2 branch halves it again
+                    // before the next cycle, and Animate halves it at the start, so a completed run
+                    // ends with speedStep at its set value.
                     this.speedStep *= 2;
                     if (this.firstSmaller) {
                         this.endSize = this.defaultSize;
