@@ -967,8 +967,8 @@ namespace Drasaren.WelEvaluator
         private void GetChordThresholds(out float scoreThreshold, out float punchThreshold, out float crosstalkThreshold, int chordAid,
                        EvaluationMode evaluationMode)
         {
-            // Three thresholds per chord in table a; a negative first entry, or a negative rank,
-            // falls back to the defaults in Z.
+            // Three thresholds per chord in ChordThresholds; a negative first entry, or a negative
+            // rank, falls back to DefaultChordThresholds.
             if (chordAid < 0 || BendTables.ChordThresholds[3 * chordAid] < 0f)
             {
                 scoreThreshold = BendTables.DefaultChordThresholds[0];
@@ -1002,14 +1002,15 @@ namespace Drasaren.WelEvaluator
         {
             if (chordAid >= 0)
             {
-                // Q and P hold 13 entries per chord: string weights, then mute weights, then one
-                // bias at offset 2 * stringCount (this layout needs stringCount 6).
+                // The chord string weight tables hold 13 entries per chord: string weights, then
+                // mute weights, then one bias at offset 2 * stringCount (this layout needs
+                // stringCount 6).
                 stringWeight = BendTables.ChordStringWeights[tableRow, stringIndex + 13 * chordAid];
                 muteWeight = BendTables.ChordStringWeights[tableRow, stringIndex + this.stringCount + 13 * chordAid];
                 bias = BendTables.ChordStringWeights[tableRow, 2 * this.stringCount + 13 * chordAid];
 
-                // S/R and Y/X hold 24 entries per chord: sal, mean, bias and neg weights, one
-                // group of stringCount each.
+                // The positive and negative string weight tables hold 24 entries per chord: sal,
+                // mean, bias and neg weights, one group of stringCount each.
                 positiveSalWeight = this.chordPowNormalizer + this.chordPowStretcher * BendTables.PositiveStringWeights[tableRow, stringIndex + 24 * chordAid];
                 positiveMeanWeight = BendTables.PositiveStringWeights[tableRow, stringIndex + 1 * this.stringCount + 24 * chordAid];
                 positiveBias = BendTables.PositiveStringWeights[tableRow, stringIndex + 2 * this.stringCount + 24 * chordAid];
