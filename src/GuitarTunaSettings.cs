@@ -234,7 +234,7 @@ public class GuitarTunaSettings : SingletonBehaviour<GuitarTunaSettings>
             PlayerPrefs.Save();
         }
 
-        if (PlayerPrefs.GetString("Metronome1", "-100") != "-100")
+        if (PlayerPrefs.GetInt("Metronome1", -100) != -100)
         {
             // The two old integers become one "beats,unit" string, with 4 as the default for each.
             PlayerPrefs.SetString("Metronome", "" + PlayerPrefs.GetInt("Metronome1", 4) + "," + PlayerPrefs.GetInt("Metronome2", 4));
@@ -342,7 +342,7 @@ public class GuitarTunaSettings : SingletonBehaviour<GuitarTunaSettings>
             PlayerPrefs.SetString("M2", "28,33,38,43,0,0,0,0,0,0,0,0");
         }
         
-        if (PlayerPrefs.GetString("High_Score_0_0_game_1", "-100") != "-100")
+        if (PlayerPrefs.GetInt("High_Score_0_0_game_1", -100) != -100)
         {
             // Twelve per-level integer scores are folded into one comma-separated string per game.
             // Any missing level becomes 0, for example "120,0,0,…,0" with twelve entries.
@@ -505,7 +505,7 @@ public class GuitarTunaSettings : SingletonBehaviour<GuitarTunaSettings>
         }
 
         // The conversion runs if any of the three old custom tunings has a first note stored.
-        if (PlayerPrefs.GetString("CustomT_0_Midi0", "-100") != "-100" || PlayerPrefs.GetString("CustomT_1_Midi0", "-100") != "-100" || PlayerPrefs.GetString("CustomT_2_Midi0", "-100") != "-100")
+        if (PlayerPrefs.GetInt("CustomT_0_Midi0", -100) != -100 || PlayerPrefs.GetInt("CustomT_1_Midi0", -100) != -100 || PlayerPrefs.GetInt("CustomT_2_Midi0", -100) != -100)
         {
             for(int i = 0; i < 3; i++)
             {

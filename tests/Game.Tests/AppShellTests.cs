@@ -171,6 +171,24 @@ public class AppShellTests
     }
 
     [Fact]
+    public void AnOlderVersionsTimeSignatureHighScoresAndCustomTuningsAreCarriedOver()
+    {
+        Engine.Reset();
+        PlayerPrefs.SetInt("showCarosel", 1);
+        PlayerPrefs.SetInt("Metronome1", 6);   // the older version kept these as numbers
+        PlayerPrefs.SetInt("Metronome2", 8);
+        PlayerPrefs.SetInt("High_Score_0_0_game_1", 7);
+        PlayerPrefs.SetString("CustomT_0_Name", "d0b_Drop D");
+        PlayerPrefs.SetInt("CustomT_0_Midi0", 38);
+        Player.Session.Start();
+        EngineLoop.RunSeconds(1f);
+
+        Assert.Equal(new[] { 6, 8 }, GuitarTunaSettings.Instance.metronomeRhythm);
+        Assert.StartsWith("7,0,", PlayerPrefs.GetString("HS_1"));
+        Assert.Equal("38,45,50,55,59,64,0,0,0,0,0,0", PlayerPrefs.GetString("CT_0_Midi"));
+    }
+
+    [Fact]
     public void TheBackKeyClosesThePopupThenTheSettingsWhichOpenAgainThenQuits()
     {
         Engine.StartGame();
