@@ -30,9 +30,8 @@ public class LatencyUpdater : SingletonBehaviour<LatencyUpdater> {
 		
 		Dictionary<string, string> headers = new Dictionary<string, string>();
 		headers.Add("Content-type","application/json");
-		// The dictionary is concatenated as an object, so its string form is what goes into the
-		// "dsp" field.
-		String json = "{\"key\": \"YOUR_LATENCY_API_KEY\", \"dsp\": \"" + data + "\" }";
+		// The "dsp" field holds the dictionary's JSON as a string.
+		String json = "{\"key\": \"YOUR_LATENCY_API_KEY\", \"dsp\": " + MiniJSON.Json.Serialize(MiniJSON.Json.Serialize(data)) + " }";
 		byte[] bytes = System.Text.Encoding.UTF8.GetBytes(json);
 		
 		StartCoroutine (Send(URL, bytes, headers));

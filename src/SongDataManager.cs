@@ -177,10 +177,9 @@ public class SongDataManager : SingletonBehaviour<SongDataManager>
         songData.Type = (SongDefinition.SongType)System.Convert.ToInt32(d["type"]);
         songData.IsUserSong = d.ContainsKey("user_song");
 
-        // This overwrites the type parsed from "type" above: a song becomes
-        // GuitarTunaSkilltestSong if "skill_test" is present and PrivarenSong otherwise. Because
-        // of this, PrivarenSkilltestSong is never produced here.
-        songData.Type = d.ContainsKey("skill_test") ? SongDefinition.SongType.GuitarTunaSkilltestSong : SongDefinition.SongType.PrivarenSong;
+        // A "skill_test" key makes the song a GuitarTunaSkilltestSong; otherwise the type parsed
+        // from "type" above stays.
+        songData.Type = d.ContainsKey("skill_test") ? SongDefinition.SongType.GuitarTunaSkilltestSong : songData.Type;
 
         string songVersionString = TryGetDictionaryString(d, "version");
         string songVersionParameter = null;

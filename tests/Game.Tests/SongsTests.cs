@@ -56,6 +56,7 @@ public class SongsTests : IDisposable
         var slow = SongDataManager.Instance.SyllabusSongs[1];
         Assert.EndsWith("/testsongs/riff.gp4?version=2", slow.GuitarProURL);
         Assert.Equal(SongDefinition.SongType.GuitarTunaSkilltestSong, SongDataManager.Instance.SyllabusSongs[3].Type);
+        Assert.Equal("riff5", SongDataManager.Instance.SkilltestSongs.Single().SongId);   // its type is a skill test's
     }
 
     [Fact]
@@ -67,6 +68,10 @@ public class SongsTests : IDisposable
 
         Assert.Equal("More songs soon", GameObject.Find(Songs + "/moreSongs").GetComponent<Text>().text);
         Engine.RunUntil(() => { lock (server.Posts) return server.Posts.Any(p => p.Key == "/settings/latency/guitartuna" && p.Value.Contains("\"dsp\"")); });
+        string body;
+        lock (server.Posts) body = server.Posts.First(p => p.Key == "/settings/latency/guitartuna").Value;
+        var sent = (System.Collections.Generic.Dictionary<string, object>)MiniJSON.Json.Deserialize(body);
+        Assert.Equal(LatencyEstimator.SerializeDiagnostics(), sent["dsp"]);   // the device's diagnostics
     }
 
     /// <summary>Opens a song (the first unless told) from the songs screen and waits for its files;
