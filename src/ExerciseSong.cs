@@ -205,6 +205,7 @@ public class ExerciseSong : MonoBehaviour
 	{
 		if(exercise!=null)
 		{
+			metaEvents.Clear();
 			textEvents.Clear();
 			arpeggios.Clear();
 			eventIndexMapping.Clear();
@@ -1146,13 +1147,20 @@ public class ExerciseSong : MonoBehaviour
 	
 	void InitializeEvaluator()
 	{
+		// A rebuilt evaluator takes the pair the first one was given: the loader's copy was
+		// randomised after that.
+		if(wel2 != null)
+		{
+			GUIStarterAndLoader.Instance.AnimationSpeed = wel2.OutputLatency;
+			GUIStarterAndLoader.Instance.AnimationScale = wel2.InputLatency;
+		}
 		if(micSignalFeederNew != null)
 			wel2 = new Drasaren.WelEvaluator.ExerciseEvaluator(micSignalFeederNew.GetSamplingRate(), ExerciseNoteOnsetTimeTolerance, GUIStarterAndLoader.Instance.AnimationSpeed, GUIStarterAndLoader.Instance.AnimationScale, false, EvaluatedInstrument.guitar);
 		else
 			wel2 = new Drasaren.WelEvaluator.ExerciseEvaluator(micSignalFeederOld.GetSampleRate(), ExerciseNoteOnsetTimeTolerance, GUIStarterAndLoader.Instance.AnimationSpeed, GUIStarterAndLoader.Instance.AnimationScale, false, EvaluatedInstrument.guitar);
 
-		// These values are randomised after being passed to the evaluator constructor, so the next
-		// InitializeEvaluator call receives different ones.
+		// These values are randomised after being passed to the evaluator constructor; the next
+		// InitializeEvaluator call takes them back from the evaluator first.
 		GUIStarterAndLoader.Instance.AnimationSpeed = UnityEngine.Random.value;
 		GUIStarterAndLoader.Instance.AnimationScale = UnityEngine.Random.value;
 		tuner = new Drasaren.WelEvaluator.Tuner2();
