@@ -6,8 +6,8 @@ internal class AudioTrackProxy : IAudioTrackSource {
 
 	private IAudioTrackSource inner;
 	private bool mute;
-	private float volume;
-	private float speed;
+	private float volume = 1f;
+	private float speed = 1f;
 
 	public void SetSource(IAudioTrackSource value) {
 		inner = value;
@@ -48,7 +48,8 @@ internal class AudioTrackProxy : IAudioTrackSource {
 	}
 
 	public bool Mute {
-		// With no source, getters return the last values set here, or false/zero defaults.
+		// With no source, getters return the last values set here, or the defaults (not muted,
+		// volume and speed 1).
 		get { return Get(i => i.Mute, mute); }
 		set { Set(delegate(IAudioTrackSource i, bool v) { i.Mute = v; }, ref mute, value); }
 	}

@@ -889,7 +889,7 @@ public class GUIStarterAndLoader : SingletonBehaviour<GUIStarterAndLoader>
                     settingsLibrary_GO.SetActive(false);
                 break;
             case AppConstants.MainScreens.Games:
-                if (currentSecondaryMenu == AppConstants.SecondaryScreens.Games_Custom)
+                if (currentSecondaryMenu == AppConstants.SecondaryScreens.Games_CustomLoad)
                 {
                     if (settingsLoadSet_GO != null)
                         settingsLoadSet_GO.SetActive(false);

@@ -185,15 +185,15 @@ namespace Drasaren.MicrophoneOld
 
 		void SendRecordedSamples()
 		{
-			if ( !MicrophoneBridge.IsCapturing() )
-				return;
-
 			// remove any removed sinks from the dictionary
 			foreach ( string key in removedAudioSignalSinks )
 				audioSignalSinks.Remove( key );
-			// Sinks are removed before any chunk is sent, so a removed sink never gets further
-			// data.
+			// Sinks are removed before any chunk is sent, and also while capture is stopped, so a
+			// removed sink never gets further data and its key can be added again.
 			removedAudioSignalSinks.Clear();
+
+			if ( !MicrophoneBridge.IsCapturing() )
+				return;
 
 			int bufferLenSamps = MicrophoneBridge.GetBufferLength();
 			var pos = MicrophoneBridge.GetRecordPosition();
